@@ -1,0 +1,5 @@
+public class Badges
+{
+  public string count_present;
+  public string count_talk;
+}

@@ -1,0 +1,18 @@
+/// <summary>
+/// Limited gacha record; coin costs and dates arrive as strings.
+/// </summary>
+public class TLimitedGacha
+{
+	public string limited_gacha_id;
+	public string gacha_title;
+	public string one_coin;
+	public string one_description;
+	public string five_coin;
+	public string five_description;
+	public string file_name;
+	public string publish_date;
+	public string publish_end;
+	public string is_draw;
+	public string is_draw_five;
+	public string is_draw_my_chara;
+}
