@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using Common;
-using UnityEngine.AssetBundles;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 

@@ -11,6 +11,14 @@ using UnityEngine;
 /// 等を参照してくださいね。
 /// </remarks>
 public class CachingLoadAssetBundle : MonoBehaviour {
+
+	/// <summary>
+	/// Bundle kinds passed as the cache version. OTHER (the event talk background) is the version
+	/// the Download scene pre-loads that bundle with, so the cached copy is reused.
+	/// </summary>
+	public static class ASSETBUNDLE_KIND {
+		public const int OTHER = 4;
+	}
 	
 	public string AssetBundleFileType {
 		get {

@@ -6,11 +6,11 @@ using UnityEngine;
 public class CommonPopupAdpter : MonoBehaviour {
 
     public void viewInfomationPopup() {
-        CommonPopupManager.instance.viewInfomationPopup();
+        CommonPopupManager.instance.viewInformationPopup();
     }
 
     public void hiddenInfomationPopup() {
-        CommonPopupManager.instance.hiddenInfomationPopup();
+        CommonPopupManager.instance.hiddenInformationPopup();
     }
 
 	void Start () {

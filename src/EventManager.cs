@@ -1,10 +1,8 @@
 using UnityEngine;
-using Ex2.Web.Api;
 using LitJson;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using Ex2.Web;
 
 public class EventManager : MonoBehaviour
 {

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using Api;
 
 /// <summary>
 /// Popup that previews one talk before starting it. groupIcon and tEventEpisodeTalk must be set

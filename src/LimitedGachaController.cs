@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using LitJson;
-using CommonUtil;
 
 using Api;
 

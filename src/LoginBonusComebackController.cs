@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Api.Response;
 using UnityEngine.UI;
 
 /// <summary>

@@ -59,7 +59,7 @@ public class Me : MonoBehaviour
 				appVersion = PlayerPrefs.GetString ("appVersion");
 				lastName = PlayerPrefs.GetString ("lastName");
 				firstName = PlayerPrefs.GetString ("firstName");
-				isTutoFinish = PlayerPrefs.GetString ("isTutoFinish");
+				isTutoFinish = PlayerPrefs.GetString ("isTutoFinish", "0");
 				charaId = PlayerPrefs.GetString ("charaId");
 				preCharaId = charaId;
 				freeTicket = PlayerPrefs.GetString ("freeTicket");

@@ -771,7 +771,7 @@ public class PopupManager : MonoBehaviour {
 	 * alert,select,Select2
 	 */
 
-	public void ShowAlert (string title, string body, string btnLabel, PopupCallBack callback) {
+	public void ShowAlert (string title, string body, string btnLabel, PopupCallBack callback = null) {
 
 		// There is a single callback slot for Alert, Select and Select2. Opening any of them
 		// replaces the callback of a popup that is still pending.

@@ -36,5 +36,5 @@ public class StoryDetailPopup : MonoBehaviour{
 	private TEpisode episode;
 	private TEpisodeAPI tEpisodeAPI;
 	private Me me;
-	private AssetBundleDownload abd;
+	private CachingLoadAssetBundle abd;
 }

@@ -1,8 +1,6 @@
 using System.Collections;
 using UnityEngine;
-using DeviceID;
 using LitJson;
-using MiniJSON;
 
 namespace Api
 {

@@ -1,8 +1,6 @@
 using System.Collections;
 using UnityEngine;
-using DeviceID;
 using LitJson;
-using MiniJSON;
 using System.Collections.Generic;
 
 namespace Api

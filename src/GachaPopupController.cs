@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// The normal gacha's popups (item list, item detail, single and five results with their
+/// backdrops). They work as the limited gacha's do, so this is LimitedGachaPopupController with
+/// the normal gacha's own popup objects wired in.
+/// </summary>
+public class GachaPopupController : LimitedGachaPopupController
+{
+}

@@ -1,0 +1,84 @@
+// Stand-in for the game's servers: a plain HTTP server on 127.0.0.1 that answers from a data folder.
+// It is not the game's server rebuilt: no state, no logic. A POST to /api/16/x.php answers with
+// <data>/api/16/x.php/<field>.json for the first posted field (in posted order) that has such a file,
+// else <data>/api/16/x.php.json; a GET answers with the file at its path, or a blank placeholder
+// (a 1x1 PNG for images, empty bytes otherwise).
+using System;
+using System.IO;
+using System.Net;
+using System.Threading.Tasks;
+
+namespace StandIn
+{
+	public class GameServer
+	{
+		static readonly byte[] BlankPng = Convert.FromBase64String(
+			"iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8/5+hHgAHggJ/PchI7wAAAABJRU5ErkJggg==");
+
+		readonly string dataDir;
+		readonly HttpListener listener = new HttpListener();
+
+		public GameServer(string dataDir, string baseUrl)
+		{
+			this.dataDir = Path.GetFullPath(dataDir);
+			listener.Prefixes.Add(baseUrl.TrimEnd('/') + "/");
+		}
+
+		public void Start()
+		{
+			listener.Start();
+			Task.Run(Serve);
+		}
+
+		public void Stop()
+		{
+			listener.Close();
+		}
+
+		async Task Serve()
+		{
+			while (listener.IsListening)
+			{
+				HttpListenerContext context;
+				try { context = await listener.GetContextAsync(); }
+				catch (Exception) { return; }
+				try { Answer(context); }
+				catch (Exception) { context.Response.StatusCode = 500; }
+				context.Response.Close();
+			}
+		}
+
+		void Answer(HttpListenerContext context)
+		{
+			string path = Uri.UnescapeDataString(context.Request.Url.AbsolutePath).TrimStart('/');
+			string file = Path.GetFullPath(Path.Combine(dataDir, path));
+			if (!file.StartsWith(dataDir)) { context.Response.StatusCode = 404; return; }
+			byte[] body;
+			if (context.Request.HttpMethod == "POST")
+			{
+				body = null;
+				string form = new StreamReader(context.Request.InputStream).ReadToEnd();
+				foreach (string pair in form.Split('&'))
+				{
+					string field = Uri.UnescapeDataString(pair.Split('=')[0].Replace('+', ' '));
+					string answer = Path.Combine(file, field + ".json");
+					if (field.Length > 0 && File.Exists(answer)) { body = File.ReadAllBytes(answer); break; }
+				}
+				if (body == null && File.Exists(file + ".json")) body = File.ReadAllBytes(file + ".json");
+				if (body == null) { context.Response.StatusCode = 404; return; }
+				context.Response.ContentType = "application/json; charset=utf-8";
+			}
+			else if (File.Exists(file))
+			{
+				body = File.ReadAllBytes(file);
+			}
+			else
+			{
+				string ext = Path.GetExtension(file).ToLowerInvariant();
+				body = ext == ".png" || ext == ".jpg" || ext == ".jpeg" ? BlankPng : new byte[0];
+			}
+			context.Response.ContentLength64 = body.Length;
+			context.Response.OutputStream.Write(body, 0, body.Length);
+		}
+	}
+}
