@@ -59,4 +59,18 @@ public class LaunchTests
 			Assert.Equal("Splash", run.Scene);
 		}
 	}
+
+	[Fact]
+	public void AUserAnswerOfMenteShowsTheMaintenanceDialogInsteadOfLeaving()
+	{
+		using (GameRun run = new GameRun())
+		{
+			Serve(run);
+			run.Answer("api/16/t_user.php.json", "mente");
+			run.Load("Splash");
+			Assert.True(run.RunUntil(() => run.Screen.Contains("[text] PopupManager/AlertTitle: メンテナンス中")), run.Screen);
+			run.Frames(120);
+			Assert.Equal("Splash", run.Scene);
+		}
+	}
 }
