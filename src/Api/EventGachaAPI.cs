@@ -32,7 +32,8 @@ namespace Api
 		}
 		/// <summary>
 		/// Polls once per frame until the request finishes or TIME_OUT_SEC (20 s of Time.time) has
-		/// passed since it started.
+		/// passed since it started. A timeout shows the network error dialog, which restarts the game,
+		/// so the answer is no longer awaited.
 		/// </summary>
 		IEnumerator RequesProgressSetting(WWWForm form,CallBackObjectsSetting  callback)
 		{
@@ -42,14 +43,10 @@ namespace Api
 			{
 				if(Time.time - requestTime < TIME_OUT_SEC)
 				{
-					Debug.Log("wait");
 					yield return null;
 				} else {
-					Debug.Log("eee");
-					// After the timeout the network error dialog is shown, but the loop then waits
-					// on the same request with no further limit.
 					ErrProgress ();
-					break;
+					yield break;
 				}
 			}
 			yield return www;
@@ -91,12 +88,10 @@ namespace Api
 			{
 				if(Time.time - requestTime < TIME_OUT_SEC)
 				{
-					Debug.Log("wait");
 					yield return null;
 				} else {
-					Debug.Log("eee");
 					ErrProgress ();
-					break;
+					yield break;
 				}
 			}
 			yield return www;
