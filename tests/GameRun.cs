@@ -1,6 +1,7 @@
 // Test helper: runs the game as the start program joins it (its scenes, its button presses),
 // against a server stand-in on a free loopback port that answers from a data folder the test writes.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -39,6 +40,48 @@ public sealed class GameRun : IDisposable
 		string file = Path.Combine(root, "data", path);
 		Directory.CreateDirectory(Path.GetDirectoryName(file));
 		File.WriteAllText(file, json);
+	}
+
+	// The answers the singletons of Splash need to start: a named user at the tutorial stage given, who has
+	// been here before (no movie).
+	public void ServeLaunch(string tutorial = "4")
+	{
+		Answer("api/16/t_user.php.json", "[{\"user_id\":\"7\",\"app_version\":\"1.0.0\",\"is_tutofinish\":\"" + tutorial + "\","
+			+ "\"last_name\":\"山田\",\"first_name\":\"花子\",\"free_ticket\":\"3\",\"buy_ticket\":\"0\",\"candy\":\"0\","
+			+ "\"coin\":\"0\",\"chara_id\":\"1\"}]");
+		Answer("api/16/t_user_chara.php.json", "{\"t_user_chara\":[],\"is_get_level_up_talk\":\"0\"}");
+		Answer("api/16/user_status.php.json", "{\"t_maintenance\":{\"is_mente\":\"0\",\"is_update\":\"0\","
+			+ "\"new_version\":\"1.0.0\"},\"badges\":{\"count_present\":\"0\",\"count_talk\":\"0\"}}");
+		Answer("api/16/user_talk_status.php.json", "{\"t_reply_user_history\":[],\"t_reply_image\":[]}");
+		Answer("api/16/t_event.php.json", "[]");
+		Answer("api/16/splash.php.json", "{\"countdown\":{\"span\":\"86400\"}}");
+		Answer("api/16/t_product.php.json", "[]");
+		Answer("api/16/t_user_ad.php.json", "[]");
+		PlayerPrefs.SetInt("has_not_first_access", 1);
+	}
+
+	// Starts the program (Splash, its singletons, the title) and, once the user's data is in, loads the scene.
+	public void StartAt(string scene)
+	{
+		Load("Splash");
+		if (!RunUntil(() => Scene == "Top" && UserStatusManager.instance.isSetData && Chara.instance.isSetData))
+			throw new Exception("the title never came:\n" + Screen);
+		if (scene != "Top") Load(scene);
+		Frames(2);
+	}
+
+	// The fields of each POST the server stand-in took at that path ("api/16/t_user.php"), in order.
+	public List<Dictionary<string, string>> Posts(string path)
+	{
+		List<Dictionary<string, string>> posts = new List<Dictionary<string, string>>();
+		foreach (KeyValuePair<string, List<KeyValuePair<string, string>>> post in server.Posts)
+		{
+			if (post.Key != path) continue;
+			Dictionary<string, string> fields = new Dictionary<string, string>();
+			foreach (KeyValuePair<string, string> field in post.Value) fields[field.Key] = field.Value;
+			posts.Add(fields);
+		}
+		return posts;
 	}
 
 	public string Screen { get { return screen.ToString(); } }

@@ -14,16 +14,16 @@ namespace UnityEngine
         internal override void OnCloned() => bools = new Dictionary<string, bool>(bools);
     }
 
-    // Plays nothing.
+    // Plays nothing: a clip played prints "[sound] <clip name>".
     public sealed class AudioSource : Behaviour
     {
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
         public bool loop { get; set; }
         public bool isPlaying => false;
-        public void Play() { }
+        public void Play() { if (!(clip is null)) Engine.Line("[sound] " + clip.name); }
         public void Stop() { }
-        public void PlayOneShot(AudioClip clip) { }
+        public void PlayOneShot(AudioClip clip) { if (!(clip is null)) Engine.Line("[sound] " + clip.name); }
     }
 
     public sealed class AudioClip : Object

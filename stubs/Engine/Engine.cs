@@ -18,6 +18,36 @@ namespace UnityEngine
         public static void Frame() => Engine.Frame();
         public static int InFlight => Volatile.Read(ref WWW.inFlight);
         public static void Reset() => Engine.Reset();
+
+        public static bool Holds(GameObject g, Type t) => g.comps.Any(c => !c.destroyed && t.IsInstanceOfType(c));
+
+        // A prefab: an object outside the scene, copied by Instantiate.
+        public static GameObject Asset(string name) => new GameObject(name, false);
+
+        // The object at a path of names ("Root/Child/Row(Clone)#2": '#n' is the n-th of that name, from 1),
+        // active ones first; null where there is none.
+        public static GameObject At(string path)
+        {
+            GameObject hit = null;
+            var p = path.Split('/', StringSplitOptions.RemoveEmptyEntries);
+            if (p.Length == 0) return null;
+            var roots = Engine.All.Where(g => !g.destroyed && g.transform.par == null).Select(g => g.transform);
+            foreach (var root in Nth(roots, p[0]))
+            {
+                var t = root;
+                for (int i = 1; i < p.Length && t != null; i++) t = Nth(t.kids.Where(k => !k.destroyed), p[i]).FirstOrDefault();
+                if (t != null && (hit == null || !hit.activeInHierarchy)) hit = t.go;
+            }
+            return hit;
+        }
+
+        static IEnumerable<Transform> Nth(IEnumerable<Transform> all, string part)
+        {
+            int hash = part.LastIndexOf('#');
+            if (hash < 0 || !int.TryParse(part.Substring(hash + 1), out int n)) return all.Where(t => t.name == part);
+            var named = all.Where(t => t.name == part.Substring(0, hash)).ToList();
+            return n >= 1 && n <= named.Count ? new[] { named[n - 1] } : new Transform[0];
+        }
     }
 
     internal static class Engine
@@ -29,6 +59,7 @@ namespace UnityEngine
         internal static readonly List<Coroutine> Routines = new List<Coroutine>();
         internal static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>();
         internal static string ActiveScene = "", PendingScene;
+        internal static bool Building;
         internal static int FrameCount;
         internal static float Now;
         static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
@@ -88,6 +119,7 @@ namespace UnityEngine
         // Awake on the first activation, OnEnable when enabled and active.
         internal static void Activate(Behaviour b)
         {
+            if (Building) return; // a scene wakes once it is whole, its fields set
             if (!b.awoken) { b.awoken = true; Send(b, "Awake"); }
             if (b.en && !b.live && !b.destroyed && b.go.activeInHierarchy) { b.live = true; Send(b, "OnEnable"); }
         }
@@ -142,8 +174,9 @@ namespace UnityEngine
 
         internal static GameObject Child(GameObject owner, string name)
         {
-            var g = new GameObject(name);
+            var g = new GameObject(name) { asset = owner.asset };
             g.transform.Attach(owner.transform);
+            if (g.asset) All.Remove(g);
             return g;
         }
 
@@ -349,7 +382,12 @@ namespace UnityEngine
             Flush();
             ActiveScene = name;
             Line($"[scene] {name}");
+            int first = All.Count;
+            Building = true;
             try { build(); } catch (Exception e) { Error(e); }
+            finally { Building = false; }
+            foreach (var g in All.Skip(first).ToArray())
+                if (!g.destroyed && g.transform.par == null && g.activeInHierarchy) Propagate(g, true);
         }
 
         internal static void Reset()

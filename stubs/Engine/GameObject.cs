@@ -9,15 +9,16 @@ namespace UnityEngine
     public sealed class GameObject : Object
     {
         internal readonly List<Component> comps = new List<Component>();
-        internal bool self = true, keep;
+        internal bool self = true, keep, asset;
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, true) { }
 
-        // scene == false: an asset (a bundle's prefab), outside every scene and every search.
+        // scene == false: an asset (a prefab), outside every scene and every search; its behaviours never wake.
         internal GameObject(string name, bool scene)
         {
             this.name = name;
+            asset = !scene;
             transform = new RectTransform { go = this };
             comps.Add(transform);
             if (scene) Engine.All.Add(this);
@@ -26,7 +27,7 @@ namespace UnityEngine
         public Transform transform { get; }
         public GameObject gameObject => this;
         public bool activeSelf => self;
-        public bool activeInHierarchy => self && (transform.par == null || transform.par.go.activeInHierarchy);
+        public bool activeInHierarchy => self && (transform.par == null ? !asset : transform.par.go.activeInHierarchy);
 
         public void SetActive(bool value)
         {
@@ -51,6 +52,7 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => (T)(object)Get(typeof(T));
+        public Component GetComponent(Type type) => Get(type);
 
         // A component the scene lacks is there, blank, when it is an engine (stand-in) type; a game type is not.
         internal Component Get(Type t)

@@ -69,9 +69,20 @@ namespace UnityEngine.UI
         public float lineSpacing { get; set; } = 1f;
     }
 
+    // Giving it a sprite prints "[image] <path>: <sprite name>".
     public class Image : MaskableGraphic
     {
-        public Sprite sprite { get; set; }
+        Sprite value;
+        public Sprite sprite
+        {
+            get => value;
+            set
+            {
+                if (ReferenceEquals(value, this.value)) return;
+                this.value = value;
+                if (!(value is null)) Engine.Line($"[image] {Engine.PathOf(transform)}: {value.name}");
+            }
+        }
         public float fillAmount { get; set; } = 1f;
     }
 

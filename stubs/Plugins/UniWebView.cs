@@ -64,7 +64,7 @@ public class UniWebView : MonoBehaviour
         WWW www = new WWW(pageUrl);
         yield return www;
         bool success = string.IsNullOrEmpty(www.error);
-        if (success) Debug.Log("[webview] " + pageUrl);
+        if (success) Engine.Line("[webview] " + pageUrl);
         OnLoadComplete?.Invoke(this, success, www.error);
     }
 

@@ -1,9 +1,12 @@
 // Stand-in for the game's servers: a plain HTTP server on 127.0.0.1 that answers from a data folder.
 // It is not the game's server rebuilt: no state, no logic. A POST to /api/16/x.php answers with
 // <data>/api/16/x.php/<field>.json for the first posted field (in posted order) that has such a file,
-// else <data>/api/16/x.php.json; a GET answers with the file at its path, or a blank placeholder
-// (a 1x1 PNG for images, empty bytes otherwise).
+// else <data>/api/16/x.php.json, where a file <field>=<value>.json answers before <field>.json; a GET answers
+// with the file at its path, or a blank placeholder (a 1x1 PNG for images, empty bytes otherwise). Each POST is
+// kept in Posts (path and fields, in order) and written to standard error.
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Threading.Tasks;
@@ -15,6 +18,8 @@ namespace StandIn
 		static readonly byte[] BlankPng = Convert.FromBase64String(
 			"iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8/5+hHgAHggJ/PchI7wAAAABJRU5ErkJggg==");
 
+		public readonly ConcurrentQueue<KeyValuePair<string, List<KeyValuePair<string, string>>>> Posts =
+			new ConcurrentQueue<KeyValuePair<string, List<KeyValuePair<string, string>>>>();
 		readonly string dataDir;
 		readonly HttpListener listener = new HttpListener();
 
@@ -48,6 +53,11 @@ namespace StandIn
 			}
 		}
 
+		static string Decode(string s)
+		{
+			return Uri.UnescapeDataString(s.Replace('+', ' '));
+		}
+
 		void Answer(HttpListenerContext context)
 		{
 			string path = Uri.UnescapeDataString(context.Request.Url.AbsolutePath).TrimStart('/');
@@ -58,11 +68,23 @@ namespace StandIn
 			{
 				body = null;
 				string form = new StreamReader(context.Request.InputStream).ReadToEnd();
+				List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
 				foreach (string pair in form.Split('&'))
 				{
-					string field = Uri.UnescapeDataString(pair.Split('=')[0].Replace('+', ' '));
-					string answer = Path.Combine(file, field + ".json");
-					if (field.Length > 0 && File.Exists(answer)) { body = File.ReadAllBytes(answer); break; }
+					string[] parts = pair.Split('=');
+					if (parts[0].Length == 0) continue;
+					fields.Add(new KeyValuePair<string, string>(Decode(parts[0]), parts.Length > 1 ? Decode(parts[1]) : ""));
+				}
+				Posts.Enqueue(new KeyValuePair<string, List<KeyValuePair<string, string>>>(path, fields));
+				Console.Error.WriteLine("[server] POST /" + path + " " + form);
+				foreach (KeyValuePair<string, string> field in fields)
+				{
+					foreach (string name in new[] { field.Key + "=" + field.Value, field.Key })
+					{
+						string answer = Path.Combine(file, name + ".json");
+						if (body == null && name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 && File.Exists(answer)) body = File.ReadAllBytes(answer);
+					}
+					if (body != null) break;
 				}
 				if (body == null && File.Exists(file + ".json")) body = File.ReadAllBytes(file + ".json");
 				if (body == null) { context.Response.StatusCode = 404; return; }
