@@ -13,31 +13,138 @@ public static class Scenes
 	static readonly Assembly game = typeof(SplashSceneController).Assembly;
 	const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
+	// Each scene's table (the entries are explained at Scene below). The prefabs that Mypage, Talk and EventMap
+	// each hold: the common popups (shop, gift box, news, help, settings, profile, restore, web view) and the menu
+	// popups (candy, level-up, special sale, partner change).
+	static readonly string[] CommonPopups = {
+		"CommonPopupManager",
+		// issue 6 (J06)
+		// issue 8 (J13, J14, J16-J19)
+		// issue 9 (J21-J24)
+	};
+
+	static readonly string[] CommonMenu = {
+		"CommonMenuPopupAdapter",
+		// issue 8
+		// issue 9 (J24-J27)
+		// issue 10 (J29)
+	};
+
+	static readonly string[] Splash = {
+		"Me", "Chara", "PopupManager", "EventManager",
+		"SocketIO.SocketIOComponent+DatabaseHelper+SocketIOManager", "NativeReciver", "BgmPlayer",
+		"VoicePlayer", "SoundEffectPlayer", "LoadingManager", "UserStatusManager", "GameManager", "VoicePool",
+		"SplashSceneController",
+		// issue 14
+	};
+
+	static readonly string[] Movie = {
+		"MoviePlayer",
+	};
+
+	static readonly string[] Top = {
+		"CachingLoadAssetBundle+TopSceneController",
+		"-TopSceneController/NameSetting:NameSettingPopupController",
+		"-TopSceneController/RestorePopup:RestorePopupController",
+		"-RestoreConfirmPopupController",
+		// issue 6 (J02-J05)
+		// issue 14 (S09)
+	};
+
+	static readonly string[] Download = {
+		"DataDownloader",
+		// issue 7 (J07)
+	};
+
+	static readonly string[] LoginBonus = {
+		"LoginBonusController",
+		"-LoginBonusBeginnerController",
+		"-LoginBonusComebackController",
+		"-LoginBonusAnniversaryController",
+		// issue 7 (J09)
+	};
+
+	static readonly string[] Mypage = {
+		"MypageController",
+		"MypageActiveController",
+		"FooterController",
+		"HeaderController",
+		"MypagePopupController",
+		// the panels that MypageController and FooterController switch between
+		"MypageController/MypageObj:",
+		"MypageController/MypageChangeObj:",
+		"MypageController/MypageUIObj:",
+		"MypageController/CharaObj:",
+		"MypageController/CharaStoryObj:",
+		"MypageController/CharaProfileObj:",
+		"MypageController/CharaAlbumObj:",
+		"MypageController/GachaObj:",
+		"FooterController.MypageObj=MypageController/MypageObj",
+		"FooterController.MypageChangeObj=MypageController/MypageChangeObj",
+		"FooterController.MypageUIObj=MypageController/MypageUIObj",
+		"FooterController.CharaObj=MypageController/CharaObj",
+		"FooterController.CharaStoryObj=MypageController/CharaStoryObj",
+		"FooterController.CharaProfileObj=MypageController/CharaProfileObj",
+		"FooterController.CharaAlbumObj=MypageController/CharaAlbumObj",
+		"FooterController.GachaObj=MypageController/GachaObj",
+		// issue 8 (J10-J20)
+		// issue 9 (J21-J27)
+		// issue 10 (J28-J34)
+		// issue 11 (J35-J39)
+		// issue 14 (J08)
+	};
+
+	static readonly string[] Talk = {
+		"TalkController",
+		// issue 12 (J40-J50)
+		// issue 9 (J26)
+		// issue 14 (J08)
+	};
+
+	static readonly string[] Story = {
+		"StoryController",
+		// issue 10 (J32)
+	};
+
+	static readonly string[] EventMap = {
+		"EventMapController",
+		"EventMapSetting",
+		// issue 13 (J51-J54)
+	};
+
+	static readonly string[] EventStory = {
+		"EventStoryController",
+		// issue 13 (J53)
+	};
+
 	public static void Register()
 	{
-		Scene("Splash", "Me", "Chara", "PopupManager", "EventManager",
-			"SocketIO.SocketIOComponent+DatabaseHelper+SocketIOManager", "NativeReciver", "BgmPlayer",
-			"VoicePlayer", "SoundEffectPlayer", "LoadingManager", "UserStatusManager", "GameManager", "VoicePool",
-			"SplashSceneController");
-		Scene("Movie", "MoviePlayer");
-		Scene("Top", "CachingLoadAssetBundle+TopSceneController", "-NameSettingPopupController",
-			"-RestorePopupController", "-RestoreConfirmPopupController",
-			"TopSceneController.NameSetting=NameSettingPopupController",
-			"TopSceneController.RestorePopup=RestorePopupController");
-		Scene("Download", "DataDownloader");
-		Scene("LoginBonus", "LoginBonusController", "-LoginBonusBeginnerController", "-LoginBonusComebackController",
-			"-LoginBonusAnniversaryController");
-		Scene("Mypage", "MypageController", "MypageActiveController", "FooterController", "HeaderController");
-		Scene("Talk", "TalkController");
-		Scene("Story", "StoryController");
-		Scene("EventMap", "EventMapController", "EventMapSetting");
-		Scene("EventStory", "EventStoryController");
+		Scene("Splash", Splash);
+		Scene("Movie", Movie);
+		Scene("Top", Top);
+		Scene("Download", Download);
+		Scene("LoginBonus", LoginBonus);
+		Scene("Mypage", With(CommonPopups, CommonMenu, Mypage));
+		Scene("Talk", With(CommonPopups, CommonMenu, Talk));
+		Scene("Story", Story);
+		Scene("EventMap", With(CommonPopups, EventMap));
+		Scene("EventStory", EventStory);
 	}
 
-	// Each entry is one root object: "A+B" puts several behaviours on the same object, in that order; a leading
-	// "-" makes the object start inactive, as a popup does; a leading "@" makes it a prefab, outside the scene.
-	// "Owner.field=Entry" joins the field of the Owner behaviour to the object of the entry whose last behaviour
-	// is Entry ("@Entry" for a prefab), or to that behaviour where the field's type is one.
+	// A scene's own entries after the prefabs it holds.
+	static string[] With(params string[][] groups)
+	{
+		List<string> entries = new List<string>();
+		foreach (string[] group in groups) entries.AddRange(group);
+		return entries.ToArray();
+	}
+
+	// Each entry is one object: "A+B" is a root object, named B, holding the behaviours A and B in that order;
+	// "Path/Of/Object:A+B" is the object at that path (under an earlier entry's object where the path starts
+	// with its name) holding A and B, or none. A leading "-" makes the object start inactive, as a popup does; a
+	// leading "@" makes it a prefab, outside the scene. "Owner.field=Entry" joins the field of the first Owner
+	// behaviour to the object of that entry (its name or path; "@name" for a prefab), or to the component of the
+	// field's type on it, as the scene file's reference would.
 	static void Scene(string name, params string[] entries)
 	{
 		Host.RegisterScene(name, () => {
@@ -46,9 +153,15 @@ public static class Scenes
 			{
 				if (entry.Contains("=")) continue;
 				bool prefab = entry.StartsWith("@");
-				string[] behaviours = entry.TrimStart('-', '@').Split('+');
-				string objectName = behaviours[behaviours.Length - 1];
-				GameObject obj = prefab ? Host.Asset(objectName) : new GameObject(objectName);
+				string body = entry.TrimStart('-', '@');
+				int colon = body.IndexOf(':');
+				string[] behaviours = (colon < 0 ? body : body.Substring(colon + 1)).Split('+', StringSplitOptions.RemoveEmptyEntries);
+				string path = colon < 0 ? behaviours[behaviours.Length - 1] : body.Substring(0, colon);
+				string[] parts = path.Split('/');
+				GameObject parent;
+				GameObject obj = objects.TryGetValue(parts[0], out parent) ? parent.transform.Find(path.Substring(parts[0].Length).TrimStart('/')).gameObject
+					: prefab ? Host.Asset(parts[0]) : new GameObject(parts[0]);
+				if (parent == null && parts.Length > 1) obj = obj.transform.Find(path.Substring(parts[0].Length + 1)).gameObject;
 				obj.SetActive(!entry.StartsWith("-"));
 				foreach (string behaviour in behaviours)
 				{
@@ -56,7 +169,8 @@ public static class Scenes
 					if (type == null) Console.WriteLine("[error] no behaviour " + behaviour);
 					else obj.AddComponent(type);
 				}
-				objects[(prefab ? "@" : "") + objectName] = obj;
+				objects[(prefab ? "@" : "") + path] = obj;
+				if (prefab) objects[path] = obj;
 			}
 			foreach (string entry in entries)
 			{
