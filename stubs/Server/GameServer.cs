@@ -3,11 +3,13 @@
 // <data>/api/16/x.php/<field>.json for the first posted field (in posted order) that has such a file,
 // else <data>/api/16/x.php.json, where a file <field>=<value>.json answers before <field>.json; a GET answers
 // with the file at its path, or a blank placeholder (a 1x1 PNG for images, empty bytes otherwise). Each POST is
-// kept in Posts (path and fields, in order) and written to standard error.
+// kept in Posts (path and fields, in order) and written to standard error. Several data folders, separated by
+// ':' (the first is an overlay: a file it holds answers before the same file of the next), serve as one.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 
@@ -20,12 +22,12 @@ namespace StandIn
 
 		public readonly ConcurrentQueue<KeyValuePair<string, List<KeyValuePair<string, string>>>> Posts =
 			new ConcurrentQueue<KeyValuePair<string, List<KeyValuePair<string, string>>>>();
-		readonly string dataDir;
+		readonly string[] dataDirs;
 		readonly HttpListener listener = new HttpListener();
 
 		public GameServer(string dataDir, string baseUrl)
 		{
-			this.dataDir = Path.GetFullPath(dataDir);
+			dataDirs = Array.ConvertAll(dataDir.Split(Path.PathSeparator), dir => Path.GetFullPath(dir));
 			listener.Prefixes.Add(baseUrl.TrimEnd('/') + "/");
 		}
 
@@ -58,11 +60,22 @@ namespace StandIn
 			return Uri.UnescapeDataString(s.Replace('+', ' '));
 		}
 
+		// The file at that path of the first data folder, else of the next that has it; null when none has it.
+		byte[] Read(string file)
+		{
+			foreach (string dir in dataDirs)
+			{
+				string at = dir + file.Substring(dataDirs[0].Length);
+				if (File.Exists(at)) return File.ReadAllBytes(at);
+			}
+			return null;
+		}
+
 		void Answer(HttpListenerContext context)
 		{
 			string path = Uri.UnescapeDataString(context.Request.Url.AbsolutePath).TrimStart('/');
-			string file = Path.GetFullPath(Path.Combine(dataDir, path));
-			if (!file.StartsWith(dataDir)) { context.Response.StatusCode = 404; return; }
+			if (path.Split('/').Contains("..")) { context.Response.StatusCode = 404; return; }
+			string file = Path.Combine(dataDirs[0], path);
 			byte[] body;
 			if (context.Request.HttpMethod == "POST")
 			{
@@ -82,19 +95,15 @@ namespace StandIn
 					foreach (string name in new[] { field.Key + "=" + field.Value, field.Key })
 					{
 						string answer = Path.Combine(file, name + ".json");
-						if (body == null && name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 && File.Exists(answer)) body = File.ReadAllBytes(answer);
+						if (body == null && name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0) body = Read(answer);
 					}
 					if (body != null) break;
 				}
-				if (body == null && File.Exists(file + ".json")) body = File.ReadAllBytes(file + ".json");
+				if (body == null) body = Read(file + ".json");
 				if (body == null) { context.Response.StatusCode = 404; return; }
 				context.Response.ContentType = "application/json; charset=utf-8";
 			}
-			else if (File.Exists(file))
-			{
-				body = File.ReadAllBytes(file);
-			}
-			else
+			else if ((body = Read(file)) == null)
 			{
 				string ext = Path.GetExtension(file).ToLowerInvariant();
 				body = ext == ".png" || ext == ".jpg" || ext == ".jpeg" ? BlankPng : new byte[0];
