@@ -144,7 +144,8 @@ public static class Scenes
 	// with its name) holding A and B, or none. A leading "-" makes the object start inactive, as a popup does; a
 	// leading "@" makes it a prefab, outside the scene. "Owner.field=Entry" joins the field of the first Owner
 	// behaviour to the object of that entry (its name or path; "@name" for a prefab), or to the component of the
-	// field's type on it, as the scene file's reference would.
+	// field's type on it, as the scene file's reference would; "Owner.field=#N" fills an array field with N blank
+	// elements (art named "field#1" ..., or child objects named as the field: "Owner/field#2" is the second).
 	static void Scene(string name, params string[] entries)
 	{
 		Host.RegisterScene(name, () => {
@@ -194,7 +195,16 @@ public static class Scenes
 		{
 			field = t.GetField(sides[0].Substring(dot + 1), Members | BindingFlags.DeclaredOnly);
 		}
-		GameObject target;
+		GameObject target = null;
+		if (owner != null && field != null && field.FieldType.IsArray && sides[1].StartsWith("#"))
+		{
+			Array array = Array.CreateInstance(field.FieldType.GetElementType(), int.Parse(sides[1].Substring(1)));
+			Type element = array.GetType().GetElementType();
+			bool child = element == typeof(GameObject) || typeof(Component).IsAssignableFrom(element);
+			for (int i = 0; i < array.Length; i++) array.SetValue(Host.Blank(element, field.Name + (child ? "" : "#" + (i + 1)), owner.gameObject), i);
+			field.SetValue(owner, array);
+			return;
+		}
 		if (owner == null || field == null || !objects.TryGetValue(sides[1], out target))
 		{
 			Console.WriteLine("[error] no join " + entry);

@@ -19,6 +19,9 @@ namespace UnityEngine
         public static int InFlight => Volatile.Read(ref WWW.inFlight);
         public static void Reset() => Engine.Reset();
 
+        // A blank engine object of that type, as a scene's blank reference is (a child of owner where it is one).
+        public static object Blank(Type t, string name, GameObject owner) => Engine.Blank(t, name, owner);
+
         public static bool Holds(GameObject g, Type t) => g.comps.Any(c => !c.destroyed && t.IsInstanceOfType(c));
 
         // A prefab: an object outside the scene, copied by Instantiate.
@@ -159,7 +162,7 @@ namespace UnityEngine
                 }
         }
 
-        static object Blank(Type ft, string name, GameObject owner)
+        internal static object Blank(Type ft, string name, GameObject owner)
         {
             if (ft == typeof(string)) return "";
             if (ft.IsArray) return Array.CreateInstance(ft.GetElementType(), 0);
