@@ -97,7 +97,8 @@ public static class Scenes
 	static readonly string[] Talk = {
 		"TalkController",
 		// issue 12 (J40-J50)
-		// issue 9 (J26)
+		// issue 9 (J26, J27)
+		// issue 13 (J54)
 		// issue 14 (J08)
 	};
 
@@ -110,6 +111,7 @@ public static class Scenes
 		"EventMapController",
 		"EventMapSetting",
 		// issue 13 (J51-J54)
+		// issue 9 (J23 gems)
 	};
 
 	static readonly string[] EventStory = {
