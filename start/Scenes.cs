@@ -62,6 +62,18 @@ public static class Scenes
 		"-LoginBonusComebackController",
 		"-LoginBonusAnniversaryController",
 		// issue 7 (J09)
+		"-LoginBonusController/LoginBonusGetPopup:",
+		"LoginBonusController.LoginBonusBeginnerBox=LoginBonusBeginnerController",
+		"LoginBonusController.LoginBonusComebackBox=LoginBonusComebackController",
+		"LoginBonusController.LoginBonusAnniversaryBox=LoginBonusAnniversaryController",
+		"-LoginBonusBeginnerController/LoginBonusBeginnerGetPopup:",
+		"LoginBonusBeginnerController.LoginBonusGetPopup=LoginBonusController/LoginBonusGetPopup",
+		"LoginBonusBeginnerController.LoginBonusAnniversaryBox=LoginBonusAnniversaryController",
+		"-LoginBonusComebackController/LoginBonusComebackGetPopup:",
+		"LoginBonusComebackController.LoginBonusGetPopup=LoginBonusController/LoginBonusGetPopup",
+		"LoginBonusComebackController.LoginBonusAnniversaryBox=LoginBonusAnniversaryController",
+		"-LoginBonusAnniversaryController/LoginBonusAnniversaryGetPopup:",
+		"LoginBonusAnniversaryController.LoginBonusGetPopup=LoginBonusController/LoginBonusGetPopup",
 	};
 
 	static readonly string[] Mypage = {

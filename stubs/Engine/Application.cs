@@ -43,10 +43,16 @@ namespace UnityEngine
     public enum FullScreenMovieControlMode { Full, Minimal, CancelOnInput, Hidden }
     public enum FullScreenMovieScalingMode { None, AspectFit, AspectFill, Fill }
 
+    // Bundles loaded with a version are kept in <PLAYER_DATA>/bundles, one file per url and version.
     public static class Caching
     {
+        internal static string Folder => Path.Combine(PlayerPrefs.Folder, "bundles");
         public static bool ready => true;
-        public static bool CleanCache() => true;
+        public static bool CleanCache()
+        {
+            if (Directory.Exists(Folder)) Directory.Delete(Folder, true);
+            return true;
+        }
     }
 
     public static class Resources

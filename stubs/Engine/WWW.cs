@@ -1,7 +1,9 @@
-// Stand-in for the Unity engine: WWW and WWWForm over real HTTP (HttpClient), redirected to GAME_SERVER when set.
+// Stand-in for the Unity engine: WWW and WWWForm over real HTTP (HttpClient), redirected to GAME_SERVER when set;
+// LoadFromCacheOrDownload keeps bundles in Caching's folder.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Net.Http;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -27,10 +29,13 @@ namespace UnityEngine
         Texture2D tex;
         AssetBundle bundle;
 
-        public WWW(string url) : this(url, null) { }
+        public WWW(string url) : this(url, (WWWForm)null) { }
 
         // GET without a form, POST application/x-www-form-urlencoded with one; the request runs in the background.
-        public WWW(string url, WWWForm form)
+        public WWW(string url, WWWForm form) : this(url, form, null) { }
+
+        // cacheFile: where a bundle fetched by LoadFromCacheOrDownload is kept once it has come.
+        WWW(string url, WWWForm form, string cacheFile)
         {
             this.url = url;
             Interlocked.Increment(ref inFlight);
@@ -45,6 +50,7 @@ namespace UnityEngine
                     using var res = await http.SendAsync(req);
                     data = await res.Content.ReadAsByteArrayAsync();
                     if ((int)res.StatusCode >= 400) err = $"{(int)res.StatusCode} {res.ReasonPhrase}";
+                    else if (cacheFile != null) { Directory.CreateDirectory(Caching.Folder); File.WriteAllBytes(cacheFile, data); }
                 }
                 catch (Exception e) { err = string.IsNullOrEmpty(e.Message) ? e.GetType().Name : e.Message; }
                 finally { done = true; Interlocked.Decrement(ref inFlight); }
@@ -60,7 +66,15 @@ namespace UnityEngine
             return m.Success ? server.TrimEnd('/') + url.Substring(m.Length) : url;
         }
 
-        public static WWW LoadFromCacheOrDownload(string url, int version) => new WWW(url);
+        // A bundle kept in the cache for this url and version is read from there, with no request; else it is fetched.
+        public static WWW LoadFromCacheOrDownload(string url, int version)
+        {
+            var file = Path.Combine(Caching.Folder, Uri.EscapeDataString(url) + "@" + version);
+            if (!File.Exists(file)) return new WWW(url, null, file);
+            return new WWW(url, File.ReadAllBytes(file));
+        }
+
+        WWW(string url, byte[] cached) { this.url = url; data = cached; done = true; }
 
         public string url { get; }
         public bool isDone => done;

@@ -151,9 +151,19 @@ public class AndroidNotificationManager : SA_Singleton<AndroidNotificationManage
     // What is scheduled, by id (nothing is ever shown).
     public readonly Dictionary<int, AndroidNotificationBuilder> Scheduled = new Dictionary<int, AndroidNotificationBuilder>();
 
-    public int ScheduleLocalNotification(AndroidNotificationBuilder builder) { Scheduled[builder.Id] = builder; return builder.Id; }
+    // Each shows a screen line: "[notification] <id> <seconds from now> <title>" and "[notification] cancel <id>".
+    public int ScheduleLocalNotification(AndroidNotificationBuilder builder)
+    {
+        Scheduled[builder.Id] = builder;
+        Engine.Line("[notification] " + builder.Id + " " + builder.Time + " " + builder.Title);
+        return builder.Id;
+    }
 
-    public void CancelLocalNotification(int id, bool clearFromPrefs = true) { Scheduled.Remove(id); }
+    public void CancelLocalNotification(int id, bool clearFromPrefs = true)
+    {
+        Scheduled.Remove(id);
+        Engine.Line("[notification] cancel " + id);
+    }
 
     // The app was not started from a notification: 0.
     public void LocadAppLaunchNotificationId() { Later(() => OnNotificationIdLoaded?.Invoke(0)); }

@@ -3,8 +3,9 @@
 // <data>/api/16/x.php/<field>.json for the first posted field (in posted order) that has such a file,
 // else <data>/api/16/x.php.json, where a file <field>=<value>.json answers before <field>.json; a GET answers
 // with the file at its path, or a blank placeholder (a 1x1 PNG for images, empty bytes otherwise). Each POST is
-// kept in Posts (path and fields, in order) and written to standard error. Several data folders, separated by
-// ':' (the first is an overlay: a file it holds answers before the same file of the next), serve as one.
+// kept in Posts (path and fields, in order) and written to standard error, as is each GET's path. Several data
+// folders, separated by ':' (the first is an overlay: a file it holds answers before the same file of the next),
+// serve as one.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -77,6 +78,7 @@ namespace StandIn
 			if (path.Split('/').Contains("..")) { context.Response.StatusCode = 404; return; }
 			string file = Path.Combine(dataDirs[0], path);
 			byte[] body;
+			if (context.Request.HttpMethod == "GET") Console.Error.WriteLine("[server] GET /" + path);
 			if (context.Request.HttpMethod == "POST")
 			{
 				body = null;
