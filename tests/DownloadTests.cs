@@ -32,7 +32,7 @@ public class DownloadTests : IDisposable
 		GameRun run = new GameRun();
 		run.ServeLaunch(tutorial);
 		run.Answer("api/16/user_status.php.json", LoginBonusTests.Status(!bonusDue));
-		run.Answer("api/16/t_event.php.json", "[{\"event_master_id\":\"9\",\"is_open\":\"1\",\"publish_end\":\"2099-01-01 00:00:00\","
+		run.Answer("api/16/t_event.php.json", "[{\"event_master_id\":\"9\",\"is_open\":\"1\",\"publish_end\":\"2030-01-01 00:00:00\","
 			+ "\"event_type_id\":\"1\",\"t_event_user_reply\":[{\"item_ids\":\"\",\"event_reply_wrap_ids\":\"\",\"event_reply_wrap_ids_first\":\"\","
 			+ "\"event_reply_wrap_ids_daily\":\"\"}],\"falling_obj\":{\"generate_span\":\"1\",\"fall_speed\":\"1\",\"shake_speed\":\"1\"}}]");
 		if (list != null) run.Answer("api/16/download.php.json", list);
