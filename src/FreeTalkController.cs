@@ -304,15 +304,10 @@ public class FreeTalkController : MonoBehaviour {
                 }
 
                 //// イベントスタンプ判定
-                if (haveStamps[i].event_master_id != null)
+                // 通常Fトークでは原則ポイント配布しない（デフォルトスタンプ "0" は通常のポイント制御処理のまま）
+                if (haveStamps[i].event_master_id != null && !haveStamps[i].event_master_id.Equals("0"))
                 {
-                    // 通常Fトークでは原則ポイント配布しない
                     isAddPoint = "0";
-                    if (haveStamps[i].event_master_id.Equals("0"))
-                    {
-                        // デフォルトスタンプが来たら通常のポイント制御処理に流す
-                        isAddPoint = "1";
-                    }
                 }
 
                 //// このスタンプが自分のキャラIDでなければ対象外
