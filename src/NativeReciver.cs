@@ -103,6 +103,11 @@ public class NativeReciver : MonoBehaviour {
 		);
 	}
 
+	// A restart destroys this instance; the next one registers again and its handler takes the result.
+	void OnDestroy() {
+		GoogleCloudMessageService.ActionCMDRegistrationResult -= HandleActionCMDRegistrationResult;
+	}
+
 	private void HandleActionCMDRegistrationResult(GP_GCM_RegistrationResult res){
 
 		if(res.isSuccess) {

@@ -19,6 +19,8 @@ public static class Scenes
 	static readonly string[] CommonPopups = {
 		"CommonPopupManager",
 		// issue 6 (J06)
+		"-CommonPopupManager/RestorePopup:RestorePopup",
+		"-CommonPopupManager/WebInfoPopup:WebInformationPopup",
 		// issue 8 (J13, J14, J16-J19)
 		// issue 9 (J21-J24)
 	};
@@ -46,8 +48,12 @@ public static class Scenes
 		"CachingLoadAssetBundle+TopSceneController",
 		"-TopSceneController/NameSetting:NameSettingPopupController",
 		"-TopSceneController/RestorePopup:RestorePopupController",
-		"-RestoreConfirmPopupController",
+		"-TopSceneController/RestorePopup/RestoreConfirm:RestoreConfirmPopupController",
 		// issue 6 (J02-J05)
+		"TopSceneController/Top:",
+		"NameSettingPopupController.Top=TopSceneController/Top",
+		"RestorePopupController.RestoreConfirmPopup=TopSceneController/RestorePopup/RestoreConfirm",
+		"RestoreConfirmPopupController.RestorePopup=TopSceneController/RestorePopup",
 		// issue 14 (S09)
 	};
 

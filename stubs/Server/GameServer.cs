@@ -108,6 +108,8 @@ namespace StandIn
 				string ext = Path.GetExtension(file).ToLowerInvariant();
 				body = ext == ".png" || ext == ".jpg" || ext == ".jpeg" ? BlankPng : new byte[0];
 			}
+			// Each GET's path goes to standard error too.
+			if (context.Request.HttpMethod != "POST") Console.Error.WriteLine("[server] GET /" + path);
 			context.Response.ContentLength64 = body.Length;
 			context.Response.OutputStream.Write(body, 0, body.Length);
 		}
