@@ -69,15 +69,22 @@ namespace UnityEngine.UI
         public float lineSpacing { get; set; } = 1f;
     }
 
-    // Giving it a sprite prints "[image] <path>: <sprite name>".
+    // Giving it a sprite prints "[image] <path>: <sprite name>". Until the code gives it one it shows the scene's
+    // art, missing here: a blank sprite named as its object.
     public class Image : MaskableGraphic
     {
         Sprite value;
+        bool given;
         public Sprite sprite
         {
-            get => value;
+            get
+            {
+                if (!given) { given = true; value = new Sprite { name = name }; }
+                return value;
+            }
             set
             {
+                given = true;
                 if (ReferenceEquals(value, this.value)) return;
                 this.value = value;
                 if (!(value is null)) Engine.Line($"[image] {Engine.PathOf(transform)}: {value.name}");
