@@ -91,6 +91,60 @@ public static class Scenes
 		// issue 9 (J21-J27)
 		// issue 10 (J28-J34)
 		// issue 11 (J35-J39)
+		"-MypageController/MypageChangeObj:ChangeController",
+		"MypageController/MypageChangeObj/VoiceText:TypingText",
+		"MypageController/MypageChangeObj/Chara:AvatarLoader",
+		"@ClosetList:AvatarListLoader",
+		"ChangeController.ClosetList=@ClosetList",
+		"-MypageController/GachaObj:GachaBgColorChanger",
+		"MypageController/GachaObj/Scroll:ScrollSnapSelector2",
+		"MypageController/GachaObj/Event:EventGachaController",
+		"MypageController/GachaObj/Limited:LimitedGachaController",
+		"MypageController/GachaObj/Normal:GachaController",
+		"MypageController/GachaObj/LimitedPopup:LimitedGachaPopupController",
+		"MypageController/GachaObj/EventPopup:EventGachaPopupController",
+		"MypageController/GachaObj/NormalPopup:GachaPopupController",
+		"GachaBgColorChanger.ScrollSnap=MypageController/GachaObj/Scroll",
+		"EventGachaController.ScrollSnap=MypageController/GachaObj/Scroll",
+		"LimitedGachaController.ScrollSnap=MypageController/GachaObj/Scroll",
+		"GachaController.ScrollSnap=MypageController/GachaObj/Scroll",
+		"EventGachaController.BgChanger=MypageController/GachaObj",
+		"LimitedGachaController.BgChanger=MypageController/GachaObj",
+		"GachaController.BgChanger=MypageController/GachaObj",
+		"-MypageController/GachaObj/Event/SingleResultPopup:",
+		"-MypageController/GachaObj/Event/FiveResultPopup:",
+		"-MypageController/GachaObj/Event/GachaItemList:",
+		"EventGachaPopupController.ItemGetSinglePopup=MypageController/GachaObj/Event/SingleResultPopup",
+		"EventGachaPopupController.ItemGetFivePopup=MypageController/GachaObj/Event/FiveResultPopup",
+		"EventGachaPopupController.GachaItemListPopup=MypageController/GachaObj/Event/GachaItemList",
+		"MypageController/GachaObj/Event/FiveItemList/1:",
+		"MypageController/GachaObj/Event/FiveItemList/2:",
+		"MypageController/GachaObj/Event/FiveItemList/3:",
+		"MypageController/GachaObj/Event/FiveItemList/4:",
+		"MypageController/GachaObj/Event/FiveItemList/5:",
+		"-MypageController/GachaObj/Limited/SingleResultPopup:",
+		"-MypageController/GachaObj/Limited/FiveResultPopup:",
+		"-MypageController/GachaObj/Limited/GachaItemList:",
+		"LimitedGachaPopupController.ItemGetSinglePopup=MypageController/GachaObj/Limited/SingleResultPopup",
+		"LimitedGachaPopupController.ItemGetFivePopup=MypageController/GachaObj/Limited/FiveResultPopup",
+		"LimitedGachaPopupController.GachaItemListPopup=MypageController/GachaObj/Limited/GachaItemList",
+		"MypageController/GachaObj/Limited/FiveItemList/1:",
+		"MypageController/GachaObj/Limited/FiveItemList/2:",
+		"MypageController/GachaObj/Limited/FiveItemList/3:",
+		"MypageController/GachaObj/Limited/FiveItemList/4:",
+		"MypageController/GachaObj/Limited/FiveItemList/5:",
+		"-MypageController/GachaObj/Normal/SingleResultPopup:",
+		"-MypageController/GachaObj/Normal/FiveResultPopup:",
+		"-MypageController/GachaObj/Normal/GachaItemList:",
+		"GachaPopupController.ItemGetSinglePopup=MypageController/GachaObj/Normal/SingleResultPopup",
+		"GachaPopupController.ItemGetFivePopup=MypageController/GachaObj/Normal/FiveResultPopup",
+		"GachaPopupController.GachaItemListPopup=MypageController/GachaObj/Normal/GachaItemList",
+		"-CommonPopupManager/WebInfoPopup:WebInformationPopup",
+		"MypageController/GachaObj/Normal/FiveItemList/1:",
+		"MypageController/GachaObj/Normal/FiveItemList/2:",
+		"MypageController/GachaObj/Normal/FiveItemList/3:",
+		"MypageController/GachaObj/Normal/FiveItemList/4:",
+		"MypageController/GachaObj/Normal/FiveItemList/5:",
 		// issue 14 (J08)
 	};
 
@@ -190,7 +244,7 @@ public static class Scenes
 		Component owner = null;
 		foreach (GameObject obj in objects.Values)
 		{
-			if (ownerType != null && Host.Holds(obj, ownerType)) owner = (Component)obj.GetComponent(ownerType);
+			if (owner == null && ownerType != null && Host.Holds(obj, ownerType)) owner = (Component)obj.GetComponent(ownerType);
 		}
 		FieldInfo field = null;
 		for (Type t = ownerType; t != null && field == null; t = t.BaseType)
