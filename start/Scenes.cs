@@ -101,6 +101,7 @@ public static class Scenes
 		"MypageController/GachaObj/Event:EventGachaController",
 		"MypageController/GachaObj/Limited:LimitedGachaController",
 		"MypageController/GachaObj/Normal:GachaController",
+		// the limited popups before their subclasses': FindObjectOfType<LimitedGachaPopupController> takes the first
 		"MypageController/GachaObj/LimitedPopup:LimitedGachaPopupController",
 		"MypageController/GachaObj/EventPopup:EventGachaPopupController",
 		"MypageController/GachaObj/NormalPopup:GachaPopupController",
@@ -139,12 +140,12 @@ public static class Scenes
 		"GachaPopupController.ItemGetSinglePopup=MypageController/GachaObj/Normal/SingleResultPopup",
 		"GachaPopupController.ItemGetFivePopup=MypageController/GachaObj/Normal/FiveResultPopup",
 		"GachaPopupController.GachaItemListPopup=MypageController/GachaObj/Normal/GachaItemList",
-		"-CommonPopupManager/WebInfoPopup:WebInformationPopup",
 		"MypageController/GachaObj/Normal/FiveItemList/1:",
 		"MypageController/GachaObj/Normal/FiveItemList/2:",
 		"MypageController/GachaObj/Normal/FiveItemList/3:",
 		"MypageController/GachaObj/Normal/FiveItemList/4:",
 		"MypageController/GachaObj/Normal/FiveItemList/5:",
+		"-CommonPopupManager/WebInfoPopup:WebInformationPopup",
 		// issue 14 (J08)
 	};
 
