@@ -327,8 +327,6 @@ public class FooterController : MonoBehaviour
         Animator anim = MypageObj.GetComponent<Animator>();
         anim.SetTrigger("ActiveMypageStatic");
         anim.SetBool("ActiveKisekae", true);
-        // The closet panel is the one the "ActiveKisekae" state shows.
-        MypageChangeObj.SetActive(true);
         HomeBtnActiveSwitch(false);
         // The date-change and event dialogs wait 1.05 s so they appear after the outfit transition
         // animation.
@@ -361,7 +359,6 @@ public class FooterController : MonoBehaviour
         Animator anim = MypageObj.GetComponent<Animator>();
         anim.SetBool("ActiveKisekae", false);
         yield return new WaitForSeconds(1.0f);
-        MypageChangeObj.SetActive(false);
         // Here the home button switch also waits until the 1 s return animation has finished.
         HomeBtnActiveSwitch(false);
 

@@ -97,6 +97,7 @@ public class ClosetGachaTests
 		PlayerPrefs.SetInt("is_first_view_kisekae", 1);
 		run.StartAt("Mypage");
 		run.Press("MypageController.OnClickClosetBtn");
+		run.Press("FooterController.activeMypageChange"); // what the "ActiveKisekae" animation shows
 		run.Frames(60);
 		return run;
 	}
@@ -117,7 +118,7 @@ public class ClosetGachaTests
 			run.Press(Cells + "VoiceScrollContents/VoiceList(Clone)#4");
 			run.Frames(30);
 			run.Press("ChangeController.OnClickDecideBtn");
-			Assert.True(run.RunUntil(() => !Shown("MypageController/MypageChangeObj")), run.Screen);
+			Assert.True(run.RunUntil(() => run.Posts("api/16/user_status.php").Any(p => p.GetValueOrDefault("beginner_mission_id") == "4")), run.Screen);
 			Assert.Contains("[image] MypageController/MypageChangeObj/ClosetScrollContents/ClosetList(Clone): item_203", run.Screen);
 			Assert.Contains("[text] MypageController/MypageChangeObj/VoiceScrollContents/VoiceList(Clone)/ItemText: アイテム304", run.Screen);
 			Assert.Contains("/Avatar: item_202", run.Screen); // the preview, wherever the loader that has it sits
