@@ -28,6 +28,7 @@ public static class Scenes
 		// issue 8
 		// issue 9 (J24-J27)
 		// issue 10 (J29)
+		"-CommonMenuPopupAdapter/CharaChangePopup:CharaChangePopupController",
 	};
 
 	static readonly string[] Splash = {
@@ -90,6 +91,37 @@ public static class Scenes
 		// issue 8 (J10-J20)
 		// issue 9 (J21-J27)
 		// issue 10 (J28-J34)
+		"MypageController/CharaObj:CharaController+CharaCommonController",
+		"-MypageController/CharaStoryObj:CharaStoryController",
+		"MypageController/CharaStoryObj/ScrollSnap:ScrollSnapSelector2",
+		"CharaStoryController.ScrollSnap=MypageController/CharaStoryObj/ScrollSnap",
+		"CharaCommonController.ScrollSnap=MypageController/CharaStoryObj/ScrollSnap",
+		"-MypageController/CharaProfileObj:CharaProfileController+CharaSampleVoiceSetting",
+		"MypageController/CharaProfileObj/Avater:CharaProfImageSetting",
+		"MypageController/CharaProfileObj/Name:CharaImageSetting",
+		"MypageController/CharaProfileObj/Profile:CharaTextBoxSetting",
+		"MypageController/CharaProfileObj/Bg:CharaColorSetting+ProfileBgColorChanger",
+		"CharaSampleVoiceSetting.FileNameList=#5",
+		"CharaImageSetting.SpList=#6",
+		"CharaTextBoxSetting.TextList=#5",
+		"CharaColorSetting.ColorPaterns=#5",
+		"ProfileBgColorChanger.SimpleColorPaterns=#5",
+		"ProfileBgColorChanger.DiamondColorPaterns=#5",
+		"-MypageController/CharaAlbumObj:CharaAlbumController",
+		"MypageController/CharaAlbumObj/ScrollSnap:ScrollSnapSelector2",
+		"CharaAlbumController.ScrollSnap=MypageController/CharaAlbumObj/ScrollSnap",
+		"@AlbumOnList:AlbumOnList",
+		"CharaAlbumController.AlbumOnList=@AlbumOnList",
+		"-MypagePopupController/AlbumDetail:AlbumDetailController",
+		"-MypagePopupController/EventPastStoryPopup:EventPastStoryPopupController",
+		"-MypagePopupController/CharaDetail:",
+		"-MypagePopupController/TicketConsumePopup:",
+		"-MypagePopupController/SpStory:",
+		"-MypagePopupController/SpVoiceStory:",
+		"-MypagePopupController/SpNoCondition:",
+		"-MypagePopupController/SpHowTo:",
+		"-MypagePopupController/SpDescriptionPopup:",
+		"-MypagePopupController/SimpleSpDescriptionPopup:",
 		// issue 11 (J35-J39)
 		// issue 14 (J08)
 	};
@@ -105,6 +137,20 @@ public static class Scenes
 	static readonly string[] Story = {
 		"StoryController",
 		// issue 10 (J32)
+		"StoryUIController",
+		"StoryPopupController",
+		"-StoryPopupController/StoryFinish:StoryFinish",
+		"-StoryPopupController/Log:",
+		"-StoryPopupController/RewardPopup:",
+		"-StoryController/Select:",
+		"-StoryUIController/Setting:",
+		"StoryController.Setting=StoryUIController/Setting",
+		"StoryController.CharaCenterImg=sprite empty",
+		"StoryController.CharaCenterPrevImg=sprite empty",
+		"StoryController.CharaLeftImg=sprite empty_left",
+		"StoryController.CharaLeftPrevImg=sprite empty_left",
+		"StoryController.CharaRightImg=sprite empty_right",
+		"StoryController.CharaRightPrevImg=sprite empty_right",
 	};
 
 	static readonly string[] EventMap = {
@@ -147,7 +193,8 @@ public static class Scenes
 	// leading "@" makes it a prefab, outside the scene. "Owner.field=Entry" joins the field of the first Owner
 	// behaviour to the object of that entry (its name or path; "@name" for a prefab), or to the component of the
 	// field's type on it, as the scene file's reference would; "Owner.field=#N" fills an array field with N blank
-	// elements (art named "field#1" ..., or child objects named as the field: "Owner/field#2" is the second).
+	// elements (art and texts named "field#1" ..., or child objects named as the field: "Owner/field#2" is the second);
+	// "Owner.field=sprite NAME" gives the Image of that field the scene's art named NAME.
 	static void Scene(string name, params string[] entries)
 	{
 		Host.RegisterScene(name, () => {
@@ -203,8 +250,17 @@ public static class Scenes
 			Array array = Array.CreateInstance(field.FieldType.GetElementType(), int.Parse(sides[1].Substring(1)));
 			Type element = array.GetType().GetElementType();
 			bool child = element == typeof(GameObject) || typeof(Component).IsAssignableFrom(element);
-			for (int i = 0; i < array.Length; i++) array.SetValue(Host.Blank(element, field.Name + (child ? "" : "#" + (i + 1)), owner.gameObject), i);
+			for (int i = 0; i < array.Length; i++)
+			{
+				string name = field.Name + (child ? "" : "#" + (i + 1));
+				array.SetValue(element == typeof(string) ? name : Host.Blank(element, name, owner.gameObject), i);
+			}
 			field.SetValue(owner, array);
+			return;
+		}
+		if (owner != null && field != null && sides[1].StartsWith("sprite "))
+		{
+			((Image)field.GetValue(owner)).sprite = (Sprite)Host.Blank(typeof(Sprite), sides[1].Substring(7), owner.gameObject);
 			return;
 		}
 		if (owner == null || field == null || !objects.TryGetValue(sides[1], out target))
