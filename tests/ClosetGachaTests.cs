@@ -169,7 +169,7 @@ public class ClosetGachaTests
 			Assert.Contains(run.Posts("api/16/user_status.php"), p => p.GetValueOrDefault("beginner_mission_id") == "6");
 			// no limited offer: its panel goes and the carousel has one page
 			Assert.False(Shown("MypageController/GachaObj/Limited"));
-			Assert.Equal(1, Object.FindObjectOfType<ScrollSnapSelector2>().horizontalPages);
+			Assert.Equal(1, Object.FindObjectOfType<GachaBgColorChanger>().ScrollSnap.horizontalPages);
 		}
 	}
 
@@ -188,7 +188,7 @@ public class ClosetGachaTests
 			Assert.True(Shown("MypageController/GachaObj/Limited/FiveResultPopup"));
 			Assert.False(Shown("MypageController/GachaObj/Normal/FiveResultPopup"));
 			Assert.Equal("setting draw1 setting draw5", Draws(run, "api/16/limited_gacha.php"));
-			Assert.Equal(2, Object.FindObjectOfType<ScrollSnapSelector2>().horizontalPages);
+			Assert.Equal(2, Object.FindObjectOfType<GachaBgColorChanger>().ScrollSnap.horizontalPages);
 		}
 	}
 
