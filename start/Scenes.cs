@@ -1,6 +1,7 @@
 // The host's part: what each of the game's scenes holds (its behaviours on blank objects, and the joins a scene
 // file would make between them), and a person's input: a line "Behaviour.method [argument]" calls that public
-// method on the live instance (a button bound to it in the scene); "tap Path/To/Button" runs the listeners the
+// method on the live instance (a button bound to it in the scene; "Path/To/Object/Behaviour.method" on the one
+// at that path); "tap Path/To/Button" runs the listeners the
 // code added to the Button there; "type Path/To/Field value" types into the InputField (or Slider) there.
 using System;
 using System.Collections.Generic;
@@ -99,6 +100,12 @@ public static class Scenes
 		// issue 12 (J40-J50)
 		// issue 9 (J26, J27)
 		// issue 13 (J54)
+		"EventHeaderController",
+		"EventHeaderController.LvBgImage=#6",
+		"EventPopupController",
+		"-EventPopupController/EventWebInformationPopup:EventWebInfoPopup",
+		"EventPopupController/EventWebInformationPopup/WebViewObject:",
+		"EventPopupController.WebViewObject=EventPopupController/EventWebInformationPopup/WebViewObject",
 		// issue 14 (J08)
 	};
 
@@ -111,12 +118,32 @@ public static class Scenes
 		"EventMapController",
 		"EventMapSetting",
 		// issue 13 (J51-J54)
+		"EventMapPopupController",
+		"EventMapHeaderController",
+		"EventMapFooterController",
+		"EventMapTimer",
+		"EventLimitStory",
+		"@MapCell:EventMapCell",
+		"EventMapSetting.MapCell=@MapCell",
+		"-EventMapPopupController/NormalRewardPopup:EventMapNormalRewardPopupController",
+		"-EventMapPopupController/TalkPopup:EventMapTalkPopupController",
+		"-EventMapPopupController/GachaPopup:EventMapGachaPopupController",
+		"-EventMapPopupController/NoGachaItemPopup:EventMapNoGachaItemPopupController",
+		"-EventMapPopupController/NoGemPopup:",
+		"-EventMapPopupController/PresentCountdownPopup:PresentCountdownPopupController",
+		"-EventMapPopupController/PresentPopup:PresentPopupController",
+		"-EventMapPopupController/EventWebInformationPopup:EventMapWebInfoPopup",
+		"EventMapPopupController/EventWebInformationPopup/WebViewObject:",
+		"EventMapPopupController.WebViewObject=EventMapPopupController/EventWebInformationPopup/WebViewObject",
 		// issue 9 (J23 gems)
 	};
 
 	static readonly string[] EventStory = {
 		"EventStoryController",
 		// issue 13 (J53)
+		"EventStoryUIController",
+		"EventStoryPopupController",
+		"-EventStoryPopupController/StoryFinish:EventStoryFinish",
 	};
 
 	public static void Register()
@@ -238,9 +265,13 @@ public static class Scenes
 			return;
 		}
 		int dot = call.LastIndexOf('.');
-		Type type = dot < 0 ? null : FindType(call.Substring(0, dot));
+		int slash = dot < 0 ? -1 : call.LastIndexOf('/', dot);
+		Type type = dot < 0 ? null : FindType(call.Substring(slash + 1, dot - slash - 1));
 		UnityEngine.Object target = null;
-		if (type != null)
+		// "Path/To/Object/Behaviour.method": the button bound to the behaviour on that object (a list cell's).
+		GameObject at = slash < 0 || type == null ? null : Host.At(call.Substring(0, slash));
+		if (at != null && at.activeInHierarchy && Host.Holds(at, type)) target = at.GetComponent(type);
+		else if (type != null && slash < 0)
 		{
 			foreach (UnityEngine.Object candidate in UnityEngine.Object.FindObjectsOfType(type))
 			{

@@ -69,10 +69,11 @@ namespace UnityEngine.UI
         public float lineSpacing { get; set; } = 1f;
     }
 
-    // Giving it a sprite prints "[image] <path>: <sprite name>".
+    // Giving it a sprite prints "[image] <path>: <sprite name>". The scene's art being absent, it starts with a
+    // blank placeholder sprite.
     public class Image : MaskableGraphic
     {
-        Sprite value;
+        Sprite value = new Sprite();
         public Sprite sprite
         {
             get => value;
