@@ -20,6 +20,22 @@ public static class Scenes
 		"CommonPopupManager",
 		// issue 6 (J06)
 		// issue 8 (J13, J14, J16-J19)
+		"-CommonPopupManager/Bg:",
+		"-CommonPopupManager/GrobalMenu:",
+		"-CommonPopupManager/InformationPopup:InformationPopup",
+		"-CommonPopupManager/InformationDetailPopup:",
+		"@InfoList",
+		"InformationPopup.InfoList=@InfoList",
+		"-CommonPopupManager/WebInfoPopup:WebInformationPopup",
+		"CommonPopupManager/WebInfoPopup/WebViewObject:",
+		"CommonPopupManager.WebViewObject=CommonPopupManager/WebInfoPopup/WebViewObject",
+		"-CommonPopupManager/GiftPopup:GiftPopup",
+		"-CommonPopupManager/ProfileSettingPopup:ProfileSettingPopup",
+		"CommonPopupManager/ProfileSettingPopup/FavColorArea:FavColorArea",
+		"-CommonPopupManager/FavColorPopup:FavColorPopup",
+		"-CommonPopupManager/SettingPopup:SettingPopup",
+		"-CommonPopupManager/HelpPopup:HelpPopup",
+		"-CommonPopupManager/HelpDetailPopup:",
 		// issue 9 (J21-J24)
 	};
 
@@ -65,6 +81,7 @@ public static class Scenes
 	};
 
 	static readonly string[] Mypage = {
+		"MypageVoiceController", // awake before MypageController, whose OnEnable plays its voice
 		"MypageController",
 		"MypageActiveController",
 		"FooterController",
@@ -88,6 +105,21 @@ public static class Scenes
 		"FooterController.CharaAlbumObj=MypageController/CharaAlbumObj",
 		"FooterController.GachaObj=MypageController/GachaObj",
 		// issue 8 (J10-J20)
+		"-MypageController/EventMapBtn:",
+		"-MypageController/OpenEventIcon:",
+		"MypageController/EventMapBtn/EventTimer:EventMypageTimer",
+		"HeaderController.LvBgImage=#6",
+		"HeaderController.FreeTicket=#3",
+		"HeaderController/RemainTime:TimerText",
+		"AvatarLoader",
+		"BannerController",
+		"BannerController/ScrollView:ScrollSnapSelector2",
+		"-MypagePopupController/GaoTalk:GaoTalkPushWrap",
+		"-MypagePopupController/GaoTalk/GaoTalkPush:",
+		"-MypagePopupController/GaoTalk/GaoTalkPushSelf:",
+		"-MypagePopupController/GaoTalk/GaoTalkPushTuto:",
+		"-MypagePopupController/BeginnerMission:BeginnerMissionController",
+		"BeginnerMissionController.MissionDetailPopups=#9",
 		// issue 9 (J21-J27)
 		// issue 10 (J28-J34)
 		// issue 11 (J35-J39)
