@@ -524,7 +524,11 @@ public class GiftPopup : MonoBehaviour
 					{
 						TItem dataById = Chara.instance.GetItemDataById(itemIds[i]);
 						// Uses the item kind from the character data, not from the gift, because
-						// only item ids were kept.
+						// only item ids were kept; coins, tickets and candy are no character's item.
+						if (dataById == null)
+						{
+							continue;
+						}
 						if (dataById.item_kind.Equals("3"))
 						{
 							PlayerPrefs.SetInt("kisekae_voice_badge" + dataById.chara_id, 1);

@@ -103,6 +103,12 @@ public class NativeReciver : MonoBehaviour {
 		);
 	}
 
+	// A restart destroys this instance and makes a new one, whose registration result must not
+	// reach this one's destroyed request component.
+	void OnDestroy() {
+		GoogleCloudMessageService.ActionCMDRegistrationResult -= HandleActionCMDRegistrationResult;
+	}
+
 	private void HandleActionCMDRegistrationResult(GP_GCM_RegistrationResult res){
 
 		if(res.isSuccess) {

@@ -287,8 +287,9 @@ public static class Scenes
 			if (method.Name != methodName || parameters.Length != (argument == null ? 0 : 1)) continue;
 			try
 			{
+				// An object argument (a button bound with a scene object) is named by its path.
 				object[] values = argument == null ? new object[0]
-					: new object[] { Convert.ChangeType(argument, parameters[0].ParameterType) };
+					: new object[] { parameters[0].ParameterType == typeof(GameObject) ? Host.At(argument) : Convert.ChangeType(argument, parameters[0].ParameterType) };
 				method.Invoke(target, values);
 			}
 			catch (Exception e)
