@@ -53,9 +53,10 @@ public class MypageController : MonoBehaviour
 
     void OnEnable()
     {
-        // Outfit and voice badges are refreshed on every enable, not only on first setup, so
-        // changes made in the wardrobe show on return.
+        // Outfit, voice and gacha badges are refreshed on every enable, not only on first setup, so
+        // changes made in the wardrobe show on return and the coins held on entry show as draws.
         KisekaeBadgeSetting();
+        SetGachaBadge();
 
         // Event map and event chat buttons are only switched on here; nothing in this class
         // switches them off again.

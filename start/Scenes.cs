@@ -120,6 +120,11 @@ public static class Scenes
 		"-MypagePopupController/GaoTalk/GaoTalkPushTuto:",
 		"-MypagePopupController/BeginnerMission:BeginnerMissionController",
 		"BeginnerMissionController.MissionDetailPopups=#9",
+		"-MypagePopupController/BeginnerMission/MissionDetailBg:",
+		"-MypagePopupController/BeginnerMission/MissionClearPopup:",
+		"-MypagePopupController/BeginnerMission/MissionItemGetPopup:",
+		"-MypagePopupController/BeginnerMission/MissionAllClearPopup:",
+		"-MypagePopupController/BeginnerMission/Mask:",
 		// issue 9 (J21-J27)
 		// issue 10 (J28-J34)
 		// issue 11 (J35-J39)
