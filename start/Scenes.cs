@@ -23,6 +23,22 @@ public static class Scenes
 		"-CommonPopupManager/RestorePopup:RestorePopup",
 		"-CommonPopupManager/WebInfoPopup:WebInformationPopup",
 		// issue 8 (J13, J14, J16-J19)
+		"-CommonPopupManager/Bg:",
+		"-CommonPopupManager/GrobalMenu:",
+		"-CommonPopupManager/InformationPopup:InformationPopup",
+		"-CommonPopupManager/InformationDetailPopup:",
+		"@InfoList",
+		"InformationPopup.InfoList=@InfoList",
+		"-CommonPopupManager/WebInfoPopup:WebInformationPopup",
+		"CommonPopupManager/WebInfoPopup/WebViewObject:",
+		"CommonPopupManager.WebViewObject=CommonPopupManager/WebInfoPopup/WebViewObject",
+		"-CommonPopupManager/GiftPopup:GiftPopup",
+		"-CommonPopupManager/ProfileSettingPopup:ProfileSettingPopup",
+		"CommonPopupManager/ProfileSettingPopup/FavColorArea:FavColorArea",
+		"-CommonPopupManager/FavColorPopup:FavColorPopup",
+		"-CommonPopupManager/SettingPopup:SettingPopup",
+		"-CommonPopupManager/HelpPopup:HelpPopup",
+		"-CommonPopupManager/HelpDetailPopup:",
 		// issue 9 (J21-J24)
 	};
 
@@ -85,6 +101,7 @@ public static class Scenes
 	};
 
 	static readonly string[] Mypage = {
+		"MypageVoiceController", // awake before MypageController, whose OnEnable plays its voice
 		"MypageController",
 		"MypageActiveController",
 		"FooterController",
@@ -108,6 +125,26 @@ public static class Scenes
 		"FooterController.CharaAlbumObj=MypageController/CharaAlbumObj",
 		"FooterController.GachaObj=MypageController/GachaObj",
 		// issue 8 (J10-J20)
+		"-MypageController/EventMapBtn:",
+		"-MypageController/OpenEventIcon:",
+		"MypageController/EventMapBtn/EventTimer:EventMypageTimer",
+		"HeaderController.LvBgImage=#6",
+		"HeaderController.FreeTicket=#3",
+		"HeaderController/RemainTime:TimerText",
+		"AvatarLoader",
+		"BannerController",
+		"BannerController/ScrollView:ScrollSnapSelector2",
+		"-MypagePopupController/GaoTalk:GaoTalkPushWrap",
+		"-MypagePopupController/GaoTalk/GaoTalkPush:",
+		"-MypagePopupController/GaoTalk/GaoTalkPushSelf:",
+		"-MypagePopupController/GaoTalk/GaoTalkPushTuto:",
+		"-MypagePopupController/BeginnerMission:BeginnerMissionController",
+		"BeginnerMissionController.MissionDetailPopups=#9",
+		"-MypagePopupController/BeginnerMission/MissionDetailBg:",
+		"-MypagePopupController/BeginnerMission/MissionClearPopup:",
+		"-MypagePopupController/BeginnerMission/MissionItemGetPopup:",
+		"-MypagePopupController/BeginnerMission/MissionAllClearPopup:",
+		"-MypagePopupController/BeginnerMission/Mask:",
 		// issue 9 (J21-J27)
 		// issue 10 (J28-J34)
 		"MypageController/CharaObj:CharaController+CharaCommonController",
@@ -460,8 +497,9 @@ public static class Scenes
 			if (method.Name != methodName || parameters.Length != (argument == null ? 0 : 1)) continue;
 			try
 			{
+				// An object argument (a button bound with a scene object) is named by its path.
 				object[] values = argument == null ? new object[0]
-					: new object[] { Convert.ChangeType(argument, parameters[0].ParameterType) };
+					: new object[] { parameters[0].ParameterType == typeof(GameObject) ? Host.At(argument) : Convert.ChangeType(argument, parameters[0].ParameterType) };
 				method.Invoke(target, values);
 			}
 			catch (Exception e)
