@@ -21,7 +21,6 @@ public static class Scenes
 		"CommonPopupManager",
 		// issue 6 (J06)
 		"-CommonPopupManager/RestorePopup:RestorePopup",
-		"-CommonPopupManager/WebInfoPopup:WebInformationPopup",
 		// issue 8 (J13, J14, J16-J19)
 		"-CommonPopupManager/Bg:",
 		"-CommonPopupManager/GrobalMenu:",

@@ -214,9 +214,10 @@ public class ClosetGachaTests
 	[Fact]
 	public void J39_ItemListDetailNextSampleAndTheInfoPage()
 	{
-		MypageController.ShowNews = true; // the day's news was seen: its web view is closed
 		using (GameRun run = Gacha())
 		{
+			run.Press("CommonPopupManager.hiddenWebInformationPopup"); // the day's news closed
+			run.Frames(10);
 			run.Press("GachaController.tappedShowGachaItemList 3");
 			run.Frames(10);
 			Assert.True(Shown("MypageController/GachaObj/Normal/GachaItemList"));

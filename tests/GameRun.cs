@@ -5,6 +5,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -30,8 +32,30 @@ public sealed class GameRun : IDisposable
 		}
 		Host.RealTime = false;
 		Host.Reset();
+		FreshStatics();
 		Scenes.Register();
 		Console.SetOut(screen);
+	}
+
+	// Each run is a new start of the program: the game's static fields are put back to their first values.
+	static Dictionary<FieldInfo, object> firstStatics;
+
+	static void FreshStatics()
+	{
+		if (firstStatics == null)
+		{
+			firstStatics = new Dictionary<FieldInfo, object>();
+			foreach (Type type in typeof(SplashSceneController).Assembly.GetTypes())
+			{
+				if (type.IsGenericTypeDefinition) continue;
+				RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+				foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (!field.IsLiteral && !field.IsInitOnly) firstStatics[field] = field.GetValue(null);
+				}
+			}
+		}
+		foreach (KeyValuePair<FieldInfo, object> field in firstStatics) field.Key.SetValue(null, field.Value);
 	}
 
 	// Writes the server's answer for a path such as "api/16/t_user.php.json".
