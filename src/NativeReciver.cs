@@ -212,8 +212,8 @@ public class NativeReciver : MonoBehaviour {
 	 * @SKU: ProductIndentity
 	 */
 	public void ConsumeByProductIdentity(string SKU, CallBackConsume _callBackConsume) {
-		// Consumes started by CheckPurchasedProduct or RePayment also report through this last
-		// stored callback.
+		// Consumes started by CheckPurchasedProduct or RePayment pass a callback that does
+		// nothing.
 		callBackConsume = _callBackConsume;
 		consume (SKU);
 	}
@@ -348,7 +348,7 @@ public class NativeReciver : MonoBehaviour {
 				if(PlayerPrefs.HasKey(products[i].product_identity)){
 					RePayment(products[i]);
 				} else {
-					consume(products[i].product_identity);
+					Instance.ConsumeByProductIdentity(products[i].product_identity, delegate(bool isSuccess) {});
 				}
 			}
 		}
@@ -406,7 +406,7 @@ public class NativeReciver : MonoBehaviour {
 						PaymentedComplete(buyProductAmount);
 						// Only the Android success path consumes here. The iOS path has no consume
 						// step.
-						consume( productIdentity );
+						Instance.ConsumeByProductIdentity( productIdentity, delegate(bool isSuccess) {} );
 						if(product != null){
 							FabricUtil.OnPurchase(product, false);
 							MobileInsightUtil.OnPuchase(product, false);

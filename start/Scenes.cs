@@ -21,12 +21,33 @@ public static class Scenes
 		// issue 6 (J06)
 		// issue 8 (J13, J14, J16-J19)
 		// issue 9 (J21-J24)
+		"-CommonPopupManager/ShopPopup:",
+		"-CommonPopupManager/ShopPopup/CoinShop:ShopPopup",
+		"@ProductList:",
+		"@ProductList/Sale:TimerText",
+		"ShopPopup.ProductList=@ProductList",
+		"-CommonPopupManager/ShopPopup/TikectShop:ShopNonProductPopup",
+		"-CommonPopupManager/ShopPopup/CandyShop:ShopNonProductPopup",
+		"CommonPopupManager/ShopPopup/CandyShop:ShopNonProductPopup.ItemKind=6",
 	};
 
 	static readonly string[] CommonMenu = {
 		"CommonMenuPopupAdapter",
 		// issue 8
 		// issue 9 (J24-J27)
+		"-CommonMenuPopupAdapter/SpecialSalePopup:SpecialSalePopupContoroller",
+		"CommonMenuPopupAdapter/SpecialSalePopup/ScrollSnap:ScrollSnapSelector2",
+		"SpecialSalePopupContoroller.ScrollSnap=CommonMenuPopupAdapter/SpecialSalePopup/ScrollSnap",
+		"CommonMenuPopupAdapter/SpecialSalePopup/Timer:TimerText",
+		"CommonMenuPopupAdapter/SpecialSalePopup/FiveItemList/FiveItemResult1:",
+		"CommonMenuPopupAdapter/SpecialSalePopup/FiveItemList/FiveItemResult2:",
+		"CommonMenuPopupAdapter/SpecialSalePopup/FiveItemList/FiveItemResult3:",
+		"CommonMenuPopupAdapter/SpecialSalePopup/FiveItemList/FiveItemResult4:",
+		"CommonMenuPopupAdapter/SpecialSalePopup/FiveItemList/FiveItemResult5:",
+		"-CommonMenuPopupAdapter/UseCandyPopup:UseCandyPopup",
+		"-CommonMenuPopupAdapter/EventUseCandyPopup:EventUseCandyPopup",
+		"-CommonMenuPopupAdapter/LevelUpPopup:LevelUpController",
+		"-CommonMenuPopupAdapter/EventLevelUpPopup:EventLevelUpController",
 		// issue 10 (J29)
 	};
 
@@ -89,6 +110,9 @@ public static class Scenes
 		"FooterController.GachaObj=MypageController/GachaObj",
 		// issue 8 (J10-J20)
 		// issue 9 (J21-J27)
+		"HeaderController.LvBgImage=#6",
+		"HeaderController.FreeTicket=#3",
+		"HeaderController/RemainTime:TimerText",
 		// issue 10 (J28-J34)
 		// issue 11 (J35-J39)
 		// issue 14 (J08)
@@ -147,7 +171,8 @@ public static class Scenes
 	// leading "@" makes it a prefab, outside the scene. "Owner.field=Entry" joins the field of the first Owner
 	// behaviour to the object of that entry (its name or path; "@name" for a prefab), or to the component of the
 	// field's type on it, as the scene file's reference would; "Owner.field=#N" fills an array field with N blank
-	// elements (art named "field#1" ..., or child objects named as the field: "Owner/field#2" is the second).
+	// elements (art named "field#1" ..., or child objects named as the field: "Owner/field#2" is the second);
+	// "Owner.field=5" sets a number field; "Path:Owner.field=..." names the Owner behaviour of that entry.
 	static void Scene(string name, params string[] entries)
 	{
 		Host.RegisterScene(name, () => {
@@ -186,11 +211,13 @@ public static class Scenes
 	{
 		string[] sides = entry.Split('=');
 		int dot = sides[0].LastIndexOf('.');
-		Type ownerType = FindType(sides[0].Substring(0, dot));
+		string ownerName = sides[0].Substring(0, dot);
+		int colon = ownerName.IndexOf(':');
+		Type ownerType = FindType(ownerName.Substring(colon + 1));
 		Component owner = null;
-		foreach (GameObject obj in objects.Values)
+		foreach (KeyValuePair<string, GameObject> obj in objects)
 		{
-			if (ownerType != null && Host.Holds(obj, ownerType)) owner = (Component)obj.GetComponent(ownerType);
+			if (ownerType != null && Host.Holds(obj.Value, ownerType) && (colon < 0 || obj.Key == ownerName.Substring(0, colon))) owner = (Component)obj.Value.GetComponent(ownerType);
 		}
 		FieldInfo field = null;
 		for (Type t = ownerType; t != null && field == null; t = t.BaseType)
@@ -198,6 +225,11 @@ public static class Scenes
 			field = t.GetField(sides[0].Substring(dot + 1), Members | BindingFlags.DeclaredOnly);
 		}
 		GameObject target = null;
+		if (owner != null && field != null && field.FieldType.IsPrimitive)
+		{
+			field.SetValue(owner, Convert.ChangeType(sides[1], field.FieldType));
+			return;
+		}
 		if (owner != null && field != null && field.FieldType.IsArray && sides[1].StartsWith("#"))
 		{
 			Array array = Array.CreateInstance(field.FieldType.GetElementType(), int.Parse(sides[1].Substring(1)));

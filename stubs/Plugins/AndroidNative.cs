@@ -1,6 +1,6 @@
 // Stand-in for Stan's Assets' Android Native plug-in (SA_Singleton, billing, GCM push, local notifications,
 // advertising id, gallery screenshots): a device with no payment. A purchase never succeeds and the inventory owns
-// nothing unless a test calls AndroidInventory.AddPurchase; push registration, the advertising id and screenshots
+// nothing unless a test calls AndroidInventory.AddPurchase or AndroidInAppPurchaseManager.PayNextPurchase; push registration, the advertising id and screenshots
 // succeed with values made on this machine. Results come two frames later, as from a device.
 using System;
 using System.Collections;
@@ -92,8 +92,20 @@ public class AndroidInAppPurchaseManager : SA_Singleton<AndroidInAppPurchaseMana
 
     public void RetrieveProducDetails() { Later(() => ActionRetrieveProducsFinished?.Invoke(new BillingResult(BillingResult.OK, "Inventory loaded."))); }
 
+    readonly HashSet<string> paying = new HashSet<string>();
+
+    // For tests only: the next purchase of sku is paid (its receipt made here), and the inventory owns sku until consumed.
+    public void PayNextPurchase(string sku) { paying.Add(sku); }
+
     public void purchase(string sku)
     {
+        if (paying.Remove(sku))
+        {
+            Inventory.AddPurchase(sku);
+            GooglePurchaseTemplate paid = new GooglePurchaseTemplate { SKU = sku, orderId = "GPA.0001", signature = "signature", originalJson = "{\"productId\":\"" + sku + "\"}" };
+            Later(() => ActionProductPurchased?.Invoke(new BillingResult(BillingResult.OK, "Purchased.", paid)));
+            return;
+        }
         Later(() => ActionProductPurchased?.Invoke(new BillingResult(BillingResult.USER_CANCELED, "Purchase not made: no payment on this device.")));
     }
 
