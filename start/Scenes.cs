@@ -29,6 +29,7 @@ public static class Scenes
 		"-CommonPopupManager/ShopPopup/TikectShop:ShopNonProductPopup",
 		"-CommonPopupManager/ShopPopup/CandyShop:ShopNonProductPopup",
 		"CommonPopupManager/ShopPopup/CandyShop:ShopNonProductPopup.ItemKind=6",
+		"-CommonPopupManager/GiftPopup:",
 	};
 
 	static readonly string[] CommonMenu = {
@@ -39,6 +40,10 @@ public static class Scenes
 		"CommonMenuPopupAdapter/SpecialSalePopup/ScrollSnap:ScrollSnapSelector2",
 		"SpecialSalePopupContoroller.ScrollSnap=CommonMenuPopupAdapter/SpecialSalePopup/ScrollSnap",
 		"CommonMenuPopupAdapter/SpecialSalePopup/Timer:TimerText",
+		"-CommonMenuPopupAdapter/SpecialSalePopup/SpecialItemGetSinglePopup:",
+		"-CommonMenuPopupAdapter/SpecialSalePopup/ItemGetFivePopup:",
+		"-CommonMenuPopupAdapter/SpecialSalePopup/SpecialSaleAnime:",
+		"-CommonMenuPopupAdapter/SpecialSalePopup/SeamlessBg:",
 		"CommonMenuPopupAdapter/SpecialSalePopup/FiveItemList/FiveItemResult1:",
 		"CommonMenuPopupAdapter/SpecialSalePopup/FiveItemList/FiveItemResult2:",
 		"CommonMenuPopupAdapter/SpecialSalePopup/FiveItemList/FiveItemResult3:",
@@ -122,6 +127,9 @@ public static class Scenes
 		"TalkController",
 		// issue 12 (J40-J50)
 		// issue 9 (J26, J27)
+		"EventPopupController",
+		"EventHeaderController",
+		"EventHeaderController.LvBgImage=#6",
 		// issue 13 (J54)
 		// issue 14 (J08)
 	};
