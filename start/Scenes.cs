@@ -179,8 +179,7 @@ public static class Scenes
 	// leading "@" makes it a prefab, outside the scene. "Owner.field=Entry" joins the field of the first Owner
 	// behaviour to the object of that entry (its name or path; "@name" for a prefab), or to the component of the
 	// field's type on it, as the scene file's reference would; "Owner.field=#N" fills an array field with N blank
-	// elements (art named "field#1" ..., or child objects named as the field: "Owner/field#2" is the second);
-	// "Owner.field=5" sets a number field; "Path:Owner.field=..." names the Owner behaviour of that entry.
+	// elements (art named "field#1" ..., or child objects named as the field: "Owner/field#2" is the second).
 	static void Scene(string name, params string[] entries)
 	{
 		Host.RegisterScene(name, () => {
@@ -215,18 +214,19 @@ public static class Scenes
 		});
 	}
 
+	// "Owner.field=5" sets a number field; "Path:Owner.field=..." is the Owner behaviour of the entry at Path.
 	static void Join(string entry, Dictionary<string, GameObject> objects)
 	{
 		string[] sides = entry.Split('=');
 		int dot = sides[0].LastIndexOf('.');
-		string ownerName = sides[0].Substring(0, dot);
-		int colon = ownerName.IndexOf(':');
-		Type ownerType = FindType(ownerName.Substring(colon + 1));
+		int colon = sides[0].IndexOf(':');
+		Type ownerType = FindType(sides[0].Substring(colon + 1, dot - colon - 1));
 		Component owner = null;
-		foreach (KeyValuePair<string, GameObject> obj in objects)
+		foreach (GameObject obj in objects.Values)
 		{
-			if (ownerType != null && Host.Holds(obj.Value, ownerType) && (colon < 0 || obj.Key == ownerName.Substring(0, colon))) owner = (Component)obj.Value.GetComponent(ownerType);
+			if (ownerType != null && Host.Holds(obj, ownerType)) owner = (Component)obj.GetComponent(ownerType);
 		}
+		if (colon > 0 && ownerType != null) owner = (Component)objects[sides[0].Substring(0, colon)].GetComponent(ownerType);
 		FieldInfo field = null;
 		for (Type t = ownerType; t != null && field == null; t = t.BaseType)
 		{
