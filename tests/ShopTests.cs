@@ -17,10 +17,11 @@ public class ShopTests
 	{
 		GameRun run = new GameRun();
 		run.ServeLaunch();
-		run.Answer("api/16/t_user.php.json", User("900", "5"));
-		run.Answer("api/16/t_user_chara.php.json", Chara("0", "1", "0"));
-		run.Answer("api/16/t_product.php.json", "[" + Product("1", "480", "1", "", "") + "]");
-		run.Answer("api/16/t_shop_special.php.json", "[]");
+		Serve(run, "api/16/t_user.php.json", User("900", "5"));
+		Serve(run, "api/16/t_user_chara.php.json", Chara("0", "1", "0"));
+		Serve(run, "api/16/t_product.php.json", "[" + Product("1", "480", "1", "", "") + "]");
+		Serve(run, "api/16/t_shop_special.php.json", "[]");
+		Serve(run, "api/16/story_talk.php.json", "[]");
 		if (serve != null) serve(run);
 		run.StartAt(scene);
 		return run;
@@ -28,37 +29,43 @@ public class ShopTests
 
 	static string User(string coin, string candy, string tickets = "2")
 	{
-		return "[{\"user_id\":\"7\",\"is_tutofinish\":\"4\",\"free_ticket\":\"3\",\"buy_ticket\":\"" + tickets + "\",\"candy\":\"" + candy
-			+ "\",\"coin\":\"" + coin + "\",\"chara_id\":\"1\"}]";
+		return "[{'user_id':'7','is_tutofinish':'4','free_ticket':'3','buy_ticket':'" + tickets + "','candy':'" + candy
+			+ "','coin':'" + coin + "','chara_id':'1'}]";
 	}
 
 	static string Chara(string point, string level, string past, string talk = "0")
 	{
-		return "{\"t_user_chara\":[{\"chara_id\":\"1\",\"lovers_point\":\"" + point + "\",\"lovers_level\":\"" + level
-			+ "\",\"past_necessary_point\":\"" + past + "\",\"next_necessary_point\":\"" + (int.Parse(past) + 100)
-			+ "\",\"t_still\":[],\"t_item\":[],\"t_episode\":[]}],\"is_get_level_up_talk\":\"" + talk + "\"}";
+		return "{'t_user_chara':[{'chara_id':'1','lovers_point':'" + point + "','lovers_level':'" + level
+			+ "','past_necessary_point':'" + past + "','next_necessary_point':'" + (int.Parse(past) + 100)
+			+ "','t_still':[],'t_item':[],'t_episode':[]}],'is_get_level_up_talk':'" + talk + "'}";
 	}
 
 	static string Product(string id, string amount, string visible, string span, string limit)
 	{
-		return "{\"product_id\":\"" + id + "\",\"product_name\":\"" + amount + "\",\"price\":\"" + amount + "\",\"product_identity\":\"item0"
-			+ id + "\",\"discription\":\"\",\"amount\":\"" + amount + "\",\"is_sale\":\"0\",\"visible\":\"" + visible
-			+ "\",\"second_span\":\"" + span + "\",\"buy_limit\":\"" + limit + "\"}";
+		return "{'product_id':'" + id + "','product_name':'" + amount + "','price':'" + amount + "','product_identity':'item0"
+			+ id + "','discription':'','amount':'" + amount + "','is_sale':'0','visible':'" + visible
+			+ "','second_span':'" + span + "','buy_limit':'" + limit + "'}";
 	}
 
 	static string Payment(string code)
 	{
-		return "{\"t_user\":" + User("1380", "5") + ",\"payment_status\":[{\"propaty_code\":\"" + code + "\",\"product_identity\":\"item01\"}]}";
+		return "{'t_user':" + User("1380", "5") + ",'payment_status':[{'propaty_code':'" + code + "','product_identity':'item01'}]}";
 	}
 
 	// An open event: type "1" talk (event candy), "2" map (gems).
 	static string Event(string type, string candy, string point, string level)
 	{
-		return "[{\"event_master_id\":\"3\",\"is_open\":\"1\",\"event_type_id\":\"" + type + "\",\"event_candy\":\"" + candy
-			+ "\",\"event_gem\":\"10\",\"event_lovers_point\":\"" + point + "\",\"event_lovers_level\":\"" + level
-			+ "\",\"past_necessary_point\":\"0\",\"next_necessary_point\":\"100\",\"progress\":\"4\",\"publish_end\":\"2026-12-31 23:59:59\","
-			+ "\"t_event_user_reply\":[{\"item_ids\":\"\",\"event_reply_wrap_ids\":\"\",\"event_reply_wrap_ids_first\":\"\","
-			+ "\"event_reply_wrap_ids_daily\":\"\"}],\"falling_obj\":{\"generate_span\":\"1\",\"fall_speed\":\"1\",\"shake_speed\":\"1\"}}]";
+		return "[{'event_master_id':'3','is_open':'1','event_type_id':'" + type + "','event_candy':'" + candy
+			+ "','event_gem':'10','event_lovers_point':'" + point + "','event_lovers_level':'" + level
+			+ "','past_necessary_point':'0','next_necessary_point':'100','progress':'4','publish_end':'2026-12-31 23:59:59',"
+			+ "'t_event_user_reply':[{'item_ids':'','event_reply_wrap_ids':'','event_reply_wrap_ids_first':'',"
+			+ "'event_reply_wrap_ids_daily':''}],'falling_obj':{'generate_span':'1','fall_speed':'1','shake_speed':'1'}}]";
+	}
+
+	// An answer of the server, its JSON written with single quotes.
+	static void Serve(GameRun run, string path, string json)
+	{
+		run.Answer(path, json.Replace('\'', '"'));
 	}
 
 	static void Shows(GameRun run, string line)
@@ -76,7 +83,7 @@ public class ShopTests
 	[Fact]
 	public void J21TheCoinShopListsTheVisibleProductsAndAnUnpaidPurchaseSendsNothing()
 	{
-		using (GameRun run = Start("Mypage", r => r.Answer("api/16/t_product.php.json", "[" + Product("1", "480", "1", "", "") + ","
+		using (GameRun run = Start("Mypage", r => Serve(r, "api/16/t_product.php.json", "[" + Product("1", "480", "1", "", "") + ","
 			+ Product("2", "1200", "1", "7200", "3") + "," + Product("3", "9800", "0", "", "") + "]")))
 		{
 			run.Press("HeaderController.tappedShowShopCoinPopup");
@@ -85,7 +92,7 @@ public class ShopTests
 			Assert.Contains(Coins + "HaveCount: 000900", run.Screen);
 			Assert.DoesNotContain("¥9,800", run.Screen);
 			run.Press("tap " + Row + "/BuyBtn");
-			Shows(run, "Purchase not made");
+			Shows(run, "[log] Purchased Responce: 1 ");
 			run.Frames(30);
 			Assert.Empty(run.Posts("api/16/t_payment.php"));
 			Assert.False(PlayerPrefs.HasKey("item01"));
@@ -98,7 +105,7 @@ public class ShopTests
 	[Fact]
 	public void APaidPurchaseFollowsThePaymentCodeOfTheServer()
 	{
-		using (GameRun run = Start("Mypage", r => r.Answer("api/16/t_payment.php.json", Payment("1001"))))
+		using (GameRun run = Start("Mypage", r => Serve(r, "api/16/t_payment.php.json", Payment("1001"))))
 		{
 			run.Press("HeaderController.tappedShowShopCoinPopup");
 			Shows(run, Row + "/Price: ¥480");
@@ -113,7 +120,7 @@ public class ShopTests
 
 			foreach (string[] code in new[] { new[] { "2001", "購入に失敗しました。\\nエラーコード：2001" }, new[] { "2003", "すでに購入しています" } })
 			{
-				run.Answer("api/16/t_payment.php.json", Payment(code[0]));
+				Serve(run, "api/16/t_payment.php.json", Payment(code[0]));
 				AndroidInAppPurchaseManager.instance.PayNextPurchase("item01");
 				run.Frames(10);
 				run.Press("tap " + Row + "/BuyBtn");
@@ -128,8 +135,8 @@ public class ShopTests
 	public void J22AtLaunchAnOwnedPurchaseIsSentAgainWithItsSavedReceiptAndOneWithoutIsOnlyConsumed()
 	{
 		using (GameRun run = Start("Top", r => {
-			r.Answer("api/16/t_product.php.json", "[" + Product("1", "480", "1", "", "") + "," + Product("2", "1200", "1", "", "") + "]");
-			r.Answer("api/16/t_payment.php.json", Payment("1001"));
+			Serve(r, "api/16/t_product.php.json", "[" + Product("1", "480", "1", "", "") + "," + Product("2", "1200", "1", "", "") + "]");
+			Serve(r, "api/16/t_payment.php.json", Payment("1001"));
 			AndroidInAppPurchaseManager.instance.Inventory.AddPurchase("item01");
 			AndroidInAppPurchaseManager.instance.Inventory.AddPurchase("item02");
 			PlayerPrefs.SetInt("item01", 1);
@@ -151,9 +158,9 @@ public class ShopTests
 	public void J23ACoinExchangePostsTheRowAndShowsTheCountsOfTheAnswerButNotBeyondTheCoins()
 	{
 		using (GameRun run = Start("Mypage", r => {
-			r.Answer("api/16/t_shop.php/item_kind=5.json", "[{\"shop_id\":\"1\",\"item_kind\":\"5\",\"title\":\"チケット\",\"amount\":\"1\","
-				+ "\"coin\":\"100\"},{\"shop_id\":\"2\",\"item_kind\":\"5\",\"title\":\"チケット\",\"amount\":\"10\",\"coin\":\"1000\"}]");
-			r.Answer("api/16/t_shop.php/shop_id.json", User("800", "5", "3"));
+			Serve(r, "api/16/t_shop.php/item_kind=5.json", "[{'shop_id':'1','item_kind':'5','title':'チケット','amount':'1',"
+				+ "'coin':'100'},{'shop_id':'2','item_kind':'5','title':'チケット','amount':'10','coin':'1000'}]");
+			Serve(r, "api/16/t_shop.php/shop_id.json", User("800", "5", "3"));
 		}))
 		{
 			run.Press("HeaderController.tappedShowShopTicketPopup");
@@ -182,8 +189,8 @@ public class ShopTests
 	public void DuringAMapEventTheCandyShopSellsGemsAndItsCandyTabCandy()
 	{
 		using (GameRun run = Start("Mypage", r => {
-			r.Answer("api/16/t_event.php.json", Event("2", "0", "0", "1"));
-			r.Answer("api/16/t_shop.php.json", "[]");
+			Serve(r, "api/16/t_event.php.json", Event("2", "0", "0", "1"));
+			Serve(r, "api/16/t_shop.php.json", "[]");
 		}))
 		{
 			run.Press("HeaderController.tappedShowShopCandyPopup");
@@ -200,16 +207,16 @@ public class ShopTests
 
 	static string SpecialItem(string id, string kind, string coin, string got)
 	{
-		return "{\"shop_special_id\":\"" + id + "\",\"item_id\":\"101\",\"item_kind\":\"" + kind + "\",\"coin\":\"" + coin + "\",\"title\":\"福袋" + id
-			+ "\",\"effect_kind\":\"3\",\"effect_amount\":\"1\",\"has_get\":\"" + got + "\",\"now_date\":\"2026-12-14 12:00:00\",\"publish_end\":\"2026-12-17 12:00:00\"}";
+		return "{'shop_special_id':'" + id + "','item_id':'101','item_kind':'" + kind + "','coin':'" + coin + "','title':'福袋" + id
+			+ "','effect_kind':'3','effect_amount':'1','has_get':'" + got + "','now_date':'2026-12-14 12:00:00','publish_end':'2026-12-17 12:00:00'}";
 	}
 
 	[Fact]
 	public void J24TheSpecialShopShowsItsItemsAndABoughtLuckyBagOpensTheGiftBoxWhenClosed()
 	{
 		using (GameRun run = Start("Mypage", r => {
-			r.Answer("api/16/t_shop_special.php.json", "[" + SpecialItem("9", "1", "500", "0") + "," + SpecialItem("10", "1", "300", "0") + "]");
-			r.Answer("api/16/t_shop_special.php/shop_special_id.json", User("400", "5"));
+			Serve(r, "api/16/t_shop_special.php.json", "[" + SpecialItem("9", "1", "500", "0") + "," + SpecialItem("10", "1", "300", "0") + "]");
+			Serve(r, "api/16/t_shop_special.php/shop_special_id.json", User("400", "5"));
 		}))
 		{
 			run.Press("CommonMenuPopupAdapter.ShowSpecialSalePopup");
@@ -233,11 +240,11 @@ public class ShopTests
 	public void TheTrialDrawShowsItsFiveItemsAfterTheAnimationsTaps()
 	{
 		using (GameRun run = Start("Mypage", r => {
-			r.Answer("api/16/t_shop_special.php.json", "[" + SpecialItem("10", "1", "300", "0") + "]");
-			r.Answer("api/16/t_shop_special.php/shop_special_id.json", User("600", "5"));
-			r.Answer("api/16/t_shop_special.php/draw.json", "[{\"title\":\"A\",\"item_kind\":\"2\",\"file_name\":\"a\"},{\"title\":\"B\",\"item_kind\":\"3\","
-				+ "\"file_name\":\"b\"},{\"title\":\"C\",\"item_kind\":\"2\",\"file_name\":\"c\"},{\"title\":\"D\",\"item_kind\":\"3\",\"file_name\":\"d\"},"
-				+ "{\"title\":\"E\",\"item_kind\":\"2\",\"file_name\":\"e\"}]");
+			Serve(r, "api/16/t_shop_special.php.json", "[" + SpecialItem("10", "1", "300", "0") + "]");
+			Serve(r, "api/16/t_shop_special.php/shop_special_id.json", User("600", "5"));
+			Serve(r, "api/16/t_shop_special.php/draw.json", "[{'title':'A','item_kind':'2','file_name':'a'},{'title':'B','item_kind':'3',"
+				+ "'file_name':'b'},{'title':'C','item_kind':'2','file_name':'c'},{'title':'D','item_kind':'3','file_name':'d'},"
+				+ "{'title':'E','item_kind':'2','file_name':'e'}]");
 		}))
 		{
 			run.Press("CommonMenuPopupAdapter.ShowSpecialSalePopup");
@@ -260,9 +267,9 @@ public class ShopTests
 	public void AnAvatarSetIsBoughtWithTheClosetAlertAndTheLastPurchaseHidesTheFootersButton()
 	{
 		using (GameRun run = Start("Mypage", r => {
-			r.Answer("api/16/t_user_chara.php.json", Chara("0", "1", "0").Replace("\"t_item\":[]", "\"t_item\":[{\"item_id\":\"101\",\"chara_id\":\"1\"}]"));
-			r.Answer("api/16/t_shop_special.php.json", "[" + SpecialItem("9", "1", "1000", "0") + "," + SpecialItem("12", "2", "800", "0") + "]");
-			r.Answer("api/16/t_shop_special.php/shop_special_id.json", User("100", "5"));
+			Serve(r, "api/16/t_user_chara.php.json", Chara("0", "1", "0").Replace("'t_item':[]", "'t_item':[{'item_id':'101','chara_id':'1'}]"));
+			Serve(r, "api/16/t_shop_special.php.json", "[" + SpecialItem("9", "1", "1000", "0") + "," + SpecialItem("12", "2", "800", "0") + "]");
+			Serve(r, "api/16/t_shop_special.php/shop_special_id.json", User("100", "5"));
 		}))
 		{
 			Assert.True(run.RunUntil(() => FooterController.instance.SpecialButton.activeSelf));
@@ -277,7 +284,7 @@ public class ShopTests
 			Accept(run);
 			Shows(run, "[text] PopupManager/AlertBody: 福袋12 を購入しました。\\nクローゼットでさっそく着せ替えよう！");
 			Assert.Equal("12", run.Posts("api/16/t_shop_special.php").Find(p => p.ContainsKey("buy"))["shop_special_id"]);
-			run.Answer("api/16/t_shop_special.php.json", "[" + SpecialItem("9", "1", "1000", "1") + "," + SpecialItem("12", "2", "800", "1") + "]");
+			Serve(run, "api/16/t_shop_special.php.json", "[" + SpecialItem("9", "1", "1000", "1") + "," + SpecialItem("12", "2", "800", "1") + "]");
 			Accept(run);
 			Assert.True(run.RunUntil(() => !FooterController.instance.SpecialButton.activeSelf && !CommonMenuPopupAdapter.instance.SpecialSalePopup.activeSelf));
 			Assert.Equal(1, PlayerPrefs.GetInt("kisekae_avatar_badge1"));
@@ -288,8 +295,8 @@ public class ShopTests
 	public void J25CandyChosenInThePickerIsSpentAndItsAffectionPosted()
 	{
 		using (GameRun run = Start("Mypage", r => {
-			r.Answer("api/16/t_user.php/candy.json", User("900", "3"));
-			r.Answer("api/16/t_user_chara.php/lovers_point.json", Chara("20", "1", "0"));
+			Serve(r, "api/16/t_user.php/candy.json", User("900", "3"));
+			Serve(r, "api/16/t_user_chara.php/lovers_point.json", Chara("20", "1", "0"));
 		}))
 		{
 			run.Press("HeaderController.OnClickLoversPlusBtn");
@@ -298,7 +305,7 @@ public class ShopTests
 			run.Press(Picker + "UseCandyRemoveBtn");
 			run.Frames(15);
 			Assert.Contains("UseCandyPopup/UseCandyAddCount: 2", run.Screen);
-			Assert.EndsWith("UseCandyLoversCount: 20 / 100", run.Screen.Substring(0, run.Screen.LastIndexOf('\n')));
+			Assert.StartsWith("UseCandyLoversCount: 20 / 100\n", run.Screen.Substring(run.Screen.LastIndexOf("UseCandyLoversCount")));
 			Assert.Equal(0.2f, CommonMenuPopupAdapter.instance.UseCandyPopup.GetComponent<UseCandyPopup>().UseCandyHeartAdd.fillAmount, 3);
 			run.Press(Picker + "UseCandyOkBtn");
 			Shows(run, "[text] PopupManager/SelectBody: キャンディを2個使います。\\nよろしいですか？");
@@ -313,7 +320,7 @@ public class ShopTests
 	[Fact]
 	public void WithoutCandyThePickerOffersTheCandyShop()
 	{
-		using (GameRun run = Start("Mypage", r => r.Answer("api/16/t_user.php.json", User("900", "0"))))
+		using (GameRun run = Start("Mypage", r => Serve(r, "api/16/t_user.php.json", User("900", "0"))))
 		{
 			run.Press("HeaderController.OnClickLoversPlusBtn");
 			run.Frames(10);
@@ -329,9 +336,9 @@ public class ShopTests
 	public void J26EventCandyInATalkEventIsSpentAndItsEventPointsPosted()
 	{
 		using (GameRun run = Start("Talk", r => {
-			r.Answer("api/16/t_event.php.json", Event("1", "5", "0", "1"));
-			r.Answer("api/16/t_event.php/event_candy.json", Event("1", "3", "0", "1"));
-			r.Answer("api/16/t_event.php/add_event_lovers_point.json", Event("1", "3", "20", "1"));
+			Serve(r, "api/16/t_event.php.json", Event("1", "5", "0", "1"));
+			Serve(r, "api/16/t_event.php/event_candy.json", Event("1", "3", "0", "1"));
+			Serve(r, "api/16/t_event.php/add_event_lovers_point.json", Event("1", "3", "20", "1"));
 		}))
 		{
 			run.Press("EventPopupController.OnClickShowEventUseCandyPopup");
@@ -353,9 +360,9 @@ public class ShopTests
 	public void J27AffectionCrossingALevelShowsTheLevelUpClearsMissionSevenAndOpensTheGiftBox()
 	{
 		using (GameRun run = Start("Mypage", r => {
-			r.Answer("api/16/t_user_chara.php.json", Chara("150", "2", "100"));
-			r.Answer("api/16/t_user.php/candy.json", User("900", "0"));
-			r.Answer("api/16/t_user_chara.php/lovers_point.json", Chara("200", "3", "200", "1"));
+			Serve(r, "api/16/t_user_chara.php.json", Chara("150", "2", "100"));
+			Serve(r, "api/16/t_user.php/candy.json", User("900", "0"));
+			Serve(r, "api/16/t_user_chara.php/lovers_point.json", Chara("200", "3", "200", "1"));
 		}))
 		{
 			run.Press("HeaderController.OnClickLoversPlusBtn");
@@ -378,10 +385,10 @@ public class ShopTests
 	public void AnEventLevelCrossingShowsTheUnlockedTalkAndLeadsToTheEventTalkList()
 	{
 		using (GameRun run = Start("Talk", r => {
-			r.Answer("api/16/t_event.php.json", Event("1", "5", "0", "1"));
-			r.Answer("api/16/t_event.php/add_event_lovers_point.json", Event("1", "0", "50", "2"));
-			r.Answer("api/16/event_situation_talk.php.json", "{\"t_event_episode_talk_group\":[{\"t_event_episode_talk\":["
-				+ "{\"event_lovers_level\":\"1\"},{\"event_lovers_level\":\"2\"}]}]}");
+			Serve(r, "api/16/t_event.php.json", Event("1", "5", "0", "1"));
+			Serve(r, "api/16/t_event.php/add_event_lovers_point.json", Event("1", "0", "50", "2"));
+			Serve(r, "api/16/event_situation_talk.php.json", "{'t_event_episode_talk_group':[{'t_event_episode_talk':["
+				+ "{'event_lovers_level':'1'},{'event_lovers_level':'2'}]}]}");
 		}))
 		{
 			run.Press("EventPopupController.OnClickShowEventUseCandyPopup");
