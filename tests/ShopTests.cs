@@ -13,6 +13,8 @@ public class ShopTests
 	const string Picker = "tap CommonMenuPopupAdapter/UseCandyPopup/";
 	const string EventPicker = "tap CommonMenuPopupAdapter/EventUseCandyPopup/";
 
+	// A returning user with 900 coins and 5 candy, partner 1 at level 1 (0 of 100 points), one coin product, no
+	// special sale, no news or push to show; serve adds or replaces answers before the start.
 	static GameRun Start(string scene, Action<GameRun> serve = null)
 	{
 		GameRun run = new GameRun();
@@ -22,6 +24,10 @@ public class ShopTests
 		Serve(run, "api/16/t_product.php.json", "[" + Product("1", "480", "1", "", "") + "]");
 		Serve(run, "api/16/t_shop_special.php.json", "[]");
 		Serve(run, "api/16/story_talk.php.json", "[]");
+		Serve(run, "api/16/t_mypage_banner.php.json", "[]");
+		MypageController.ShowNews = true;
+		GaoTalkPushWrap.isEmpty = true;
+		GaoTalkPushWrap.isShowing = false;
 		if (serve != null) serve(run);
 		run.StartAt(scene);
 		return run;
