@@ -217,8 +217,8 @@ public class NativeReciver : MonoBehaviour {
 	 * @SKU: ProductIndentity
 	 */
 	public void ConsumeByProductIdentity(string SKU, CallBackConsume _callBackConsume) {
-		// Consumes started by CheckPurchasedProduct or RePayment also report through this last
-		// stored callback.
+		// Consumes started by CheckPurchasedProduct or RePayment pass a callback that does
+		// nothing.
 		callBackConsume = _callBackConsume;
 		consume (SKU);
 	}
@@ -353,7 +353,7 @@ public class NativeReciver : MonoBehaviour {
 				if(PlayerPrefs.HasKey(products[i].product_identity)){
 					RePayment(products[i]);
 				} else {
-					consume(products[i].product_identity);
+					Instance.ConsumeByProductIdentity(products[i].product_identity, delegate(bool isSuccess) {});
 				}
 			}
 		}
@@ -411,7 +411,7 @@ public class NativeReciver : MonoBehaviour {
 						PaymentedComplete(buyProductAmount);
 						// Only the Android success path consumes here. The iOS path has no consume
 						// step.
-						consume( productIdentity );
+						Instance.ConsumeByProductIdentity( productIdentity, delegate(bool isSuccess) {} );
 						if(product != null){
 							FabricUtil.OnPurchase(product, false);
 							MobileInsightUtil.OnPuchase(product, false);

@@ -39,12 +39,37 @@ public static class Scenes
 		"-CommonPopupManager/HelpPopup:HelpPopup",
 		"-CommonPopupManager/HelpDetailPopup:",
 		// issue 9 (J21-J24)
+		"-CommonPopupManager/ShopPopup:",
+		"-CommonPopupManager/ShopPopup/CoinShop:ShopPopup",
+		"@ProductList:",
+		"@ProductList/Sale:TimerText",
+		"ShopPopup.ProductList=@ProductList",
+		"-CommonPopupManager/ShopPopup/TikectShop:ShopNonProductPopup",
+		"-CommonPopupManager/ShopPopup/CandyShop:ShopNonProductPopup",
+		"CommonPopupManager/ShopPopup/CandyShop:ShopNonProductPopup.ItemKind=6",
 	};
 
 	static readonly string[] CommonMenu = {
 		"CommonMenuPopupAdapter",
 		// issue 8
 		// issue 9 (J24-J27)
+		"-CommonMenuPopupAdapter/SpecialSalePopup:SpecialSalePopupContoroller",
+		"CommonMenuPopupAdapter/SpecialSalePopup/ScrollSnap:ScrollSnapSelector2",
+		"SpecialSalePopupContoroller.ScrollSnap=CommonMenuPopupAdapter/SpecialSalePopup/ScrollSnap",
+		"CommonMenuPopupAdapter/SpecialSalePopup/Timer:TimerText",
+		"-CommonMenuPopupAdapter/SpecialSalePopup/SpecialItemGetSinglePopup:",
+		"-CommonMenuPopupAdapter/SpecialSalePopup/ItemGetFivePopup:",
+		"-CommonMenuPopupAdapter/SpecialSalePopup/SpecialSaleAnime:",
+		"-CommonMenuPopupAdapter/SpecialSalePopup/SeamlessBg:",
+		"CommonMenuPopupAdapter/SpecialSalePopup/FiveItemList/FiveItemResult1:",
+		"CommonMenuPopupAdapter/SpecialSalePopup/FiveItemList/FiveItemResult2:",
+		"CommonMenuPopupAdapter/SpecialSalePopup/FiveItemList/FiveItemResult3:",
+		"CommonMenuPopupAdapter/SpecialSalePopup/FiveItemList/FiveItemResult4:",
+		"CommonMenuPopupAdapter/SpecialSalePopup/FiveItemList/FiveItemResult5:",
+		"-CommonMenuPopupAdapter/UseCandyPopup:UseCandyPopup",
+		"-CommonMenuPopupAdapter/EventUseCandyPopup:EventUseCandyPopup",
+		"-CommonMenuPopupAdapter/LevelUpPopup:LevelUpController",
+		"-CommonMenuPopupAdapter/EventLevelUpPopup:EventLevelUpController",
 		// issue 10 (J29)
 		"-CommonMenuPopupAdapter/CharaChangePopup:CharaChangePopupController",
 	};
@@ -410,22 +435,30 @@ public static class Scenes
 		});
 	}
 
+	// "Owner.field=5" sets a number field; "Path:Owner.field=..." is the Owner behaviour of the entry at Path.
 	static void Join(string entry, Dictionary<string, GameObject> objects)
 	{
 		string[] sides = entry.Split('=');
 		int dot = sides[0].LastIndexOf('.');
-		Type ownerType = FindType(sides[0].Substring(0, dot));
+		int colon = sides[0].IndexOf(':');
+		Type ownerType = FindType(sides[0].Substring(colon + 1, dot - colon - 1));
 		Component owner = null;
 		foreach (GameObject obj in objects.Values)
 		{
 			if (owner == null && ownerType != null && Host.Holds(obj, ownerType)) owner = (Component)obj.GetComponent(ownerType);
 		}
+		if (colon > 0 && ownerType != null) owner = (Component)objects[sides[0].Substring(0, colon)].GetComponent(ownerType);
 		FieldInfo field = null;
 		for (Type t = ownerType; t != null && field == null; t = t.BaseType)
 		{
 			field = t.GetField(sides[0].Substring(dot + 1), Members | BindingFlags.DeclaredOnly);
 		}
 		GameObject target = null;
+		if (owner != null && field != null && field.FieldType.IsPrimitive)
+		{
+			field.SetValue(owner, Convert.ChangeType(sides[1], field.FieldType));
+			return;
+		}
 		if (owner != null && field != null && field.FieldType.IsArray && sides[1].StartsWith("#"))
 		{
 			Array array = Array.CreateInstance(field.FieldType.GetElementType(), int.Parse(sides[1].Substring(1)));
