@@ -72,6 +72,8 @@ public static class Scenes
 		"-CommonMenuPopupAdapter/EventLevelUpPopup:EventLevelUpController",
 		// issue 10 (J29)
 		"-CommonMenuPopupAdapter/CharaChangePopup:CharaChangePopupController",
+		// issue 14 (J08)
+		"-CommonMenuPopupAdapter/FirstLevelUpPopup:FirstLevelUpPopupController",
 	};
 
 	static readonly string[] Splash = {
@@ -258,6 +260,8 @@ public static class Scenes
 		"MypageController/GachaObj/Normal/FiveItemList/4:",
 		"MypageController/GachaObj/Normal/FiveItemList/5:",
 		// issue 14 (J08)
+		"-MypagePopupController/FirstCharaSelect:",
+		"-MypagePopupController/FirstMissionCharange:",
 	};
 
 	static readonly string[] Talk = {
@@ -318,6 +322,8 @@ public static class Scenes
 		"EventPopupController/EventWebInformationPopup/WebViewObject:",
 		"EventPopupController.WebViewObject=EventPopupController/EventWebInformationPopup/WebViewObject",
 		// issue 14 (J08)
+		"-TalkPopupController/FirstFreeTalkPopup:",
+		"HeaderController.LevelUpPopup=CommonMenuPopupAdapter/LevelUpPopup",
 	};
 
 	static readonly string[] Story = {

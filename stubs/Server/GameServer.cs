@@ -4,8 +4,8 @@
 // else <data>/api/16/x.php.json, where a file <field>=<value>.json answers before <field>.json; a GET answers
 // with the file at its path, or a blank placeholder (a 1x1 PNG for images, empty bytes otherwise). Each POST is
 // kept in Posts (path and fields, in order) and written to standard error, as is each GET's path. Several data
-// folders, separated by ':' (the first is an overlay: a file it holds answers before the same file of the next),
-// serve as one.
+// folders, separated by ':' (the first is an overlay: a file it holds answers before the same file of the next,
+// and its answers to the posted fields before the next's), serve as one.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -92,14 +92,17 @@ namespace StandIn
 				}
 				Posts.Enqueue(new KeyValuePair<string, List<KeyValuePair<string, string>>>(path, fields));
 				Console.Error.WriteLine("[server] POST /" + path + " " + form);
-				foreach (KeyValuePair<string, string> field in fields)
+				// An overlay's answers to the posted fields come before the next folder's.
+				foreach (string dir in dataDirs)
 				{
-					foreach (string name in new[] { field.Key + "=" + field.Value, field.Key })
+					foreach (KeyValuePair<string, string> field in fields)
 					{
-						string answer = Path.Combine(file, name + ".json");
-						if (body == null && name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0) body = Read(answer);
+						foreach (string name in new[] { field.Key + "=" + field.Value, field.Key })
+						{
+							string answer = dir + Path.Combine(file, name + ".json").Substring(dataDirs[0].Length);
+							if (body == null && name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 && File.Exists(answer)) body = File.ReadAllBytes(answer);
+						}
 					}
-					if (body != null) break;
 				}
 				if (body == null) body = Read(file + ".json");
 				if (body == null) { context.Response.StatusCode = 404; return; }
