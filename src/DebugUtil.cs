@@ -12,6 +12,7 @@ public class DebugUtil : MonoBehaviour {
 		bool b = SocketIOManager.instance.DatabaseHelper.DeleteDB ();
 		
 		PopupManager.instance.ShowAlert("キャッシュクリア完了", "ユーザーを消しちゃったよ〜\nスプラッシュに戻るよ", "OK", delegate(bool isSuccess) {
+			PopupManager.instance.DestroySingletonObjects();
 			AppUtil.LoadLevel("Splash");
 		});
 	}

@@ -2,7 +2,8 @@
 // file would make between them), and a person's input: a line "Behaviour.method [argument]" calls that public
 // method on the live instance (a button bound to it in the scene; "Path/To/Object/Behaviour.method" on the one
 // at that path); "tap Path/To/Button" runs the listeners the
-// code added to the Button there; "type Path/To/Field value" types into the InputField (or Slider) there.
+// code added to the Button there; "type Path/To/Field value" types into the InputField (or Slider) there;
+// "pause" and "resume" are the device pausing and resuming the application.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -82,6 +83,7 @@ public static class Scenes
 		"VoicePlayer", "SoundEffectPlayer", "LoadingManager", "UserStatusManager", "GameManager", "VoicePool",
 		"SplashSceneController",
 		// issue 14
+		"SocketIOManager.socket=SocketIOManager",
 	};
 
 	static readonly string[] Movie = {
@@ -99,6 +101,7 @@ public static class Scenes
 		"RestorePopupController.RestoreConfirmPopup=TopSceneController/RestorePopup/RestoreConfirm",
 		"RestoreConfirmPopupController.RestorePopup=TopSceneController/RestorePopup",
 		// issue 14 (S09)
+		"TopSceneController/DebugPanel:DebugUtil",
 	};
 
 	static readonly string[] Download = {
@@ -262,6 +265,9 @@ public static class Scenes
 		// issue 14 (J08)
 		"-MypagePopupController/FirstCharaSelect:",
 		"-MypagePopupController/FirstMissionCharange:",
+		"MypageController/MypageObj:BgmSetter",
+		"-MypageController/GachaObj:BgmSetter",
+		"MypageController/GachaObj:BgmSetter.gacha=true",
 	};
 
 	static readonly string[] Talk = {
@@ -324,6 +330,7 @@ public static class Scenes
 		// issue 14 (J08)
 		"-TalkPopupController/FirstFreeTalkPopup:",
 		"HeaderController.LevelUpPopup=CommonMenuPopupAdapter/LevelUpPopup",
+		"GroupListController.StoryTalk=TalkController/StoryTalk",
 	};
 
 	static readonly string[] Story = {
@@ -508,6 +515,11 @@ public static class Scenes
 		int space = line.IndexOf(' ');
 		string call = space < 0 ? line : line.Substring(0, space);
 		string argument = space < 0 ? null : line.Substring(space + 1).Trim();
+		if (line == "pause" || line == "resume")
+		{
+			Host.Pause(line == "pause");
+			return;
+		}
 		if (call == "tap" || call == "type")
 		{
 			Touch(call, argument ?? "");

@@ -24,6 +24,16 @@ namespace UnityEngine
 
         public static bool Holds(GameObject g, Type t) => g.comps.Any(c => !c.destroyed && t.IsInstanceOfType(c));
 
+        // The device pausing (true) or resuming (false) the application: OnApplicationPause to each live behaviour.
+        public static void Pause(bool paused)
+        {
+            foreach (var b in Engine.All.ToArray().SelectMany(g => g.comps.ToArray()).OfType<MonoBehaviour>().Where(b => b.live))
+            {
+                var m = b.GetType().GetMethod("OnApplicationPause", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(bool) }, null);
+                try { m?.Invoke(b, new object[] { paused }); } catch (Exception e) { Engine.Error(e); }
+            }
+        }
+
         // A prefab: an object outside the scene, copied by Instantiate.
         public static GameObject Asset(string name) => new GameObject(name, false);
 
