@@ -93,6 +93,10 @@ public class TutorialTests
 			Until(run, () => Shown("CommonMenuPopupAdapter/FirstLevelUpPopup"));
 			run.Press("FirstLevelUpPopupController.OnClickTutorialAllFinish");
 			Until(run, () => run.Scene == "LoginBonus");
+			Until(run, () => run.Screen.Contains("[text] LoginBonusController/BonusText: 連続ログイン1日目 <color=#FFFF25>100コイン</color>GET !"));
+			run.Press("LoginBonusController.OnClickGetPopupOk");
+			Until(run, () => run.Scene == "Mypage" && HeaderController.instance != null);
+			Assert.True(HeaderController.instance.LoversLvBtn.enabled && HeaderController.instance.CoinBtn.enabled);
 
 			Assert.Equal(new[] { "1", "2", "3", "4" }, run.Posts("api/16/t_user.php").Where(p => p.ContainsKey("is_tutofinish")).Select(p => p["is_tutofinish"]));
 			Assert.Equal("2", run.Posts("api/16/t_user.php").First(p => p.ContainsKey("is_tutofinish"))["chara_id"]);
