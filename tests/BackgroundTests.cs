@@ -225,12 +225,12 @@ public class BackgroundTests
 				Func<int> connected = () => chat.Events.Count(e => e.Key == "connected");
 				run.StartAt("Mypage");
 				SocketIO.SocketIOComponent socket = SocketIOManager.instance.socket;
-				Until(run, () => connected() == 1 && socket.IsConnected);
+				Assert.True(run.RunUntilInRealTime(() => connected() == 1 && socket.IsConnected), run.Screen);
 				Assert.Contains("\"user_id\":\"7\",\"item_id\":\"0\",\"chara_id\":\"1\"", chat.Events.First(e => e.Key == "connected").Value);
 				run.Press("pause");
 				Assert.False(socket.IsConnected);
 				run.Press("resume");
-				Until(run, () => connected() == 2 && socket.IsConnected);
+				Assert.True(run.RunUntilInRealTime(() => connected() == 2 && socket.IsConnected), run.Screen);
 				run.Press("HeaderController.tappedShowShopCoinPopup");
 				Until(run, () => Shown("CommonPopupManager/ShopPopup/CoinShop/ScrollContents/ProductList(Clone)"));
 				run.Press("tap CommonPopupManager/ShopPopup/CoinShop/ScrollContents/ProductList(Clone)/BuyBtn");

@@ -127,6 +127,13 @@ public sealed class GameRun : IDisposable
 		return done();
 	}
 
+	// The same for what answers in real time (the chat server): frames 5 ms apart, 10 s at most.
+	public bool RunUntilInRealTime(Func<bool> done)
+	{
+		for (int i = 0; i < 2000 && !done(); i++) { System.Threading.Thread.Sleep(5); Host.Frame(); }
+		return done();
+	}
+
 	public void Frames(int count) { for (int i = 0; i < count; i++) Host.Frame(); }
 
 	static int FreePort()

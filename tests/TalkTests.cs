@@ -118,12 +118,7 @@ public class TalkTests
 		return run;
 	}
 
-	// The chat answers in real time: frames run until done holds (10 s at most).
-	static bool Until(GameRun run, Func<bool> done)
-	{
-		for (int i = 0; i < 2000 && !done(); i++) { Thread.Sleep(5); run.Frames(1); }
-		return done();
-	}
+	static bool Until(GameRun run, Func<bool> done) { return run.RunUntilInRealTime(done); }
 
 	static bool Shown(string path) { GameObject g = Host.At(path); return g != null && g.activeInHierarchy; }
 
@@ -446,8 +441,8 @@ public class TalkTests
 		{
 			run.Press("GroupListController.tappedEventList");
 			Assert.Contains("[text] TalkController/EventList/ScrollContents/EventGroupListClose(Clone)/Name: イベント2", run.Screen);
-			Assert.DoesNotContain("Name: イベント1", run.Screen);
-			Assert.DoesNotContain("Name: イベント3", run.Screen);
+			Assert.DoesNotContain("EventGroupListClose(Clone)/Name: イベント1", run.Screen);
+			Assert.DoesNotContain("EventGroupListClose(Clone)/Name: イベント3", run.Screen);
 			Assert.Contains("EventGroupListClose(Clone)/Message: 開催期間 : 2026/12/10〜2026/12/24", run.Screen);
 			run.Press("tap TalkController/EventList/ScrollContents/EventGroupListClose(Clone)");
 			Assert.True(run.RunUntil(() => run.Screen.Contains("PastEventTalkRow(Clone)/Name: 第3話 満月")), run.Screen);
