@@ -1,6 +1,6 @@
 // The host's part: registers the game's scenes, loads Splash and runs the player loop in real time.
-// Each line on standard input is a button press, "Behaviour.method [argument]", done at the next frame;
-// the program ends when standard input ends. With "--server DATA" it first starts the game's server
+// Each line on standard input is a person's input (Scenes.Press: a button press, a tap, typing, the device
+// pausing), done at the next frame; the program ends when standard input ends. With "--server DATA" it first starts the game's server
 // stand-in on GAME_SERVER (default http://127.0.0.1:8080), answering from the folder DATA, and the chat server
 // stand-in on SOCKET_SERVER (default: the next port), answering from DATA too.
 using System;

@@ -1,9 +1,9 @@
 // The host's part: what each of the game's scenes holds (its behaviours on blank objects, and the joins a scene
 // file would make between them), and a person's input: a line "Behaviour.method [argument]" calls that public
 // method on the live instance (a button bound to it in the scene; "Path/To/Object/Behaviour.method" on the one
-// at that path); "tap Path/To/Button" runs the listeners the
-// code added to the Button there; "type Path/To/Field value" types into the InputField (or Slider) there;
-// "pause" and "resume" are the device pausing and resuming the application.
+// at that path); "tap Path/To/Button" runs the listeners the code added to the Button there; "type Path/To/Field
+// value" types into the InputField (or Slider) there; "pause" and "resume" are the device pausing and resuming
+// the application.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -413,7 +413,8 @@ public static class Scenes
 	// behaviour to the object of that entry (its name or path; "@name" for a prefab), or to the component of the
 	// field's type on it, as the scene file's reference would; "Owner.field=#N" fills an array field with N blank
 	// elements (art and texts named "field#1" ..., or child objects named as the field: "Owner/field#2" is the second);
-	// "Owner.field=sprite NAME" gives the Image of that field the scene's art named NAME.
+	// "Owner.field=sprite NAME" gives the Image of that field the scene's art named NAME; "Owner.field=6" sets a
+	// number field. "Entry:Owner.field=..." names the owner by its entry, where several hold that behaviour.
 	static void Scene(string name, params string[] entries)
 	{
 		Host.RegisterScene(name, () => {
