@@ -556,7 +556,7 @@ public static class Scenes
 			catch (Exception e)
 			{
 				Exception inner = e.InnerException ?? e;
-				Console.WriteLine("[error] " + inner.GetType().Name + ": " + inner.Message);
+				Console.WriteLine("[error] " + inner.GetType().Name + ": " + inner.Message + " at " + call);
 			}
 			return;
 		}

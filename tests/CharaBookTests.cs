@@ -134,6 +134,7 @@ public class CharaBookTests
 			Accept(run, "キャラクターを【京介】に変更します。");
 			Assert.True(run.RunUntil(() => PlayerPrefs.GetString("charaId") == "3"), run.Screen);
 			Assert.Equal("3", run.Posts("api/16/t_user.php").Last()["chara_id"]);
+			Until(run, "[text] PopupManager/AlertBody: キャラクターを 京介 に変更しました。");
 
 			run.Press("MypageController.OnClickStoryBtn");
 			run.Frames(30);
