@@ -506,7 +506,29 @@ public class CommonPopupManager : MonoBehaviour
 	/// panel while it fades out, and 1.4f to 1f settles it into place while it fades in.
 	/// </summary>
 	public IEnumerator DoLerpAlphaScale (CanvasGroup c , float fromAlpha , float toAlpha , float fromScale , float toScale , float time , Action callback ) {
-		return PopupAnimation.DoLerpAlphaScale (c, fromAlpha, toAlpha, fromScale, toScale, time, () => { if (callback != null) callback (); });
+		float timer = 0; 
+
+		c.gameObject.SetActive (true);
+		c.alpha = fromAlpha;
+		c.gameObject.GetComponent<RectTransform> ().localScale = new Vector2 (fromScale, fromScale);
+		
+		// Mathf.Lerp clamps t to 0..1, so a timer that passes time is harmless. With time 0 the
+		// loop still runs once and jumps to the end values.
+		while( timer <= time ){
+			timer += Time.deltaTime;
+			c.alpha = Mathf.Lerp (fromAlpha, toAlpha, timer / time);
+			c.gameObject.GetComponent<RectTransform> ().localScale = new Vector2 (Mathf.Lerp (fromScale, toScale, timer / time), Mathf.Lerp (fromScale, toScale, timer / time));
+			yield return null;
+		}
+		
+		// The end values are pinned here because the last frame's timer/time is rarely exactly 1.
+		c.alpha = toAlpha;
+		c.gameObject.GetComponent<RectTransform> ().localScale = new Vector2 (toScale, toScale);
+
+		if( callback != null ){
+			callback.Invoke ();
+		}
+
 	}
 		
 

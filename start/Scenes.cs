@@ -84,6 +84,8 @@ public static class Scenes
 		"SplashSceneController",
 		// issue 14
 		"SocketIOManager.socket=SocketIOManager",
+		// issue 18: the music loops
+		"BgmPlayer:UnityEngine.AudioSource.loop=true",
 	};
 
 	static readonly string[] Movie = {

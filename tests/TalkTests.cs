@@ -209,7 +209,7 @@ public class TalkTests
 	}
 
 	[Fact]
-	public void J43ACallingReplyRingsAndAnsweringPlaysTheVoiceUntilClosed()
+	public void J43ACallingReplyRingsAndAnsweringPlaysTheVoiceThenCloses()
 	{
 		using (Chat chat = new Chat())
 		using (GameRun run = Start())
@@ -222,9 +222,14 @@ public class TalkTests
 			Assert.Contains("[sound] IncomingCall", run.Screen);
 			run.Press("CallPopupController.AnswerThePhone");
 			Assert.True(run.RunUntil(() => run.Screen.Contains("[sound] voice_call_1")), run.Screen);
-			run.Press("CallPopupController.CloseCallPopup");
+			// The popup closes when the voice ends, and the music comes back.
 			Assert.True(run.RunUntil(() => !Shown("TalkPopupController/CallPopup")));
 			Assert.False(Shown("TalkPopupController/FinishPopup"));
+			Assert.Equal(PlayerPrefs.GetFloat("bgm"), BgmPlayer.instance.GetComponent<AudioSource>().volume);
+			int rings = run.Screen.Split("[sound] IncomingCall").Length;
+			Say(run, "電話して");
+			Assert.True(Until(run, () => Shown("TalkPopupController/CallPopup")), run.Screen);
+			Assert.Equal(rings + 1, run.Screen.Split("[sound] IncomingCall").Length);
 		}
 	}
 

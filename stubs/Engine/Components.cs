@@ -14,15 +14,24 @@ namespace UnityEngine
         internal override void OnCloned() => bools = new Dictionary<string, bool>(bools);
     }
 
-    // Plays nothing: a clip played prints "[sound] <clip name>".
+    // Plays nothing: a clip played prints "[sound] <clip name>" and is playing for its length on the stand-in's
+    // clock, at least through the next frame (a looping one until Stop). loop is a field, for a scene's entry.
     public sealed class AudioSource : Behaviour
     {
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
-        public bool loop { get; set; }
-        public bool isPlaying => false;
-        public void Play() { if (!(clip is null)) Engine.Line("[sound] " + clip.name); }
-        public void Stop() { }
+        public bool loop;
+        int playedFrame = -1;
+        float endsAt;
+        public bool isPlaying => playedFrame >= 0 && (loop || Engine.FrameCount <= playedFrame + 1 || Engine.Now < endsAt);
+        public void Play()
+        {
+            if (clip is null) return;
+            Engine.Line("[sound] " + clip.name);
+            playedFrame = Engine.FrameCount;
+            endsAt = Engine.Now + clip.length;
+        }
+        public void Stop() => playedFrame = -1;
         public void PlayOneShot(AudioClip clip) { if (!(clip is null)) Engine.Line("[sound] " + clip.name); }
     }
 

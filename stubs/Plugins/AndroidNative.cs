@@ -1,7 +1,8 @@
 // Stand-in for Stan's Assets' Android Native plug-in (SA_Singleton, billing, GCM push, local notifications,
 // advertising id, gallery screenshots): a device with no payment. A purchase never succeeds and the inventory owns
-// nothing unless a test calls AndroidInventory.AddPurchase or AndroidInAppPurchaseManager.PayNextPurchase; push registration, the advertising id and screenshots
-// succeed with values made on this machine. Results come two frames later, as from a device.
+// nothing unless a test calls AndroidInventory.AddPurchase or AndroidInAppPurchaseManager.PayNextPurchase (internal:
+// no input line reaches them); push registration, the advertising id and screenshots succeed with values made on
+// this machine. Results come two frames later, as from a device.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -72,7 +73,7 @@ public class AndroidInventory
     readonly HashSet<string> owned = new HashSet<string>();
     public bool IsProductPurchased(string sku) { return owned.Contains(sku); }
     // For tests only: the inventory then owns sku (as an unconsumed purchase).
-    public void AddPurchase(string sku) { owned.Add(sku); }
+    internal void AddPurchase(string sku) { owned.Add(sku); }
     internal bool Remove(string sku) { return owned.Remove(sku); }
 }
 
@@ -95,7 +96,7 @@ public class AndroidInAppPurchaseManager : SA_Singleton<AndroidInAppPurchaseMana
     readonly HashSet<string> paying = new HashSet<string>();
 
     // For tests only: the next purchase of sku is paid (its receipt made here), and the inventory owns sku until consumed.
-    public void PayNextPurchase(string sku) { paying.Add(sku); }
+    internal void PayNextPurchase(string sku) { paying.Add(sku); }
 
     public void purchase(string sku)
     {
