@@ -48,6 +48,37 @@ public static class Scenes
 		"-CommonPopupManager/ShopPopup/TikectShop:ShopNonProductPopup",
 		"-CommonPopupManager/ShopPopup/CandyShop:ShopNonProductPopup",
 		"CommonPopupManager/ShopPopup/CandyShop:ShopNonProductPopup.ItemKind=6",
+		// issue 17 (J13, J16, J18)
+		"CommonPopupManager/InformationDetailPopup/Title:",
+		"CommonPopupManager/InformationDetailPopup/Body:",
+		"CommonPopupManager/InformationDetailPopup/EntryDate:",
+		"InformationPopup.InfomationDetailPopupTitle=CommonPopupManager/InformationDetailPopup/Title",
+		"InformationPopup.InfomationDetailPopupBody=CommonPopupManager/InformationDetailPopup/Body",
+		"InformationPopup.InfomationDetailPopupEntryDate=CommonPopupManager/InformationDetailPopup/EntryDate",
+		"CommonPopupManager/HelpDetailPopup/Title:",
+		"CommonPopupManager/HelpDetailPopup/Content:",
+		"HelpPopup.HelpTitle=CommonPopupManager/HelpDetailPopup/Title",
+		"HelpPopup.HelpContent=CommonPopupManager/HelpDetailPopup/Content",
+		"-CommonPopupManager/EditPopup:",
+		"-CommonPopupManager/NameEditPopup:",
+		"-CommonPopupManager/BirthdaySettingPopup:",
+		"-CommonPopupManager/FavFoodEditPopup:",
+		"CommonPopupManager/FavColorPopup/Red:ColorButton",
+		"CommonPopupManager/FavColorPopup/Yellow:ColorButton",
+		"CommonPopupManager/FavColorPopup/Green:ColorButton",
+		"CommonPopupManager/FavColorPopup/Blue:ColorButton",
+		"CommonPopupManager/FavColorPopup/Pink:ColorButton",
+		"CommonPopupManager/FavColorPopup/Black:ColorButton",
+		"CommonPopupManager/FavColorPopup/White:ColorButton",
+		"CommonPopupManager/FavColorPopup/Red:ColorButton.color=1",
+		"CommonPopupManager/FavColorPopup/Yellow:ColorButton.color=2",
+		"CommonPopupManager/FavColorPopup/Green:ColorButton.color=3",
+		"CommonPopupManager/FavColorPopup/Blue:ColorButton.color=4",
+		"CommonPopupManager/FavColorPopup/Pink:ColorButton.color=5",
+		"CommonPopupManager/FavColorPopup/Black:ColorButton.color=6",
+		"CommonPopupManager/FavColorPopup/White:ColorButton.color=7",
+		"FavColorPopup.Colors=CommonPopupManager/FavColorPopup/Red,CommonPopupManager/FavColorPopup/Yellow,CommonPopupManager/FavColorPopup/Green,"
+			+ "CommonPopupManager/FavColorPopup/Blue,CommonPopupManager/FavColorPopup/Pink,CommonPopupManager/FavColorPopup/Black,CommonPopupManager/FavColorPopup/White",
 	};
 
 	static readonly string[] CommonMenu = {
@@ -183,6 +214,9 @@ public static class Scenes
 		"CharaCommonController.ScrollSnap=MypageController/CharaStoryObj/ScrollSnap",
 		"-MypageController/CharaProfileObj:CharaProfileController+CharaSampleVoiceSetting",
 		"MypageController/CharaProfileObj/Avater:CharaProfImageSetting",
+		// issue 17 (J28)
+		"MypageController/CharaProfileObj/AvaterBeast:CharaProfImageSetting",
+		"MypageController/CharaProfileObj/AvaterBeast:CharaProfImageSetting.isBeast=true",
 		"MypageController/CharaProfileObj/Name:CharaImageSetting",
 		"MypageController/CharaProfileObj/Profile:CharaTextBoxSetting",
 		"MypageController/CharaProfileObj/Bg:CharaColorSetting+ProfileBgColorChanger",
@@ -331,6 +365,11 @@ public static class Scenes
 		"-TalkPopupController/FirstFreeTalkPopup:",
 		"HeaderController.LevelUpPopup=CommonMenuPopupAdapter/LevelUpPopup",
 		"GroupListController.StoryTalk=TalkController/StoryTalk",
+		// issue 17 (S04, J45)
+		"BgmSetter",
+		"BgmSetter.msg=true",
+		"TalkController/FreeTalk/Content:",
+		"FreeTalkBgChangeController.FreeTalkScrollContents=TalkController/FreeTalk/Content",
 	};
 
 	static readonly string[] Story = {
@@ -374,6 +413,10 @@ public static class Scenes
 		"EventMapPopupController/EventWebInformationPopup/WebViewObject:",
 		"EventMapPopupController.WebViewObject=EventMapPopupController/EventWebInformationPopup/WebViewObject",
 		// issue 9 (J23 gems)
+		// issue 17 (J51)
+		"-EventMapPopupController/NormalPopup:EventMapNormalPopupController",
+		"-EventMapPopupController/AppealAndRewardPopup:EventMapAppealRewardPopupController",
+		"-EventMapPopupController/TalkAppealAndRewardPopup:EventMapTalkAppealAndRewardPopupController",
 	};
 
 	static readonly string[] EventStory = {
@@ -413,8 +456,9 @@ public static class Scenes
 	// behaviour to the object of that entry (its name or path; "@name" for a prefab), or to the component of the
 	// field's type on it, as the scene file's reference would; "Owner.field=#N" fills an array field with N blank
 	// elements (art and texts named "field#1" ..., or child objects named as the field: "Owner/field#2" is the second);
-	// "Owner.field=sprite NAME" gives the Image of that field the scene's art named NAME; "Owner.field=6" sets a
-	// number field. "Entry:Owner.field=..." names the owner by its entry, where several hold that behaviour.
+	// "Owner.field=A,B" fills an array field with those entries' objects (or components); "Owner.field=sprite NAME"
+	// gives the Image of that field the scene's art named NAME; "Owner.field=6" sets a number (or text) field.
+	// "Entry:Owner.field=..." names the owner by its entry, where several hold that behaviour.
 	static void Scene(string name, params string[] entries)
 	{
 		Host.RegisterScene(name, () => {
@@ -449,7 +493,7 @@ public static class Scenes
 		});
 	}
 
-	// "Owner.field=5" sets a number field; "Path:Owner.field=..." is the Owner behaviour of the entry at Path.
+	// "Owner.field=5" sets a number (or text) field; "Path:Owner.field=..." is the Owner behaviour of the entry at Path.
 	static void Join(string entry, Dictionary<string, GameObject> objects)
 	{
 		string[] sides = entry.Split('=');
@@ -468,7 +512,7 @@ public static class Scenes
 			field = t.GetField(sides[0].Substring(dot + 1), Members | BindingFlags.DeclaredOnly);
 		}
 		GameObject target = null;
-		if (owner != null && field != null && field.FieldType.IsPrimitive)
+		if (owner != null && field != null && (field.FieldType.IsPrimitive || field.FieldType == typeof(string)))
 		{
 			field.SetValue(owner, Convert.ChangeType(sides[1], field.FieldType));
 			return;
@@ -482,6 +526,18 @@ public static class Scenes
 			{
 				string name = field.Name + (child ? "" : "#" + (i + 1));
 				array.SetValue(element == typeof(string) ? name : Host.Blank(element, name, owner.gameObject), i);
+			}
+			field.SetValue(owner, array);
+			return;
+		}
+		if (owner != null && field != null && field.FieldType.IsArray && sides[1].Contains(","))
+		{
+			string[] names = sides[1].Split(',');
+			Array array = Array.CreateInstance(field.FieldType.GetElementType(), names.Length);
+			for (int i = 0; i < names.Length; i++)
+			{
+				GameObject element = objects[names[i]];
+				array.SetValue(field.FieldType == typeof(GameObject[]) ? element : element.GetComponent(field.FieldType.GetElementType()), i);
 			}
 			field.SetValue(owner, array);
 			return;

@@ -137,7 +137,7 @@ public class BackgroundTests
 		}
 	}
 
-	// In Talk the end of the open event shows the update dialog at once, without a tab switch.
+	// In Talk (playing the event's music) the end of the open event shows the update dialog at once, without a tab switch.
 	[Fact]
 	public void S03AnEventsEndPassingInTalkShowsTheUpdateDialogAtOnce()
 	{
@@ -145,19 +145,21 @@ public class BackgroundTests
 		{
 			run.Answer("api/16/story_talk.php.json", "[]");
 			run.StartAt("Talk");
+			Until(run, "[sound] event_talk\n");
 			Assert.DoesNotContain("イベント更新のお知らせ", run.Screen);
 			Accept(run, "イベント更新のお知らせ");
 			Until(run, () => run.Scene == "Splash");
 		}
 	}
 
-	// Silence on Splash, main_arrange on LoginBonus, the home panel's main, the gacha panel's gacha, at the
-	// volume the settings keep.
+	// Silence on Splash, main_arrange on LoginBonus, the home panel's main, the gacha panel's gacha, Talk's msg, at
+	// the volume the settings keep.
 	[Fact]
 	public void S04EachSceneAndPanelPlaysItsMusicAtTheKeptVolume()
 	{
 		using (GameRun run = Returning(r => {
 			r.Answer("api/16/gacha.php.json", J("{'t_gacha':[],'t_item':[],'t_gacha_sample':[]}"));
+			r.Answer("api/16/story_talk.php.json", "[]");
 			PlayerPrefs.SetFloat("bgm", 0.5f);
 			PlayerPrefs.SetInt("is_first_view_gacha", 1);
 		}))
@@ -173,6 +175,8 @@ public class BackgroundTests
 			Until(run, "[sound] main\n");
 			run.Press("FooterController.activeGacha");
 			Until(run, "[sound] gacha\n");
+			run.Load("Talk");
+			Until(run, "[sound] msg\n");
 			run.Frames(30);
 			Assert.Equal(0.5f, music.volume, 3);
 		}

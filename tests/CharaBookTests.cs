@@ -104,6 +104,7 @@ public class CharaBookTests
 			Assert.Contains("[image] MypageController/CharaProfileObj/Avater: 2n-9", run.Screen);
 			Assert.Contains("[image] MypageController/CharaProfileObj/Name: SpList#2", run.Screen);
 			run.Press("CharaProfileController.OnClickTransformation true");
+			Until(run, "[image] MypageController/CharaProfileObj/AvaterBeast: 2kn-6");
 			Assert.True(Shown("MypageController/CharaProfileObj/ToNormalButton") && !Shown("MypageController/CharaProfileObj/ToBeastButton"));
 			run.Press("CharaProfileController.OnClickTransformation false");
 			Assert.True(Shown("MypageController/CharaProfileObj/ToBeastButton") && !Shown("MypageController/CharaProfileObj/ToNormalButton"));

@@ -35,15 +35,16 @@ public class EventTests
 			+ "\"falling_obj\":{\"generate_span\":\"1\",\"fall_speed\":\"1\",\"shake_speed\":\"1\"}}]";
 	}
 
-	// An episode of stage N; each has a talk (gem 10) and a gacha talk (item 90N).
-	static string Episode(string id, string stage, string gem, string read)
+	// An episode of stage N; each has a talk (gem 10) and a gacha talk (item 90N), no thumbnail and no rewards
+	// unless given.
+	static string Episode(string id, string stage, string gem, string read, string thumb = "", string rewards = "[]", string talkRewards = "[]")
 	{
 		return "{\"event_episode_id\":\"" + id + "\",\"event_master_id\":\"3\",\"episode_name\":\"第" + stage + "話\",\"episode_title\":\"題" + id
 			+ "\",\"select1_reward\":\"5\",\"select2_reward\":\"3\",\"is_read\":\"" + read + "\",\"is_play\":\"1\",\"stage_id\":\"" + stage
-			+ "\",\"gem\":\"" + gem + "\",\"kind\":\"0\",\"gem_talk\":\"10\",\"item_id\":\"90" + stage + "\",\"thumb_file_name\":\"\","
+			+ "\",\"gem\":\"" + gem + "\",\"kind\":\"0\",\"gem_talk\":\"10\",\"item_id\":\"90" + stage + "\",\"thumb_file_name\":\"" + thumb + "\","
 			+ "\"t_event_episode_talk\":{\"event_episode_talk_id\":\"20" + stage + "\",\"event_master_id\":\"3\",\"title\":\"トーク" + stage
 			+ "\",\"is_read\":\"0\",\"has_get\":\"0\"},\"t_episode_talk\":{\"episode_talk_id\":\"30" + stage + "\",\"title\":\"ガチャ" + stage
-			+ "\",\"is_read\":\"0\",\"event_master_id\":\"3\"},\"t_event_episode_reward\":[],\"t_event_episode_talk_reward\":[]}";
+			+ "\",\"is_read\":\"0\",\"event_master_id\":\"3\"},\"t_event_episode_reward\":" + rewards + ",\"t_event_episode_talk_reward\":" + talkRewards + "}";
 	}
 
 	static string Cell(int place, string stage, string isTalk, string episode)
@@ -100,12 +101,24 @@ public class EventTests
 	{
 		using (GameRun run = Run("2"))
 		{
+			// The talk stop has a reward, stop 4's story a thumbnail, stop 6's story no reward list.
+			run.Answer("api/16/t_event_episode.php.json", "[" + Episode("100", "0", "0", "1") + "," + Episode("101", "1", "10", "1", talkRewards: "[{\"item_kind\":\"1\",\"amount\":\"100\"}]")
+				+ "," + Episode("102", "2", "20", "0", "th102") + "," + Episode("103", "3", "30", "0", rewards: "null") + "," + Episode("104", "0", "0", "0") + "]");
 			StartAt(run, "EventMap");
 			Assert.True(run.RunUntil(() => run.Screen.Contains("[webview] http://webinfo.example/event/info?uuid=" + PlayerPrefs.GetString("uuid"))), run.Screen);
 			Assert.Equal("3", run.Posts("api/16/t_event.php").Last()["progress"]);
 			Assert.True(run.RunUntil(() => run.Screen.Contains("[text] EventMapSetting/Maps/Map6/StageStatusCount: 10")), run.Screen);
 			Assert.Equal("0", PlayerPrefs.GetString("PUSH_3"));
-			Open(run, 4, "NormalRewardPopup/NlNormalBtn", true);
+			Open(run, 2, "TalkAppealAndRewardPopup/ReadBtn");
+			Assert.Contains("[text] EventMapPopupController/TalkAppealAndRewardPopup/ItemGrid/RewardItem(Clone)/Text: 100", run.Screen);
+			Assert.Contains("[text] PopupManager/SelectBody: ジェムを10消費して\\nイベントGAOトークを開放しますか？", run.Screen);
+			run.Press("PopupManager.OnPressCancelBtn");
+			Open(run, 6, "NormalPopup/NlNormalBtn");
+			Assert.Contains("[text] EventMapPopupController/NormalPopup/Episode: 題103", run.Screen);
+			Assert.Contains("[text] PopupManager/SelectBody: ジェムを30消費して\\nイベントストーリーを開放しますか？", run.Screen);
+			run.Press("PopupManager.OnPressCancelBtn");
+			Open(run, 4, "AppealAndRewardPopup/NlNormalBtn", true);
+			Assert.Contains("[text] EventMapPopupController/AppealAndRewardPopup/Episode: 題102", run.Screen);
 			Assert.Contains("[text] PopupManager/SelectBody: ジェムを20消費して\\nイベントストーリーを開放しますか？", run.Screen);
 			Assert.True(run.RunUntil(() => run.Scene == "EventStory"), run.Screen);
 			Assert.Equal("30", run.Posts("api/16/t_event.php").Last()["gem"]);

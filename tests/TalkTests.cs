@@ -62,10 +62,10 @@ public class TalkTests
 		return "{'user_id':'7','chara_id':'1','value':'" + value + "','reply_time':'08:02'" + more + "}";
 	}
 
-	static string Item(string id, string kind, string chara, string file, string has)
+	static string Item(string id, string kind, string chara, string file, string has, string effect = "0")
 	{
 		return "{'item_id':'" + id + "','item_kind':'" + kind + "','chara_id':'" + chara + "','file_name':'" + file
-			+ "','effect_kind':'0','effect_amount':'0','is_set':'0','has_get':'" + has + "','event_master_id':'0','is_show':'1'}";
+			+ "','effect_kind':'" + effect + "','effect_amount':'0','is_set':'0','has_get':'" + has + "','event_master_id':'0','is_show':'1'}";
 	}
 
 	static string Chara(string id, string name, string items)
@@ -95,7 +95,7 @@ public class TalkTests
 	}
 
 	// A returning user on the device that knows the user (so the chat is set up at launch): partner 1 with stamps
-	// (101 used, 102 earning, 103 not owned) and wallpapers (201 owned, 202 not), character 2 with stamp 121, the
+	// (101 used, 102 earning, 103 not owned) and wallpapers (201 owned, white text; 202 not), character 2 with stamp 121, the
 	// reply counter at 7 of 10, reply pictures, a hint, a share present to get, and the talk groups.
 	static GameRun Start(string hints = "{'hint_text':'話しかけてみよう','time_status':'0'}", string events = "[]")
 	{
@@ -103,7 +103,7 @@ public class TalkTests
 		run.ServeLaunch();
 		run.Answer("api/16/t_event.php.json", J(events));
 		run.Answer("api/16/t_user_chara.php.json", J("{'t_user_chara':[" + Chara("1", "獅子央", Item("101", "4", "1", "stamp_101", "1") + ","
-			+ Item("102", "4", "1", "stamp_102", "1") + "," + Item("103", "4", "1", "stamp_103", "0") + "," + Item("201", "10", "1", "bg_201", "1") + ","
+			+ Item("102", "4", "1", "stamp_102", "1") + "," + Item("103", "4", "1", "stamp_103", "0") + "," + Item("201", "10", "1", "bg_201", "1", "1") + ","
 			+ Item("202", "10", "1", "bg_202", "0")) + "," + Chara("2", "千歳", Item("121", "4", "2", "stamp_121", "1")) + "],'is_get_level_up_talk':'0'}"));
 		run.Answer("api/16/user_status.php.json", J("{'t_maintenance':{'is_mente':'0','is_update':'0','new_version':'1.0.0'},"
 			+ "'badges':{'count_present':'0','count_talk':'0'},'share_item':{'item_kind':'5','amount':'1','can_add':'1'}}"));
@@ -258,12 +258,20 @@ public class TalkTests
 	{
 		using (GameRun run = Start())
 		{
-			OpenFreeTalk(run);
+			run.StartAt("Top");
+			SocketIOManager.instance.DatabaseHelper.InsertDB(1, "おはよう", "08:00", false);
+			run.Load("Talk");
+			run.Frames(2);
+			run.Press("GroupListController.tappedFreeTalk");
+			Assert.True(run.RunUntil(() => Host.At(FreeTalk + "Content/List(Clone)") != null), run.Screen);
+			UnityEngine.UI.Text name = Host.At(FreeTalk + "Content/List(Clone)/MessageBox/Name").GetComponent<UnityEngine.UI.Text>();
+			Assert.Equal(0.4f, name.color.r);
 			run.Press("FreeTalkController.OnClickBgChangeBtn");
 			string cell = "tap " + FreeTalk + "FreeTalkBgChange/ScrollContents/Thumbnail(Clone)#";
 			Assert.True(run.RunUntil(() => run.Screen.Contains("Thumbnail(Clone): bg_202")), run.Screen);
 			run.Press(cell + "2");
 			Assert.True(run.RunUntil(() => run.Screen.Contains("[image] " + FreeTalk + "Bg: bg_201")), run.Screen);
+			Assert.Equal(1f, name.color.r);
 			run.Press("FreeTalkBgChangeController.OnClickChange");
 			Assert.True(run.RunUntil(() => run.Posts("api/16/t_user_chara.php").Any(p => p.ContainsKey("item_ids"))));
 			Dictionary<string, string> post = run.Posts("api/16/t_user_chara.php").Last();
