@@ -12,9 +12,9 @@ public class EventTests
 		GameRun run = new GameRun();
 		run.ServeLaunch();
 		run.Answer("api/16/t_user_chara.php.json", "{\"t_user_chara\":[{\"chara_id\":\"1\",\"lovers_point\":\"0\",\"lovers_level\":\"1\",\"past_necessary_point\":\"0\",\"next_necessary_point\":\"100\",\"t_item\":["
-			+ "{\"item_id\":\"901\",\"has_get\":\"1\",\"chara_id\":\"1\",\"title\":\"浴衣\",\"file_name\":\"i901\",\"episode_talk_id\":\"301\"},"
-			+ "{\"item_id\":\"902\",\"has_get\":\"0\",\"chara_id\":\"1\",\"title\":\"甚平\",\"file_name\":\"i902\",\"episode_talk_id\":\"302\"}],"
-			+ "\"t_still\":[],\"t_episode\":[]}],\"is_get_level_up_talk\":\"0\"}");
+			+ "{\"item_id\":\"901\",\"item_kind\":\"2\",\"is_set\":\"0\",\"has_get\":\"1\",\"chara_id\":\"1\",\"title\":\"浴衣\",\"file_name\":\"i901\",\"episode_talk_id\":\"301\"},"
+			+ "{\"item_id\":\"902\",\"item_kind\":\"2\",\"is_set\":\"0\",\"has_get\":\"0\",\"chara_id\":\"1\",\"title\":\"甚平\",\"file_name\":\"i902\",\"episode_talk_id\":\"302\"}],"
+			+ "\"t_still\":[],\"t_episode\":[]}" + string.Concat(Enumerable.Range(2, 5).Select(i => ",{\"chara_id\":\"" + i + "\",\"t_item\":[],\"t_still\":[],\"t_episode\":[]}")) + "],\"is_get_level_up_talk\":\"0\"}");
 		run.Answer("api/16/t_event.php.json", Event(progress, gem, type));
 		run.Answer("api/16/t_event_episode.php.json", "[" + Episode("100", "0", "0", "1") + "," + Episode("101", "1", "10", "1")
 			+ "," + Episode("102", "2", "20", "0") + "," + Episode("103", "3", "80", "0") + "," + Episode("104", "0", "0", "0") + "]");
@@ -39,7 +39,7 @@ public class EventTests
 	static string Episode(string id, string stage, string gem, string read)
 	{
 		return "{\"event_episode_id\":\"" + id + "\",\"event_master_id\":\"3\",\"episode_name\":\"第" + stage + "話\",\"episode_title\":\"題" + id
-			+ "\",\"select1_reward\":\"5\",\"select2_reward\":\"3\",\"is_read\":\"" + read + "\",\"is_play\":\"1\",\"stage_id\":\"" + stage
+			+ "\",\"chapter\":\"1\",\"chapter_list\":\"1\",\"select1_reward\":\"5\",\"select2_reward\":\"3\",\"is_read\":\"" + read + "\",\"is_play\":\"1\",\"stage_id\":\"" + stage
 			+ "\",\"gem\":\"" + gem + "\",\"kind\":\"0\",\"gem_talk\":\"10\",\"item_id\":\"90" + stage + "\",\"thumb_file_name\":\"\","
 			+ "\"t_event_episode_talk\":{\"event_episode_talk_id\":\"20" + stage + "\",\"event_master_id\":\"3\",\"title\":\"トーク" + stage
 			+ "\",\"is_read\":\"0\",\"has_get\":\"0\"},\"t_episode_talk\":{\"episode_talk_id\":\"30" + stage + "\",\"title\":\"ガチャ" + stage
@@ -263,13 +263,16 @@ public class EventTests
 	{
 		using (GameRun run = Run(type: "1"))
 		{
+			run.Answer("api/16/t_event_episode.php.json", "[" + Episode("102", "2", "20", "1") + "]");
+			run.Answer("api/16/t_shop_special.php.json", "[]");
 			ReadStory(run, "1");
 			Assert.DoesNotContain(run.Posts("api/16/t_event.php"), p => p.ContainsKey("add_event_lovers_point"));
 			Assert.Equal(1, PlayerPrefs.GetInt("event_selected"));
 			run.Press("EventStoryPopupController.RequestReaded");
 			Assert.True(MypageActiveController.toShowStory);
 			Assert.Equal("102", CharaStoryController.EventEpisodeIdFromStory);
-			Assert.True(run.RunUntil(() => run.Scene == "Mypage"), run.Screen);
+			Assert.True(run.RunUntil(() => run.Screen.Contains("[image] MypageController/CharaStoryObj/ScrollContents/Grid(Clone)/EpisodeListEvent(Clone): icon_s")), run.Screen);
+			Assert.DoesNotContain("[error]", run.Screen);
 		}
 	}
 

@@ -189,6 +189,7 @@ public class TalkTests
 		using (GameRun run = Start())
 		{
 			chat.Answer("publishme/item_id=121.json", "{'value':'[stamp:121]'}");
+			chat.Answer("publishme/item_id=101.json", "{'value':'[stamp:101]'}");
 			PlayerPrefs.SetInt("stamp_badge121", 1);
 			OpenFreeTalk(run);
 			run.Press("FreeTalkController.tappedStampList");
@@ -205,6 +206,11 @@ public class TalkTests
 			Assert.True(Until(run, () => run.Screen.Contains("ListMeImg(Clone)/MessageBox/MessageBg/ThumbNailList: stamp_121")), run.Screen);
 			Assert.Equal("121", chat.Events("publish")[0]["item_id"].GetString());
 			Assert.False(PlayerPrefs.HasKey("stamp_badge121"));
+			run.Press("FreeTalkController.tappedStampList");
+			run.Frames(2);
+			run.Press("tap " + tray + "#1");
+			Assert.True(Until(run, () => run.Screen.Contains("ListMeImg(Clone)/MessageBox/MessageBg/ThumbNailList: stamp_101")), run.Screen);
+			Assert.Contains("[stamp:101]", SocketIOManager.instance.DatabaseHelper.findByCharaId(1).Rows.Select(r => (string)r["chat_log"]));
 		}
 	}
 

@@ -14,12 +14,20 @@ public class TutorialTests
 			+ "'buy_ticket':'0','candy':'0','coin':'0','chara_id':'" + chara + "'}]");
 	}
 
-	// Six characters at level 1; character 2 at level 2 when levelled.
-	static string Charas(bool levelled)
+	// Six characters at level 1; character 2 at level 2 when levelled; character 6 with the prologue, read or not.
+	static string Charas(bool levelled, string read = "0")
 	{
 		return J("{'t_user_chara':[" + string.Join(",", Enumerable.Range(1, 6).Select(i => "{'chara_id':'" + i + "','lovers_point':'"
 			+ (levelled && i == 2 ? "100','lovers_level':'2','past_necessary_point':'100','next_necessary_point':'200'" : "0','lovers_level':'1','past_necessary_point':'0','next_necessary_point':'100'")
-			+ ",'chara_name':'c" + i + "','t_still':[],'t_item':[],'t_episode':[],'naked_file':''}")) + "],'is_get_level_up_talk':'0'}");
+			+ ",'chara_name':'c" + i + "','t_still':[],'t_item':[],'t_episode':[" + (i == 6 ? "{'episode_id':'1','episode_name':'プロローグ','episode_title':'はじまり',"
+			+ "'chara_id':'99','select1_reward':'0','select2_reward':'0','ticket':'0','is_read':'" + read + "'}" : "") + "],'naked_file':''}")) + "],'is_get_level_up_talk':'0'}");
+	}
+
+	// A plain line of the prologue.
+	static string Line(string id, string next, string text)
+	{
+		return "{'story_id':'" + id + "','next_story_id':'" + next + "','method':'NORMAL','effect':'','name':'','message':'" + text
+			+ "','background':'','chara':'','chara2':'','fade':'0','zoom':'','shake':'0','vibration':'0','voice':'','bgm':''}";
 	}
 
 	// Ten missions, those in cleared cleared (none rewarded), and a first day's login bonus.
@@ -44,7 +52,11 @@ public class TutorialTests
 		run.Answer("api/16/t_user.php.json", User(stage, "1"));
 		for (int i = 1; i <= 4; i++) run.Answer("api/16/t_user.php/is_tutofinish=" + i + ".json", User("" + i, "2"));
 		run.Answer("api/16/t_user_chara.php.json", Charas(false));
+		run.Answer("api/16/t_user_chara.php/chara_id=1.json", Charas(false, "1"));
 		run.Answer("api/16/t_user_chara.php/lovers_point=100.json", Charas(true));
+		run.Answer("api/16/t_story.php.json", J("{'background':[],'chara':[],'voice':[],'bgm':[],'story':[" + Line("1", "2", "はじまり。") + "," + Line("2", "0", "おわり。") + "]}"));
+		run.Answer("api/16/t_episode.php/readed.json", "{\"t_user\":" + User(stage, "1") + ",\"push_story_talk_data\":[]}");
+		run.Answer("api/16/download.php.json", J("{'avatars':[],'profiles':[],'bgms':[{'file_name':'b1'}],'event_master_ids':[],'open_event_datas':[]}"));
 		run.Answer("api/16/user_status.php.json", Status(""));
 		run.Answer("api/16/user_status.php/isTutorial.json", J("{'badges':{'count_present':'0','count_talk':'1'}" + Push + "}"));
 		run.Answer("api/16/user_status.php/beginner_mission_id=5.json", Status("5"));
@@ -60,11 +72,21 @@ public class TutorialTests
 	static void Until(GameRun run, System.Func<bool> done) { Assert.True(run.RunUntil(done), run.Screen); }
 
 	[Fact]
-	public void J08FromThePartnerChoiceToTheLoginBonus()
+	public void J08FromThePrologueAndThePartnerChoiceToTheLoginBonus()
 	{
 		using (GameRun run = NewUser())
 		{
-			run.StartAt("Mypage");
+			run.StartAt("Top");
+			run.Press("TopSceneController.tappedGameStart");
+			foreach (string line in new[] { "はじまり。", "おわり。" })
+			{
+				Until(run, () => run.Screen.Contains("[text] StoryController/BodyLabel: " + line));
+				run.Frames(20);
+				run.Press("StoryController.tappedScreen");
+			}
+			Until(run, () => Shown("StoryPopupController/StoryFinish"));
+			run.Press("StoryPopupController.RequestReaded");
+			Until(run, () => run.Scene == "Download");
 			Until(run, () => Shown("MypagePopupController/FirstCharaSelect"));
 			run.Press("tap MypageController/CharaObj/RightButtonTuto");
 			run.Press("CharaCommonController.OnClickFirstCharaSelectBtn");
