@@ -3,23 +3,8 @@
 using System;
 using UnityEngine;
 
-public abstract class ISN_Singleton<T> : MonoBehaviour where T : MonoBehaviour
-{
-    static T _instance;
-    public static T Instance
-    {
-        get
-        {
-            if (_instance == null)
-            {
-                var go = new GameObject(typeof(T).Name);
-                DontDestroyOnLoad(go);
-                _instance = go.AddComponent<T>();
-            }
-            return _instance;
-        }
-    }
-}
+// The same kept singleton as the Android plug-in's.
+public abstract class ISN_Singleton<T> : SA_Singleton<T> where T : MonoBehaviour { }
 
 public class ISN_Error
 {
