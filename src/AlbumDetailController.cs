@@ -41,6 +41,8 @@ public class AlbumDetailController : MonoBehaviour
         // Reset on every enable, so voices from the previously opened still are not replayed.
         VoiceClipList = new List<string>();
         PlayCount = 0;
+        needAssetBundleCount = 0;
+        totalAssetBundleCount = 0;
     }
 
     //アルバムからサムネイルボタン押下時に呼ばれる
@@ -107,18 +109,14 @@ public class AlbumDetailController : MonoBehaviour
                     VoiceClipList.Add(storys.voice[i].voice);
                     cachingLoadAssetBundle.LoadAssetBundle("http://cdn.example/assets/voice/" + storys.voice[i].voice, storys.voice[i].voice, 1, (isSuccess, bundle) =>
                     {
-                        if (isSuccess)
+                        // Every finished load decrements the count, whether it succeeded or not,
+                        // so the text is shown once all voices have finished.
+                        needAssetBundleCount -= 1;
+                        if (needAssetBundleCount == 0)
                         {
-                            // Only successful loads decrement the count. If any voice fails, the
-                            // count never reaches zero, so the text is not shown and the loading
-                            // indicator stays up.
-                            needAssetBundleCount -= 1;
-                            if (needAssetBundleCount == 0)
-                            {
-                                OnFinishedDownload();
-                            }
-                            bundle = null;
+                            OnFinishedDownload();
                         }
+                        bundle = null;
 
                     });
                 }
@@ -269,15 +267,12 @@ public class AlbumDetailController : MonoBehaviour
                     VoiceClipList.Add(eventStorys.voice[i].voice);
                     cachingLoadAssetBundle.LoadAssetBundle("http://cdn.example/assets/voice/" + eventStorys.voice[i].voice, eventStorys.voice[i].voice, 1, (isSuccess, bundle) =>
                     {
-                        if (isSuccess)
+                        needAssetBundleCount -= 1;
+                        if (needAssetBundleCount == 0)
                         {
-                            needAssetBundleCount -= 1;
-                            if (needAssetBundleCount == 0)
-                            {
-                                OnFinishedDownload();
-                            }
-                            bundle = null;
+                            OnFinishedDownload();
                         }
+                        bundle = null;
                     });
                 }
             }
