@@ -93,7 +93,9 @@ namespace Api
 				} else {
 					Debug.Log("eee");
 					ErrProgress ();
-					break;
+					www.Dispose ();
+					callback (false,null);
+					yield break;
 				}
 			}
 			yield return www;
