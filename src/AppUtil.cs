@@ -25,6 +25,7 @@ public class AppUtil : MonoBehaviour
         {
             LoadingManager.Instance = new GameObject().AddComponent<LoadingManager>();
             LoadingManager.Instance.gameObject.name = LoadingManager.Instance.GetType().Name;
+            LoadingManager.Instance.LoadLevel(SceneName);
         }
     }
 
