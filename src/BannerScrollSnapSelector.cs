@@ -16,7 +16,7 @@ public class BannerScrollSnapSelector : ScrollRect
     public void SetHorizontalPages(int horizontalPages_)
     {
       horizontalPages = horizontalPages_;
-      hPerPage =  1f / (horizontalPages - 1);
+      hPerPage = horizontalPages > 1 ? 1f / (horizontalPages - 1) : 0f;
       vPerPage =  1f / ( verticalPages - 1 );
       targetPosition= GetSnapPosition();
     }
@@ -109,7 +109,7 @@ public class BannerScrollSnapSelector : ScrollRect
         if(horizontal && horizontalPages > 0)
         {
             xPage = Mathf.RoundToInt(normalizedPosition.x / hPerPage);
-            xPage = Mathf.Clamp(xPage, 0, horizontalPages);
+            xPage = Mathf.Clamp(xPage, 0, horizontalPages - 1);
             hIndex = xPage;
             Debug.Log("xPage :: "+xPage+"");
         }
