@@ -134,7 +134,7 @@ public class BgmPlayer : MonoBehaviour
 
         // A repeat request for the same file only restarts a loaded but stopped clip; if no clip
         // is loaded the remembered name is cleared so the next call downloads again.
-        if (soundFile.Equals(DuplicateFile))
+        if (soundFile.Equals(DuplicateFile) && (audio.clip == null || audio.clip.name.CompareTo(soundFile) == 0))
         {
             DebugUtil.Log("BGM Duplicated");
             //クリップが設定されていた場合
