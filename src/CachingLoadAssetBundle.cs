@@ -86,6 +86,9 @@ public class CachingLoadAssetBundle : MonoBehaviour {
 
                 if (bundle == null) {
                         Debug.Log ("BUNDLE IS NULL");
+                        DictLoadedAssets.Remove (bundleURL+version);
+                        callback (false, null);
+                        yield break;
                 }
 
                 // Both branches hand back the whole bundle, and the caller loads the named asset
