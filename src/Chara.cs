@@ -356,6 +356,7 @@ public class Chara : MonoBehaviour
 				Debug.Log ("Chara Update Success!");
 			}else{
 				PopupManager.instance.ShowNetWorkErrDialog();
+				LoadingManager.Instance.HiddenLoadingProcess();
 			}		
 		}); 
 	}
@@ -370,6 +371,7 @@ public class Chara : MonoBehaviour
 				Debug.Log ("Chara Update Success!");
 			}else{
 				PopupManager.instance.ShowNetWorkErrDialog();
+				LoadingManager.Instance.HiddenLoadingProcess();
 			}		
 		});
 	}
