@@ -140,6 +140,11 @@ public class CharaStoryController : MonoBehaviour {
                     SetScrollView();
                     SetEpisodeInfo(ScrollSnap.GetVerticalIndex());
                 }
+                else
+                {
+                    LoadingManager.Instance.HiddenLoadingProcess();
+                    PopupManager.instance.ShowNetWorkErrDialog();
+                }
             }
             );
         }
@@ -357,7 +362,7 @@ public class CharaStoryController : MonoBehaviour {
                     // start a new column, because one page holds SCROLL_INSTATIATE_COUNT cells.
                     if (EventEpisodes[i].is_read.Equals("1") && (tempStageCount % SCROLL_INSTATIATE_COUNT == 0))
                     {
-                        if (EventEpisodes.Length < i + 1)
+                        if (i + 1 < EventEpisodes.Length)
                         {
                             if (EventEpisodes[i + 1] != null)
                             {
@@ -576,7 +581,7 @@ public class CharaStoryController : MonoBehaviour {
             }
             if (episodes.Length > 0 && tmpEpisode.Length > 0)
             {
-                for (int i = 0; i < tmpEpisode.Length; i++)
+                for (int i = 0; i < tmpEpisodeIndex; i++)
                 {
                     if (tmpEpisode[(i)].is_read.Equals("0") && (i > 0))
                     {
@@ -590,7 +595,7 @@ public class CharaStoryController : MonoBehaviour {
                         EpisodeCount.text = "episode 0" + "/" + tmpEpisode.Length;
                         break;
                     }
-                    else if (i == tmpEpisode.Length - 1 && tmpEpisode[(i)].is_read.Equals("1"))
+                    else if (i == tmpEpisodeIndex - 1 && tmpEpisode[(i)].is_read.Equals("1"))
                     {
                         EpisodeName.text = tmpEpisode[i].episode_name;
                         EpisodeCount.text = "CLEAR!";
