@@ -32,6 +32,7 @@ public class CharaTextBoxSetting : MonoBehaviour {
 
 	public void SetText(){
 		// Clears the text first, so an id outside "1"–"5" leaves the box empty.
+		StopAllCoroutines ();
 		gameObject.GetComponent<Text> ().text = string.Empty;
 		if(PreCharaId.Equals("1")){
 			StartCoroutine (TextCountUp (TextList [0]));

@@ -53,6 +53,11 @@ namespace UnityEngine
         {
             foreach (var c in Engine.Routines) if (c.owner == this && c.name == methodName) c.done = true;
         }
+
+        public void StopAllCoroutines()
+        {
+            foreach (var c in Engine.Routines) if (c.owner == this) c.done = true;
+        }
     }
 
     public class YieldInstruction { }
