@@ -17,6 +17,8 @@ public class CommonMenuPopupAdapter : MonoBehaviour {
 
     public delegate void Action ();
 
+    private Coroutine bgHideCoroutine;
+
     // Use this for initialization
     void Awake () {
         // The first instance wins; a later copy keeps running but is not reachable through
@@ -28,10 +30,14 @@ public class CommonMenuPopupAdapter : MonoBehaviour {
 
     /// <summary>
     /// The activeSelf check stops a second ShowBg from restarting the fade while the background is
-    /// already up.
+    /// already up, unless a fade-out is still pending.
     /// </summary>
     public void ShowBg () {
-        if (!Bg.activeSelf) {
+        if (!Bg.activeSelf || bgHideCoroutine != null) {
+            if (bgHideCoroutine != null) {
+                StopCoroutine (bgHideCoroutine);
+                bgHideCoroutine = null;
+            }
             Bg.SetActive (true);
 
             StartCoroutine (DoLerpAlphaScale (Bg.GetComponent<CanvasGroup> (), 0.0f, 1.0f, 1, 1, 0.2f, () => {
@@ -42,9 +48,10 @@ public class CommonMenuPopupAdapter : MonoBehaviour {
 
     public void HideBg () {
         if (Bg.activeSelf) {
-            // Bg stays active until the 0.15 s fade ends, so a ShowBg call in that window finds it
-            // active, does nothing, and the background is still switched off afterwards.
-            StartCoroutine (DoLerpAlphaScale (Bg.GetComponent<CanvasGroup> (), 1.0f, 0.0f, 1, 1, 0.15f, () => {
+            // Bg stays active until the 0.15 s fade ends; a ShowBg call in that window stops this
+            // fade-out and fades the background back in.
+            bgHideCoroutine = StartCoroutine (DoLerpAlphaScale (Bg.GetComponent<CanvasGroup> (), 1.0f, 0.0f, 1, 1, 0.15f, () => {
+                bgHideCoroutine = null;
                 Bg.SetActive (false);
             }));
         }
