@@ -151,11 +151,11 @@ public class DataDownloader : MonoBehaviour {
 	IEnumerator DownloadAssets ()
 	{
 
-		// This first pass only counts; downloads follow in a different order (avatars, parts,
-		// stories, music, event data).
+		// This first pass only counts the items that have a file name; downloads follow in a
+		// different order (avatars, parts, stories, music, event data).
 		for (int i = 0; i < downloads.bgms.Length; ++i) {
 			Debug.Log (downloads.bgms [i].file_name);
-			if (StringUtil.checkNull (downloads.bgms [i].file_name)) {
+			if (StringUtil.isNotNullOrNotEmpty (downloads.bgms [i].file_name)) {
 				needAssetBundleCount++;
 				totalAssetBundleCount++;
 			}
@@ -163,21 +163,21 @@ public class DataDownloader : MonoBehaviour {
 
 		for (int i = 0; i < downloads.avatars.Length; ++i) {
 			Debug.Log (downloads.avatars [i].file_name);
-			if (StringUtil.checkNull (downloads.avatars [i].file_name)) {
+			if (StringUtil.isNotNullOrNotEmpty (downloads.avatars [i].file_name)) {
 				needAssetBundleCount++;
 				totalAssetBundleCount++;
 			}
 		}
 
 		for (int i = 0; i < downloads.avatars.Length; ++i) {
-			if (StringUtil.checkNull (downloads.avatars [i].parts_file)) {
+			if (StringUtil.isNotNullOrNotEmpty (downloads.avatars [i].parts_file)) {
 				needAssetBundleCount++;
 				totalAssetBundleCount++;
 			}
 		}
 
 		for (int i = 0; i < downloads.profiles.Length; ++i) {
-			if (StringUtil.checkNull (downloads.profiles [i].file_name)) {
+			if (StringUtil.isNotNullOrNotEmpty (downloads.profiles [i].file_name)) {
 				needAssetBundleCount++;
 				totalAssetBundleCount++;
 			}
@@ -188,7 +188,7 @@ public class DataDownloader : MonoBehaviour {
 		if (downloads.event_master_ids != null) {
 			for (int i = 0; i < downloads.event_master_ids.Length; ++i) {
 				// イベントの背景
-				if (StringUtil.checkNull (downloads.event_master_ids [i].event_master_id)) {
+				if (StringUtil.isNotNullOrNotEmpty (downloads.event_master_ids [i].event_master_id)) {
 					needAssetBundleCount++;
 					totalAssetBundleCount++;
 				}
@@ -201,7 +201,7 @@ public class DataDownloader : MonoBehaviour {
 			for (int i = 0; i < downloads.open_event_datas.Length; ++i) {
 
 				// イベントデータ
-				if (StringUtil.checkNull (downloads.open_event_datas [i].file_name)) {
+				if (StringUtil.isNotNullOrNotEmpty (downloads.open_event_datas [i].file_name)) {
 					needAssetBundleCount++;
 					totalAssetBundleCount++;
 				}
@@ -209,8 +209,12 @@ public class DataDownloader : MonoBehaviour {
 		}
 
 
-		// DownloadFinished runs once per item whether it loaded, failed or was skipped, so the
-		// loop always moves on.
+		if (needAssetBundleCount <= 0) {
+			hasFinishedDownload = true;
+		}
+
+		// DownloadFinished runs once per counted item whether it loaded or failed; a skipped item
+		// only clears isDownloading, so the loop always moves on.
 		for (int i = 0; i < downloads.avatars.Length; ++i) {
 			isDownloading = true;
 			if (StringUtil.isNotNullOrNotEmpty (downloads.avatars [i].file_name)) {
@@ -223,7 +227,7 @@ public class DataDownloader : MonoBehaviour {
 					}
 				});
 			} else {
-				DownloadFinished ();
+				isDownloading = false;
 			}
 
 			while (isDownloading) {
@@ -243,7 +247,7 @@ public class DataDownloader : MonoBehaviour {
 					}
 				});
 			} else {
-				DownloadFinished ();
+				isDownloading = false;
 			}
 			while (isDownloading) {
 				yield return null;
@@ -262,7 +266,7 @@ public class DataDownloader : MonoBehaviour {
 					}
 				});
 			} else {
-				DownloadFinished ();
+				isDownloading = false;
 			}
 			while (isDownloading) {
 				yield return null;
@@ -281,7 +285,7 @@ public class DataDownloader : MonoBehaviour {
 					}
 				});
 			} else {
-				DownloadFinished ();
+				isDownloading = false;
 			}
 			while (isDownloading) {
 				yield return null;
@@ -304,7 +308,7 @@ public class DataDownloader : MonoBehaviour {
 						}
 					});
 				} else {
-					DownloadFinished ();
+					isDownloading = false;
 				}
 				while (isDownloading) {
 					yield return null;
@@ -336,7 +340,7 @@ public class DataDownloader : MonoBehaviour {
 						}
 					});
 				} else {
-					DownloadFinished ();
+					isDownloading = false;
 				}
 				while (isDownloading) {
 					yield return null;
