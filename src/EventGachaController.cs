@@ -181,9 +181,13 @@ public class EventGachaController : MonoBehaviour
         {
             BgChanger.SwitchOn();
             // Every field read below comes from this callback, so gacha[0] is assumed to exist
-            // whenever the response arrives; isSuccess is not checked.
+            // whenever the request succeeds.
             EventGachaAPI.RequestSetting((bool isSuccess, TEventGacha[] gacha_, TEventItem[] items_, TEventGachaSample[] eventGachaSamples_) =>
             {
+                if (!isSuccess)
+                {
+                    return;
+                }
                 allGachaItems = items_;
                 gacha = gacha_;
                 EventGachaSamples = eventGachaSamples_;
@@ -684,9 +688,15 @@ public class EventGachaController : MonoBehaviour
         if (int.Parse(Me.instance.getCoin()) >= neededCoin)
         {
             LoadingManager.Instance.ViewLoadingProcess();
-            // isSuccess is not checked; the draw result is used as returned.
+            // On success the draw result is used as returned.
             EventGachaAPI.RequestDraw(flagGachaType.ToString(), (bool isSuccess, TEventItem[] items) =>
             {
+                if (!isSuccess)
+                {
+                    LoadingManager.Instance.HiddenLoadingProcess();
+                    PopupManager.instance.ShowNetWorkErrDialog();
+                    return;
+                }
                 drewItems = items;
                 UserStatusManager.instance.ClearBeginnerMisson("6");
                 if (MypageController.Instance != null)
@@ -726,12 +736,11 @@ public class EventGachaController : MonoBehaviour
                     // callback before moving on.
                     DrewSprites[i] = sp;
                     sp = null;
-                    isDownloading = false;
                 }
+                isDownloading = false;
             });
 
-            // If a thumbnail fails to load, the coroutine waits here forever and the loading
-            // overlay stays up.
+            // If a thumbnail fails to load, its slot stays empty and the reveal still starts.
             while (isDownloading)
             {
                 yield return null;
