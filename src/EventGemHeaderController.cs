@@ -86,6 +86,8 @@ public class EventGemHeaderController : MonoBehaviour
                 SetLvBgImage();
                 SetGauge();
                 InitValue();
+                SettedLv = false;
+                SetLv();
             }
             // Compares the shown text against the current level, so any text change, including the
             // empty text from the tutorial branch, triggers SetLv again.
@@ -210,9 +212,9 @@ public class EventGemHeaderController : MonoBehaviour
                 }
                 else
                 {
-                    // On failure isDownloading stays true, so the loop below keeps waiting and the
-                    // loading view and level-up popup are never reached.
+                    // On failure the error dialog is shown and the wait below ends.
                     PopupManager.instance.ShowNetWorkErrDialog();
+                    isDownloading = false;
                 }
             });
         }
