@@ -89,6 +89,8 @@ public class EventHeaderController : MonoBehaviour
                 SetLvBgImage();
                 SetGauge();
                 InitValue();
+                SettedLv = false;
+                SetLv();
             }
             if (!Lv.text.Equals(Chara.instance.getLoversLevel()))
             {
@@ -213,9 +215,9 @@ public class EventHeaderController : MonoBehaviour
                 }
                 else
                 {
-                    // If the update fails, isDownloading stays true and the coroutine waits
-                    // forever.
+                    // If the update fails, the error dialog is shown and the sequence continues.
                     PopupManager.instance.ShowNetWorkErrDialog();
+                    isDownloading = false;
                 }
             });
         }
@@ -291,12 +293,12 @@ public class EventHeaderController : MonoBehaviour
     /// </summary>
     public IEnumerator StartEventLevelUp()
     {
-        isEventLevelUp = true;
         // Holds the event popup while an affection level-up is flagged.
         while (isLevelUp)
         {
             yield return null;
         }
+        isEventLevelUp = true;
         CommonMenuPopupAdapter.instance.ShowEventLevelUpPopup();
     }
 
