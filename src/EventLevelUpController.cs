@@ -42,10 +42,9 @@ public class EventLevelUpController : MonoBehaviour
         TEvent openEventData = EventManager.Instance.OpenEventData;
         API.RequestByEventMasterId(openEventData.event_master_id, delegate(bool isSuccess, EventSituationtalk result)
         {
-            if (isSuccess)
+            if (isSuccess && result.t_event_episode_talk_group.Length > 0)
             {
-                // Only the first talk group is searched; an empty group array throws inside the
-                // callback and the loading view stays up.
+                // Only the first talk group is searched; a response without groups skips the search.
                 TEventEpisodeTalk[] events = result.t_event_episode_talk_group[0].t_event_episode_talk;
                 for (int j = 0; j < events.Length; j++)
                 {
