@@ -113,7 +113,7 @@ public class EventMapCell : MonoBehaviour {
 
                     // A junction in the left column links upward through the middle cell of its
                     // row to the cell three places above that middle cell.
-                    if(top_place % 3 == 0){
+                    if(top_place % 3 == 0 && top_place >= 3){
                         int cell_place = top_place + 1;
                         string CellCompName = "Map" + cell_place;
 
