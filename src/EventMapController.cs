@@ -39,6 +39,7 @@ public class EventMapController : MonoBehaviour {
         if(int.Parse(EventManager.Instance.OpenEventData.progress) == 2){
             LoadingManager.Instance.ViewLoadingProcess();
             EventAPI.UpdateProgress(3, (bool isSuccess, bool isEvent) => {
+                LoadingManager.Instance.HiddenLoadingProcess ();
                 if(isSuccess){
                     EventMapPopupController.Instance.ShowEventWebInfoPopup();
                 }
@@ -71,7 +72,7 @@ public class EventMapController : MonoBehaviour {
             stillName = eventEpisode.still_id;
         }
 
-        // If spending fails the callback does nothing further, so the loading screen stays shown.
+        // If spending fails an error is shown and the loading screen is hidden.
         EventAPI.UseEventGem(gemAmount, (bool isSuccess, bool isEvent) => {
             if(isSuccess){
                 tEventEpisodeAPI.Readed(eventEpisode.event_episode_id, stillName, (bool isUpdateSuccess) => {
@@ -82,6 +83,9 @@ public class EventMapController : MonoBehaviour {
                         PopupManager.instance.ShowNetWorkErrDialog ();
                     }
                 });
+            } else {
+                PopupManager.instance.ShowNetWorkErrDialog ();
+                LoadingManager.Instance.HiddenLoadingProcess ();
             }
         });
     }
@@ -103,8 +107,14 @@ public class EventMapController : MonoBehaviour {
                     (bool isReadedSuccess, TEventStoryTalk[] _tEventStoryTalk, TEventEpisodeTalkGroupMember[] _tEventEpisodeTalkGroupMember, TEpisodeTalkGroup[] _tEpisodeTalkGroup) => {
                     if (isReadedSuccess) {
                         LoadEventStoryTalk (eventEpisode.t_event_episode_talk);
+                    } else {
+                        PopupManager.instance.ShowNetWorkErrDialog ();
+                        LoadingManager.Instance.HiddenLoadingProcess ();
                     }
                 });
+            } else {
+                PopupManager.instance.ShowNetWorkErrDialog ();
+                LoadingManager.Instance.HiddenLoadingProcess ();
             }
         });
     }
