@@ -26,6 +26,8 @@ public class EventMapPopupController : MonoBehaviour
     public GameObject PresentCountdownPopup;            // プレゼントカウントダウンポップアップ
     public GameObject PresentPopup;                     // プレゼントポップアップ
 
+    private Coroutine bgHideCoroutine;                  // Bg fade-out in progress
+
     // <summary>
     // Awake
     // </summary>
@@ -125,8 +127,13 @@ public class EventMapPopupController : MonoBehaviour
         // activeSelf guards against restarting the fade when the backdrop is already shown. A
         // fade-in that is still running counts as shown, because DoLerpAlphaScale activates the
         // object on its first step.
-        if (!Bg.activeSelf)
+        if (!Bg.activeSelf || bgHideCoroutine != null)
         {
+            if (bgHideCoroutine != null)
+            {
+                StopCoroutine(bgHideCoroutine);
+                bgHideCoroutine = null;
+            }
             // The map and footer are hidden at once, before the backdrop has finished fading in.
             EventMapFooter.SetActive(false);
             EventMap.SetActive(false);
@@ -140,12 +147,17 @@ public class EventMapPopupController : MonoBehaviour
     // </summary>
     public void HideBg()
     {
-        // While a fade-out is running the object is still active, so a second call starts another
-        // fade-out that overlaps the first.
+        // While a fade-out is running the object is still active, so a second call restarts the
+        // fade-out.
         if (Bg.activeSelf)
         {
-            StartCoroutine(DoLerpAlphaScale(Bg.GetComponent<CanvasGroup>(), 1f, 0f, 1f, 1f, 0.15f, delegate
+            if (bgHideCoroutine != null)
             {
+                StopCoroutine(bgHideCoroutine);
+            }
+            bgHideCoroutine = StartCoroutine(DoLerpAlphaScale(Bg.GetComponent<CanvasGroup>(), 1f, 0f, 1f, 1f, 0.15f, delegate
+            {
+                bgHideCoroutine = null;
                 // The map and footer come back only after the fade-out ends, so they never show
                 // underneath a half-transparent backdrop.
                 Bg.SetActive(false);
