@@ -121,15 +121,15 @@ public class EventMapTalkAppealAndRewardPopupController : MonoBehaviour
         }
         is_read = eventEpisode.t_event_episode_talk.is_read.Equals("1");
 
-        if (eventEpisode.t_event_episode_talk_reward[0].item_kind.Equals("1"))
+        foreach (TEventEpisodeTalkReward reward in eventEpisode.t_event_episode_talk_reward)
         {
-            SetRewardItem(eventEpisode.t_event_episode_talk_reward[0]);
+            if (!reward.item_kind.Equals("2"))
+            {
+                SetRewardItem(reward);
+            }
         }
 
-        if (eventEpisode.t_event_episode_talk_reward[0].item_kind.Equals("2"))
-        {
-            SetRewardItemAvatar(eventEpisode.t_event_episode_talk_reward);
-        }
+        SetRewardItemAvatar(eventEpisode.t_event_episode_talk_reward);
 
         ReadBtn.onClick.RemoveAllListeners();
 
