@@ -21,6 +21,9 @@ public class EventMapWebInfoPopup : MonoBehaviour
 
         WebViewObject.gameObject.SetActive(true);
 
+        WebViewObject.OnReceivedMessage -= OnReceivedMessage;
+        WebViewObject.OnLoadComplete -= OnLoadComplete;
+        WebViewObject.OnEvalJavaScriptFinished -= OnEvalJavaScriptFinished;
         WebViewObject.OnReceivedMessage += OnReceivedMessage;
         WebViewObject.OnLoadComplete += OnLoadComplete;
         WebViewObject.OnEvalJavaScriptFinished += OnEvalJavaScriptFinished;
