@@ -371,6 +371,10 @@ public class EventStoryController : MonoBehaviour
 
 					bundle = null;
 				}
+				else
+				{
+					DownloadFinished();
+				}
 			});
 
 			// Each load must finish before the loop moves on. The callback reads the loop variable
