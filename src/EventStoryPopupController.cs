@@ -75,7 +75,7 @@ public class EventStoryPopupController : MonoBehaviour {
 
 		} else {
 			MypageActiveController.toShowStory = true;
-			CharaStoryController.EventEpisodeIdFromStory = EventStoryController.eventEpisode.event_episode_id;
+			if (EventStoryController.eventEpisode != null) CharaStoryController.EventEpisodeIdFromStory = EventStoryController.eventEpisode.event_episode_id;
 			AppUtil.LoadLevel("Mypage");
 		}
 			
