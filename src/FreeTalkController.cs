@@ -328,25 +328,26 @@ public class FreeTalkController : MonoBehaviour {
 
                 // イベント有効か
                 if (EventManager.Instance.IsOpen() && used_item_id_list_in_event != null) {
-                    for (int k = 0; k < used_item_id_list_in_event.Length; k++)
+                    // リストのスタンプが開催中イベントのスタンプか
+                    if (haveStamps[i].event_master_id != null && !haveStamps[i].event_master_id.Equals("0")
+                        && (haveStamps[i].event_master_id.Equals(EventManager.Instance.OpenEventData.event_master_id)))
                     {
-                        // リストのスタンプが開催中イベントのスタンプか
-                        if (haveStamps[i].event_master_id != null && !haveStamps[i].event_master_id.Equals("0")
-                            && (haveStamps[i].event_master_id.Equals(EventManager.Instance.OpenEventData.event_master_id)))                        {
-                            isEventAddPoint = "1";
-                            GameObject setObj = null;
-                            // Map events use the gem marker and other events the plain event
-                            // marker.
-                            if (EventManager.Instance.IsMap(EventManager.Instance.OpenEventData.event_master_id))
-                            {
-                                setObj = cells[i].transform.FindChild("EventUpGemImg").gameObject;
-                            }
-                            else
-                            {
-                                setObj = cells[i].transform.FindChild("EventUpImg").gameObject;
-                            }
-                            setObj.gameObject.SetActive(true);
+                        isEventAddPoint = "1";
+                        GameObject setObj = null;
+                        // Map events use the gem marker and other events the plain event
+                        // marker.
+                        if (EventManager.Instance.IsMap(EventManager.Instance.OpenEventData.event_master_id))
+                        {
+                            setObj = cells[i].transform.FindChild("EventUpGemImg").gameObject;
+                        }
+                        else
+                        {
+                            setObj = cells[i].transform.FindChild("EventUpImg").gameObject;
+                        }
+                        setObj.gameObject.SetActive(true);
 
+                        for (int k = 0; k < used_item_id_list_in_event.Length; k++)
+                        {
                             if (haveStamps[i].item_id.Equals(used_item_id_list_in_event[k]))
                             {
                                 // 使用済みアイテムはポイント配布対象外
@@ -645,11 +646,11 @@ public class FreeTalkController : MonoBehaviour {
                 LoadingManager.Instance.ViewLoadingProcess();
                 EventAPI.UpdateProgress(3, (isSuccess, isEvent) =>
                 {
+                    LoadingManager.Instance.HiddenLoadingProcess();
                     if (isSuccess)
                     {
                         EventPopupController.Instance.ShowEventWebInfoPopup("http://game.example/event/info?free_talk=1");
                     }
-                    LoadingManager.Instance.ViewLoadingProcess();
                 });
             }
 
@@ -662,11 +663,11 @@ public class FreeTalkController : MonoBehaviour {
                     LoadingManager.Instance.ViewLoadingProcess();
                     EventAPI.UpdateProgress(4, (isSuccess, isEvent) =>
                     {
+                        LoadingManager.Instance.HiddenLoadingProcess();
                         if (isSuccess)
                         {
                             EventPopupController.Instance.ShowEventWebInfoPopup("http://game.example/event/info?free_talk=1");
                         }
-                        LoadingManager.Instance.ViewLoadingProcess();
                     });
                 }
                 else if (int.Parse(EventManager.Instance.OpenEventData.progress) < 3 && !IsShowToday)
@@ -836,6 +837,7 @@ public class FreeTalkController : MonoBehaviour {
                     string hint = eventReplyKeywordData.t_event_reply_wrap[n].hint;
                     if (StringUtil.isNotNullOrNotEmpty(hint) && !isLimit)
                     {
+                        todayBg.GetComponent<Button>().onClick.RemoveAllListeners();
                         todayBg.GetComponent<Button>().onClick.AddListener(() =>
                         {
                             ShowHintPopup(keyword, hint);
