@@ -563,6 +563,11 @@ public class GachaController : MonoBehaviour
 			LoadingManager.Instance.ViewLoadingProcess();
 			gachaAPI.RequestDraw(flagGachaType.ToString(), delegate(bool isSuccess, TItem[] items)
 			{
+				if (!isSuccess)
+				{
+					LoadingManager.Instance.HiddenLoadingProcess();
+					return;
+				}
 				drewItems = items;
 				UserStatusManager.instance.ClearBeginnerMisson("6");
 				if (MypageController.Instance != null)
@@ -595,8 +600,8 @@ public class GachaController : MonoBehaviour
 				{
 					DrewSprites[i] = sp;
 					sp = null;
-					isDownloading = false;
 				}
+				isDownloading = false;
 			});
 			while (isDownloading)
 			{
