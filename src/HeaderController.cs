@@ -127,6 +127,8 @@ public class HeaderController : MonoBehaviour {
 				setLvBgImage ();
                 setGauge ();
                 initValue();
+                this.SettedLv = false;
+                setLv ();
 			}
 
 			//愛情度レベルの変化をチェック
@@ -238,7 +240,7 @@ public class HeaderController : MonoBehaviour {
 		bool isDownloading = true;
         LoadingManager.Instance.ViewLoadingProcess();
         // Chara data is refetched only when the love-end condition holds. If the update fails, the
-        // flag stays set, so the loop below keeps waiting and the popup is not shown.
+        // error dialog is shown and the sequence continues.
         if (Chara.instance.IsClearLoveEndCondition())
         {
             this.CharaData.CharaUpdate((bool isSuccess) => {
@@ -257,6 +259,7 @@ public class HeaderController : MonoBehaviour {
                 else
                 {
                     PopupManager.instance.ShowNetWorkErrDialog();
+                    isDownloading = false;
                 }
             });
         }
