@@ -20,7 +20,7 @@ public class InformationPopup : MonoBehaviour {
     }
 
     /// <summary>
-    /// On a failed request the loading view shown here is not hidden.
+    /// On a failed request the loading view shown here is hidden as well.
     /// </summary>
     void OnEnable()
     {
@@ -41,6 +41,8 @@ public class InformationPopup : MonoBehaviour {
             }
             else
             {
+                if (!FromWebView) LoadingManager.Instance.HiddenLoadingProcess();
+                FromWebView = false;
                 PopupManager.instance.ShowNetWorkErrDialog();
             }
         });
