@@ -652,6 +652,11 @@ public class LimitedGachaController : MonoBehaviour
 			limitedGachaAPI.RequestDraw(flagGachaType.ToString(),
 				delegate (bool isSuccess, TItem[] items)
 					{
+						if (!isSuccess)
+						{
+							LoadingManager.Instance.HiddenLoadingProcess();
+							return;
+						}
 						//IDの値をdrewItemsで渡して
 						drewItems = items;
 						UserStatusManager.instance.ClearBeginnerMisson ("6");
@@ -695,8 +700,8 @@ public class LimitedGachaController : MonoBehaviour
                         // 一回分のガチャ　サムネイル　GetしたらDrewSprites　に表示させる
 						DrewSprites[i] = sp;
                         sp = null;
-						isDownloading = false;
 					}
+					isDownloading = false;
 				});
 
 			while (isDownloading) 
