@@ -43,7 +43,11 @@ public class LoginBonusBeginnerController : MonoBehaviour {
 
   private void SetGrid()
   {
-    // Rows are appended and never cleared, so enabling this object twice would duplicate the grid.
+    // Rows from an earlier enable are removed before the current rows are appended.
+    foreach (Transform child in ItemGrid.transform)
+    {
+      Destroy(child.gameObject);
+    }
     for (int i = 0; i < LoginBonusBeginners.Length; i++)
     {
       GameObject obj = (GameObject)Instantiate(LoginBonusBeginnerItem);
