@@ -44,6 +44,10 @@ public class LoginBonusComebackController : MonoBehaviour {
   {
     // The gem count comes from the first row only, so an empty array throws here.
     BonusGemCount.text = ComebackDatas[0].gems;
+    foreach (Transform child in ItemGrid.transform)
+    {
+      Destroy(child.gameObject);
+    }
     for (int i = 0; i < ComebackDatas.Length; i++)
     {
       GameObject obj = (GameObject)Instantiate(LoginBonusComebackItem);
