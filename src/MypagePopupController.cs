@@ -480,6 +480,8 @@ public class MypagePopupController : MonoBehaviour
         // background.
         ClosePopup(BeginnerMission);
         ShowBg();
+        SpHowTo.transform.Find("Bg1/UseCandyBtn").GetComponent<Button>().onClick.RemoveAllListeners();
+        SpHowTo.transform.Find("Bg2/ToTalkBtn").GetComponent<Button>().onClick.RemoveAllListeners();
         SpHowTo.transform.Find("Bg1/UseCandyBtn").GetComponent<Button>().onClick.AddListener(()=> ToUseCandy(SpHowTo));
         SpHowTo.transform.Find("Bg2/ToTalkBtn").GetComponent<Button>().onClick.AddListener(() => ToTalk(SpHowTo));
         StartCoroutine(DoLerpAlphaScale(SpHowTo.GetComponent<CanvasGroup>(), 0f, 1f, 1.4f, 1f, 0.2f, () => { }));
