@@ -44,7 +44,7 @@ public class PopupManager : MonoBehaviour {
 	public GameObject EventGemEffectHalf;
 
 	/// <summary>
-	/// Set when a button is handled and cleared when a popup finishes appearing. It is the guard
+	/// Set when a button is handled or a popup starts appearing, and cleared when a popup finishes appearing. It is the guard
 	/// against repeated button presses.
 	/// </summary>
 	private bool isClick = false;
@@ -779,12 +779,13 @@ public class PopupManager : MonoBehaviour {
 		this.AlertTitle.text = title;
 		this.AlertBody.text = body;
 		this.AlertBtn.text = btnLabel;
+		this.isClick = true;
 
 		StartCoroutine(
 			DoLerpAlphaScale (this.Alert.GetComponent<CanvasGroup>(), 0f, 1f, 1.4f, 1f, 0.2f,
 				new Action(() => {
-					// SelectedPopup and isClick change only once the fade-in completes, so presses
-					// during the animation still see the previous state.
+					// SelectedPopup changes and isClick clears only once the fade-in completes, so
+					// presses during the animation are ignored.
 					this.SelectedPopup = this.Alert;
 					this.isClick = false;
 				})));
@@ -817,6 +818,7 @@ public class PopupManager : MonoBehaviour {
 		this.SelectBody.text = body;
 		this.SelectCancelBtn.text = noLabel;
 		this.SelectAcceptBtn.text = yesLabel;
+		this.isClick = true;
 
 		StartCoroutine(DoLerpAlphaScale (this.Select.GetComponent<CanvasGroup>(), 0f, 1f, 1.4f, 1f, 0.2f,
 			new Action(() => {
@@ -839,6 +841,7 @@ public class PopupManager : MonoBehaviour {
 		this.Select2Body.text = body;
 		this.Select2CancelBtn.text = noLabel;
 		this.Select2AcceptBtn.text = yesLabel;
+		this.isClick = true;
 
 		StartCoroutine(DoLerpAlphaScale (this.Select2.GetComponent<CanvasGroup>(), 0f, 1f, 1.4f, 1f, 0.2f,
 			new Action(() => {
