@@ -79,7 +79,7 @@ public class ScrollSnapSelector2 : ScrollRect
 
 		// vertical
 		verticalPagesSave = verticalPages;
-		vPerPage = 1f / (verticalPages - 1);
+		vPerPage = verticalPages > 1 ? 1f / (verticalPages - 1) : 0f;
 		// ScrollRect puts vertical 1 at the top, so vIndex counts up from the bottom and the first
 		// page shown is the highest index.
 		vIndex=verticalPages - 1;
@@ -99,7 +99,7 @@ public class ScrollSnapSelector2 : ScrollRect
 		hIndex=horizontalPages - horizontalPages;
 		hIndexMax = horizontalPages;
 		
-		vPerPage = 1f / (verticalPages - 1);
+		vPerPage = verticalPages > 1 ? 1f / (verticalPages - 1) : 0f;
 		vIndex=verticalPages - 1;
 		vIndexMax = verticalPages;
 		
