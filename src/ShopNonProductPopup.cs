@@ -50,6 +50,7 @@ public class ShopNonProductPopup : MonoBehaviour
     Api.EventAPI EventAPI;              //イベントのAPI
 
     TShop[] shopItems;                      //非課金ショップ商品リスト
+    int listRequestSeq;                     //最新の商品リスト取得の番号
     Sprite IconSprite;                  //アイコンのスプライト
 
     void Awake()
@@ -96,7 +97,12 @@ public class ShopNonProductPopup : MonoBehaviour
         RemoveScroll();
 
         //ショップの商品リストを取得
+        int seq = ++listRequestSeq;
         tShopAPI.RequestAll(ItemKind, delegate (bool isSuccess, TShop[] shopItems_) {
+            if (seq != listRequestSeq)
+            {
+                return;
+            }
             if (isSuccess)
             {
                 // Kept in a field because the buy button listeners read shopItems[index] when
