@@ -219,6 +219,7 @@ public class SocketIOManager : MonoBehaviour {
 		talkingData.questionWait = myQuestionWait;
 		
 		if(EventManager.Instance.IsOpen() == true){
+			talkingData.event_master_id = EventManager.Instance.OpenEventData.event_master_id;
 			talkingData.eventQuestionWait = myEventQuestionWait;
 		}
 		
