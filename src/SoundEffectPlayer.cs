@@ -71,7 +71,7 @@ public class SoundEffectPlayer : MonoBehaviour
             // Volume is read every time so a changed setting applies to the next effect; a null
             // clip is silently ignored.
             As.volume = PlayerPrefs.GetFloat("effect");
-            As.loop = false;
+            if (!As.isPlaying) As.loop = false;
             // PlayOneShot lets short effects overlap without replacing the looping clip.
             As.PlayOneShot(clip);
         }
