@@ -185,6 +185,8 @@ public class StoryController : MonoBehaviour {
 						isAssetBundleDownloadFinish = true;
 					}
 					bundle = null;
+				} else {
+					DownloadFinished();
 				}
 			});
 
