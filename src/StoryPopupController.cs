@@ -148,8 +148,9 @@ public class StoryPopupController : MonoBehaviour {
 					LoadingManager.Instance.HiddenLoadingProcess ();
 				});
 			} else {
-				// On this path the loading display is not hidden here.
+				// On this path the loading display is hidden here as well.
 				PopupManager.instance.ShowNetWorkErrDialog ();
+				LoadingManager.Instance.HiddenLoadingProcess ();
 			}
 		});
 
