@@ -262,7 +262,8 @@ public class WebInformationPopup : MonoBehaviour
 						}
 						else
 						{
-							if(FindObjectOfType<GachaBgColorChanger>().ScrollSnap.GetHorizontalIndex().Equals(0))
+							var gachaBg = FindObjectOfType<GachaBgColorChanger>();
+							if(gachaBg != null && gachaBg.ScrollSnap.GetHorizontalIndex().Equals(0))
 							{
 								var limitedController = FindObjectOfType<LimitedGachaController>();
 								if(limitedController != null)
