@@ -156,8 +156,8 @@ public class EventStoryTalkListController : MonoBehaviour {
 
 		private void SetScrollView() {
 			
-				// Only the first talk group is read; an empty group array throws here.
-				TEventEpisodeTalk[] tEventEpisodeTalks = eventSituationtalk.t_event_episode_talk_group[0].t_event_episode_talk;
+				// Only the first talk group is read; with no group there is no talk.
+				TEventEpisodeTalk[] tEventEpisodeTalks = eventSituationtalk.t_event_episode_talk_group.Length > 0 ? eventSituationtalk.t_event_episode_talk_group[0].t_event_episode_talk : new TEventEpisodeTalk[0];
 				//訪問中イベント用のビューか過去イベント用のビューか
 				if (EventManager.Instance.GetEventDataById (selectedEventMasterId).is_open.Equals("1")) {
 						NowScrollRect.SetActive (true);
