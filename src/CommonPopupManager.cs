@@ -44,9 +44,15 @@ public class CommonPopupManager : MonoBehaviour
 
 	}
 
+	private Coroutine bgHideCoroutine;
+
 	public void viewBg(){
-		// The guard stops an already visible Bg from snapping back to alpha 0.
-		if (!Bg.activeSelf) {
+		// The guard stops an already visible Bg from snapping back to alpha 0, unless it is fading out.
+		if (!Bg.activeSelf || bgHideCoroutine != null) {
+			if (bgHideCoroutine != null) {
+				StopCoroutine (bgHideCoroutine);
+				bgHideCoroutine = null;
+			}
 			StartCoroutine (DoLerpAlphaScale (Bg.GetComponent<CanvasGroup>(), 0f, 1f, 1f, 1f, 0.2f , delegate{ }));
 		}
 	}
@@ -54,7 +60,8 @@ public class CommonPopupManager : MonoBehaviour
 	public void hiddenBg(){
 		// DoLerpAlphaScale reactivates Bg first, so the fade always plays, even when Bg is already
 		// hidden.
-		StartCoroutine (DoLerpAlphaScale (Bg.GetComponent<CanvasGroup>(), 1f, 0f, 1f, 1f, 0.15f , delegate{
+		bgHideCoroutine = StartCoroutine (DoLerpAlphaScale (Bg.GetComponent<CanvasGroup>(), 1f, 0f, 1f, 1f, 0.15f , delegate{
+			bgHideCoroutine = null;
 			Bg.SetActive(false);
 		}));
 	}

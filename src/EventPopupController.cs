@@ -27,12 +27,19 @@ public class EventPopupController : MonoBehaviour
         Instance = null;
     }
 
+    private Coroutine bgHideCoroutine;
+
     public void ShowBg()
     {
         // The coroutine re-activates Bg itself, so this check only skips a fade-in when Bg is
-        // already showing.
-        if (!Bg.activeSelf)
+        // already showing and not fading out.
+        if (!Bg.activeSelf || bgHideCoroutine != null)
         {
+            if (bgHideCoroutine != null)
+            {
+                StopCoroutine(bgHideCoroutine);
+                bgHideCoroutine = null;
+            }
             StartCoroutine(DoLerpAlphaScale(Bg.GetComponent<CanvasGroup>(), 0f, 1f, 1f, 1f, 0.2f, delegate
             {
             }));
@@ -43,8 +50,9 @@ public class EventPopupController : MonoBehaviour
     {
         if (Bg.activeSelf)
         {
-            StartCoroutine(DoLerpAlphaScale(Bg.GetComponent<CanvasGroup>(), 1f, 0f, 1f, 1f, 0.15f, delegate
+            bgHideCoroutine = StartCoroutine(DoLerpAlphaScale(Bg.GetComponent<CanvasGroup>(), 1f, 0f, 1f, 1f, 0.15f, delegate
             {
+                bgHideCoroutine = null;
                 Bg.SetActive(false);
             }));
         }

@@ -18,12 +18,19 @@ public class LimitedGachaPopupController : MonoBehaviour
 
     public delegate void Action();
 
+    private Coroutine bgHideCoroutine;
+
     public void ShowBg()
     {
         // The activeSelf check keeps a second show from restarting the fade while the backdrop is
-        // already up.
-        if (!Bg.activeSelf)
+        // already up, unless it is fading out.
+        if (!Bg.activeSelf || bgHideCoroutine != null)
         {
+            if (bgHideCoroutine != null)
+            {
+                StopCoroutine(bgHideCoroutine);
+                bgHideCoroutine = null;
+            }
             StartCoroutine(DoLerpAlphaScale(Bg.GetComponent<CanvasGroup>(), 0f, 1f, 1f, 1f, 0.15f, () =>
             {
             }));
@@ -36,8 +43,9 @@ public class LimitedGachaPopupController : MonoBehaviour
         {
             // Deactivation waits for the callback, so the backdrop stays visible and clickable for
             // the 0.15 second fade.
-            StartCoroutine(DoLerpAlphaScale(Bg.GetComponent<CanvasGroup>(), 1f, 0f, 1f, 1f, 0.15f, () =>
+            bgHideCoroutine = StartCoroutine(DoLerpAlphaScale(Bg.GetComponent<CanvasGroup>(), 1f, 0f, 1f, 1f, 0.15f, () =>
             {
+                bgHideCoroutine = null;
                 Bg.SetActive(false);
                 SetDefaultAlphaScale(Bg);
             }));

@@ -155,12 +155,19 @@ public class MypagePopupController : MonoBehaviour
         StartCoroutine(DoLerpAlphaScale(GaoTalk.GetComponent<CanvasGroup>(), 1f, 0f, 1f, 1.4f, 0.2f, () => GaoTalk.GetComponent<GaoTalkPushWrap>().closePopup()));
     }
 
+    private Coroutine bgHideCoroutine;
+
     public void ShowBg()
     {
         // Guard so a second Show call while the background is up does not restart its fade from
-        // alpha 0.
-        if (!Bg.activeSelf)
+        // alpha 0; a fade-out in progress is stopped and the background fades back in.
+        if (!Bg.activeSelf || bgHideCoroutine != null)
         {
+            if (bgHideCoroutine != null)
+            {
+                StopCoroutine(bgHideCoroutine);
+                bgHideCoroutine = null;
+            }
             StartCoroutine(DoLerpAlphaScale(Bg.GetComponent<CanvasGroup>(), 0f, 1f, 1f, 1f, 0.2f, () => { }));
         }
     }
@@ -170,7 +177,7 @@ public class MypagePopupController : MonoBehaviour
         // Guard so hiding an already hidden background does not flash it visible for a frame.
         if (Bg.activeSelf)
         {
-            StartCoroutine(DoLerpAlphaScale(Bg.GetComponent<CanvasGroup>(), 1f, 0f, 1f, 1f, 0.15f, () => Bg.SetActive(false)));
+            bgHideCoroutine = StartCoroutine(DoLerpAlphaScale(Bg.GetComponent<CanvasGroup>(), 1f, 0f, 1f, 1f, 0.15f, () => { bgHideCoroutine = null; Bg.SetActive(false); }));
         }
     }
 
