@@ -23,6 +23,9 @@ public class EventWebInfoPopup : MonoBehaviour {
 		LoadingManager.Instance.ViewLoadingProcess ();
 
 		WebViewObject.gameObject.SetActive (true);
+		this.WebViewObject.OnReceivedMessage -= OnReceivedMessage;
+		this.WebViewObject.OnLoadComplete -= OnLoadComplete;
+		this.WebViewObject.OnEvalJavaScriptFinished -= OnEvalJavaScriptFinished;
 		this.WebViewObject.OnReceivedMessage += OnReceivedMessage;
 		this.WebViewObject.OnLoadComplete += OnLoadComplete;
 		this.WebViewObject.OnEvalJavaScriptFinished += OnEvalJavaScriptFinished;
