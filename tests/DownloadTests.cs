@@ -119,6 +119,22 @@ public class DownloadTests : IDisposable
 		}
 	}
 
+	// An empty list, and items without a file name (empty or absent), are not waited for: the named bundles are
+	// fetched and the scene goes on.
+	[Theory]
+	[InlineData("{\"avatars\":[],\"profiles\":[],\"bgms\":[],\"event_master_ids\":[],\"open_event_datas\":[]}")]
+	[InlineData("{\"avatars\":[{\"file_name\":\"\",\"version\":\"1\",\"type_name\":\"face\",\"parts_file\":\"p1\"}],"
+		+ "\"profiles\":[{}],\"bgms\":[{\"file_name\":\"b1\"}],\"event_master_ids\":[],\"open_event_datas\":[]}")]
+	public void ItemsWithoutAFileNameAreSkippedAndTheSceneGoesOn(string list)
+	{
+		using (GameRun run = Serve(list: list))
+		{
+			run.StartAt("Top");
+			Download(run);
+			Assert.Equal(list.Contains("b1"), Fetched(0, "bgm/b1") >= 0);
+		}
+	}
+
 	[Fact]
 	public void WithoutTheListTheNetworkErrorShowsAndDownloadStays()
 	{
