@@ -242,6 +242,21 @@ public class ClosetGachaTests
 		}
 	}
 
+	// A tap while the question still fades in is not taken: a quick tap and one after it draw once.
+	[Fact]
+	public void AnAcceptWhileTheQuestionFadesInIsNotTakenSoTwoTapsDrawOnce()
+	{
+		using (GameRun run = Gacha())
+		{
+			run.Press("GachaController.tappedStartGacha 1");
+			run.Press("PopupManager.OnPressAcceptBtn");
+			run.Frames(30);
+			run.Press("PopupManager.OnPressAcceptBtn");
+			run.Frames(30);
+			Assert.Equal("setting draw1", Draws(run, "api/16/gacha.php"));
+		}
+	}
+
 	[Fact]
 	public void TooFewCoinsOfferTheCoinShopAndDrawNothing()
 	{
