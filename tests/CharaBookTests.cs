@@ -172,6 +172,18 @@ public class CharaBookTests
 		}
 	}
 
+	// A chapter of fewer than ten episodes, all read, is cleared.
+	[Fact]
+	public void J30AChapterWhoseEpisodesAreAllReadShowsClear()
+	{
+		using (GameRun run = AtMypage(Ep("11", "1", "1") + "," + Ep("12", "2", "1")))
+		{
+			run.Press("MypageController.OnClickStoryBtn");
+			Until(run, "EpisodeCount: CLEAR!");
+			Assert.Contains("EpisodeName: 第12話", run.Screen);
+		}
+	}
+
 	[Fact]
 	public void J30TooFewTicketsALockedChapterAndASpecialRouteUnderItsLevelStopBeforeTheStory()
 	{
