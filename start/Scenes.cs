@@ -20,9 +20,7 @@ public static class Scenes
 	// popups (candy, level-up, special sale, partner change).
 	static readonly string[] CommonPopups = {
 		"CommonPopupManager",
-		// issue 6 (J06)
 		"-CommonPopupManager/RestorePopup:RestorePopup",
-		// issue 8 (J13, J14, J16-J19)
 		"-CommonPopupManager/Bg:",
 		"-CommonPopupManager/GrobalMenu:",
 		"-CommonPopupManager/InformationPopup:InformationPopup",
@@ -39,7 +37,6 @@ public static class Scenes
 		"-CommonPopupManager/SettingPopup:SettingPopup",
 		"-CommonPopupManager/HelpPopup:HelpPopup",
 		"-CommonPopupManager/HelpDetailPopup:",
-		// issue 9 (J21-J24)
 		"-CommonPopupManager/ShopPopup:",
 		"-CommonPopupManager/ShopPopup/CoinShop:ShopPopup",
 		"@ProductList:",
@@ -48,7 +45,6 @@ public static class Scenes
 		"-CommonPopupManager/ShopPopup/TikectShop:ShopNonProductPopup",
 		"-CommonPopupManager/ShopPopup/CandyShop:ShopNonProductPopup",
 		"CommonPopupManager/ShopPopup/CandyShop:ShopNonProductPopup.ItemKind=6",
-		// issue 17 (J13, J16, J18)
 		"CommonPopupManager/InformationDetailPopup/Title:",
 		"CommonPopupManager/InformationDetailPopup/Body:",
 		"CommonPopupManager/InformationDetailPopup/EntryDate:",
@@ -83,8 +79,6 @@ public static class Scenes
 
 	static readonly string[] CommonMenu = {
 		"CommonMenuPopupAdapter",
-		// issue 8
-		// issue 9 (J24-J27)
 		"-CommonMenuPopupAdapter/SpecialSalePopup:SpecialSalePopupContoroller",
 		"CommonMenuPopupAdapter/SpecialSalePopup/ScrollSnap:ScrollSnapSelector2",
 		"SpecialSalePopupContoroller.ScrollSnap=CommonMenuPopupAdapter/SpecialSalePopup/ScrollSnap",
@@ -102,9 +96,7 @@ public static class Scenes
 		"-CommonMenuPopupAdapter/EventUseCandyPopup:EventUseCandyPopup",
 		"-CommonMenuPopupAdapter/LevelUpPopup:LevelUpController",
 		"-CommonMenuPopupAdapter/EventLevelUpPopup:EventLevelUpController",
-		// issue 10 (J29)
 		"-CommonMenuPopupAdapter/CharaChangePopup:CharaChangePopupController",
-		// issue 14 (J08)
 		"-CommonMenuPopupAdapter/FirstLevelUpPopup:FirstLevelUpPopupController",
 	};
 
@@ -113,9 +105,7 @@ public static class Scenes
 		"SocketIO.SocketIOComponent+DatabaseHelper+SocketIOManager", "NativeReciver", "BgmPlayer",
 		"VoicePlayer", "SoundEffectPlayer", "LoadingManager", "UserStatusManager", "GameManager", "VoicePool",
 		"SplashSceneController",
-		// issue 14
 		"SocketIOManager.socket=SocketIOManager",
-		// issue 18: the music loops
 		"BgmPlayer:UnityEngine.AudioSource.loop=true",
 	};
 
@@ -128,18 +118,15 @@ public static class Scenes
 		"-TopSceneController/NameSetting:NameSettingPopupController",
 		"-TopSceneController/RestorePopup:RestorePopupController",
 		"-TopSceneController/RestorePopup/RestoreConfirm:RestoreConfirmPopupController",
-		// issue 6 (J02-J05)
 		"TopSceneController/Top:",
 		"NameSettingPopupController.Top=TopSceneController/Top",
 		"RestorePopupController.RestoreConfirmPopup=TopSceneController/RestorePopup/RestoreConfirm",
 		"RestoreConfirmPopupController.RestorePopup=TopSceneController/RestorePopup",
-		// issue 14 (S09)
 		"TopSceneController/DebugPanel:DebugUtil",
 	};
 
 	static readonly string[] Download = {
 		"DataDownloader",
-		// issue 7 (J07)
 	};
 
 	static readonly string[] LoginBonus = {
@@ -147,7 +134,6 @@ public static class Scenes
 		"-LoginBonusBeginnerController",
 		"-LoginBonusComebackController",
 		"-LoginBonusAnniversaryController",
-		// issue 7 (J09)
 		"-LoginBonusController/LoginBonusGetPopup:",
 		"LoginBonusController.LoginBonusBeginnerBox=LoginBonusBeginnerController",
 		"LoginBonusController.LoginBonusComebackBox=LoginBonusComebackController",
@@ -186,7 +172,6 @@ public static class Scenes
 		"FooterController.CharaProfileObj=MypageController/CharaProfileObj",
 		"FooterController.CharaAlbumObj=MypageController/CharaAlbumObj",
 		"FooterController.GachaObj=MypageController/GachaObj",
-		// issue 8 (J10-J20)
 		"-MypageController/EventMapBtn:",
 		"-MypageController/OpenEventIcon:",
 		"MypageController/EventMapBtn/EventTimer:EventMypageTimer",
@@ -207,8 +192,6 @@ public static class Scenes
 		"-MypagePopupController/BeginnerMission/MissionItemGetPopup:",
 		"-MypagePopupController/BeginnerMission/MissionAllClearPopup:",
 		"-MypagePopupController/BeginnerMission/Mask:",
-		// issue 9 (J21-J27)
-		// issue 10 (J28-J34)
 		"MypageController/CharaObj:CharaController+CharaCommonController",
 		"-MypageController/CharaStoryObj:CharaStoryController",
 		"MypageController/CharaStoryObj/ScrollSnap:ScrollSnapSelector2",
@@ -216,7 +199,6 @@ public static class Scenes
 		"CharaCommonController.ScrollSnap=MypageController/CharaStoryObj/ScrollSnap",
 		"-MypageController/CharaProfileObj:CharaProfileController+CharaSampleVoiceSetting",
 		"MypageController/CharaProfileObj/Avater:CharaProfImageSetting",
-		// issue 17 (J28)
 		"MypageController/CharaProfileObj/AvaterBeast:CharaProfImageSetting",
 		"MypageController/CharaProfileObj/AvaterBeast:CharaProfImageSetting.isBeast=true",
 		"MypageController/CharaProfileObj/Name:CharaImageSetting",
@@ -243,7 +225,6 @@ public static class Scenes
 		"-MypagePopupController/SpHowTo:",
 		"-MypagePopupController/SpDescriptionPopup:",
 		"-MypagePopupController/SimpleSpDescriptionPopup:",
-		// issue 11 (J35-J39)
 		"-MypageController/MypageChangeObj:ChangeController",
 		"MypageController/MypageChangeObj/VoiceText:TypingText",
 		"MypageController/MypageChangeObj/Chara:AvatarLoader",
@@ -298,7 +279,6 @@ public static class Scenes
 		"MypageController/GachaObj/Normal/FiveItemList/3:",
 		"MypageController/GachaObj/Normal/FiveItemList/4:",
 		"MypageController/GachaObj/Normal/FiveItemList/5:",
-		// issue 14 (J08)
 		"-MypagePopupController/FirstCharaSelect:",
 		"-MypagePopupController/FirstMissionCharange:",
 		"MypageController/MypageObj:BgmSetter",
@@ -308,7 +288,6 @@ public static class Scenes
 
 	static readonly string[] Talk = {
 		"TalkController",
-		// issue 12 (J40-J50)
 		"-TalkController/GroupList:GroupListController",
 		"-TalkController/FreeTalk:FreeTalkController",
 		"-TalkController/StoryTalkList:StoryTalkListController",
@@ -358,16 +337,12 @@ public static class Scenes
 		"HeaderController.FreeTicket=#3",
 		"EventHeaderController.LvBgImage=#6",
 		"EventGemHeaderController.LvBgImage=#6",
-		// issue 9 (J26, J27)
-		// issue 13 (J54)
 		"-EventPopupController/EventWebInformationPopup:EventWebInfoPopup",
 		"EventPopupController/EventWebInformationPopup/WebViewObject:",
 		"EventPopupController.WebViewObject=EventPopupController/EventWebInformationPopup/WebViewObject",
-		// issue 14 (J08)
 		"-TalkPopupController/FirstFreeTalkPopup:",
 		"HeaderController.LevelUpPopup=CommonMenuPopupAdapter/LevelUpPopup",
 		"GroupListController.StoryTalk=TalkController/StoryTalk",
-		// issue 17 (S04, J45)
 		"BgmSetter",
 		"BgmSetter.msg=true",
 		"TalkController/FreeTalk/Content:",
@@ -376,7 +351,6 @@ public static class Scenes
 
 	static readonly string[] Story = {
 		"StoryController",
-		// issue 10 (J32)
 		"StoryUIController",
 		"StoryPopupController",
 		"-StoryPopupController/StoryFinish:StoryFinish",
@@ -396,7 +370,6 @@ public static class Scenes
 	static readonly string[] EventMap = {
 		"EventMapController",
 		"EventMapSetting",
-		// issue 13 (J51-J54)
 		"EventMapPopupController",
 		"EventMapHeaderController",
 		"EventMapFooterController",
@@ -414,8 +387,6 @@ public static class Scenes
 		"-EventMapPopupController/EventWebInformationPopup:EventMapWebInfoPopup",
 		"EventMapPopupController/EventWebInformationPopup/WebViewObject:",
 		"EventMapPopupController.WebViewObject=EventMapPopupController/EventWebInformationPopup/WebViewObject",
-		// issue 9 (J23 gems)
-		// issue 17 (J51)
 		"-EventMapPopupController/NormalPopup:EventMapNormalPopupController",
 		"-EventMapPopupController/AppealAndRewardPopup:EventMapAppealRewardPopupController",
 		"-EventMapPopupController/TalkAppealAndRewardPopup:EventMapTalkAppealAndRewardPopupController",
@@ -423,7 +394,6 @@ public static class Scenes
 
 	static readonly string[] EventStory = {
 		"EventStoryController",
-		// issue 13 (J53)
 		"EventStoryUIController",
 		"EventStoryPopupController",
 		"-EventStoryPopupController/StoryFinish:EventStoryFinish",
