@@ -1,4 +1,4 @@
-// S01-S09, the background jobs: push and advertising ids, local notifications, restart dialogs, music, the image
+// The background jobs: push and advertising ids, local notifications, restart dialogs, music, the image
 // cache, the chat socket over pauses, event data, the debug clear; each from the scene that sets it going.
 using System;
 using System.IO;
@@ -65,7 +65,7 @@ public class BackgroundTests
 	}
 
 	[Fact]
-	public void S01AtStartThePushTokenAndTheAdvertisingIdArePosted()
+	public void AtStartThePushTokenAndTheAdvertisingIdArePosted()
 	{
 		using (GameRun run = Returning())
 		{
@@ -82,7 +82,7 @@ public class BackgroundTests
 	// The title's test button schedules id 9999 in 3 s; a chapter that spends the last free ticket cancels the
 	// daily reminder (id 1).
 	[Fact]
-	public void S02TheTestNotificationIsScheduledAndTheLastFreeTicketCancelsTheReminder()
+	public void TheTestNotificationIsScheduledAndTheLastFreeTicketCancelsTheReminder()
 	{
 		using (GameRun run = Returning(r => {
 			Charas(r, "{'episode_id':'11','episode_name':'第1話','episode_title':'t','chara_id':'1','chapter':'1','chapter_list':'1','ticket':'1',"
@@ -107,7 +107,7 @@ public class BackgroundTests
 	}
 
 	[Fact]
-	public void S03AFailedRequestMidGameRestartsFromSplash()
+	public void AFailedRequestMidGameRestartsFromSplash()
 	{
 		using (GameRun run = Returning())
 		{
@@ -123,7 +123,7 @@ public class BackgroundTests
 	// The day changes once the splash answer's countdown is reached: the next tab switch, not an earlier one,
 	// offers the restart.
 	[Fact]
-	public void S03TheDateChangeShowsOnTheNextTabSwitchOnceTheCountdownIsReached()
+	public void TheDateChangeShowsOnTheNextTabSwitchOnceTheCountdownIsReached()
 	{
 		using (GameRun run = Returning(r => r.Answer("api/16/splash.php.json", J("{'countdown':{'span':'3'}}"))))
 		{
@@ -139,7 +139,7 @@ public class BackgroundTests
 
 	// In Talk (playing the event's music) the end of the open event shows the update dialog at once, without a tab switch.
 	[Fact]
-	public void S03AnEventsEndPassingInTalkShowsTheUpdateDialogAtOnce()
+	public void AnEventsEndPassingInTalkShowsTheUpdateDialogAtOnce()
 	{
 		using (GameRun run = Returning(r => r.Answer("api/16/t_event.php.json", Event("1", DateTime.Now.AddSeconds(20)))))
 		{
@@ -155,7 +155,7 @@ public class BackgroundTests
 	// Silence on Splash, main_arrange on LoginBonus, the home panel's main, the gacha panel's gacha, Talk's msg, at
 	// the volume the settings keep.
 	[Fact]
-	public void S04EachSceneAndPanelPlaysItsMusicAtTheKeptVolume()
+	public void EachSceneAndPanelPlaysItsMusicAtTheKeptVolume()
 	{
 		using (GameRun run = Returning(r => {
 			r.Answer("api/16/gacha.php.json", J("{'t_gacha':[],'t_item':[],'t_gacha_sample':[]}"));
@@ -184,7 +184,7 @@ public class BackgroundTests
 
 	// A fetched image is written to the temporary cache and served from the pool the next time.
 	[Fact]
-	public void S05AnImageIsFetchedOnceAndKeptForTheNextTime()
+	public void AnImageIsFetchedOnceAndKeptForTheNextTime()
 	{
 		TextWriter stderr = Console.Error;
 		using (StringWriter server = new StringWriter())
@@ -207,7 +207,7 @@ public class BackgroundTests
 	// The chat socket announces the user at start; the device pausing closes it and resuming reconnects and
 	// announces again, but not while a coin purchase waits for the store.
 	[Fact]
-	public void S06TheSocketClosesOnPauseAndReconnectsOnResumeUnlessAPurchaseWaits()
+	public void TheSocketClosesOnPauseAndReconnectsOnResumeUnlessAPurchaseWaits()
 	{
 		string chatData = Path.Combine(Path.GetTempPath(), "chat-" + Guid.NewGuid().ToString("N"));
 		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
@@ -252,7 +252,7 @@ public class BackgroundTests
 	// The open event's reply ids and falling objects are parsed at start, and its data is asked again after a
 	// present is received.
 	[Fact]
-	public void S07TheOpenEventIsParsedAtStartAndAskedAgainAfterAPresent()
+	public void TheOpenEventIsParsedAtStartAndAskedAgainAfterAPresent()
 	{
 		using (GameRun run = Returning(r => {
 			r.Answer("api/16/t_event.php.json", Event("1", DateTime.Now.AddDays(3)));
@@ -279,7 +279,7 @@ public class BackgroundTests
 	// The bundle cache clear empties the bundles and the chat log and stays; the all clear also forgets the
 	// user and starts again as a new one (the movie, a new uuid).
 	[Fact]
-	public void S09TheDebugClearsEmptyTheCacheAndTheLogAndTheAllClearStartsANewUser()
+	public void TheDebugClearsEmptyTheCacheAndTheLogAndTheAllClearStartsANewUser()
 	{
 		using (GameRun run = Returning())
 		{

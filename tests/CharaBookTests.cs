@@ -1,4 +1,4 @@
-// J28-J34, the character book on Mypage's panels (profiles, partner change, chapters and tickets, resume,
+// The character book on Mypage's panels (profiles, partner change, chapters and tickets, resume,
 // album, past event stories) and the story reader (the Story scene).
 using System.Linq;
 using UnityEngine;
@@ -93,7 +93,7 @@ public class CharaBookTests
 	const string Cells = "MypageController/CharaStoryObj/ScrollContents/Grid(Clone)/";
 
 	[Fact]
-	public void J28ProfilesPageThroughTheCharactersAndCharacter6OpensTheStoryTab()
+	public void ProfilesPageThroughTheCharactersAndCharacter6OpensTheStoryTab()
 	{
 		using (GameRun run = AtMypage(tips: false))
 		{
@@ -122,7 +122,7 @@ public class CharaBookTests
 	}
 
 	[Fact]
-	public void J29ThePartnerChangesInThePopupAndFromAnotherCharactersStoryPage()
+	public void ThePartnerChangesInThePopupAndFromAnotherCharactersStoryPage()
 	{
 		using (GameRun run = AtMypage(Chapters))
 		{
@@ -150,7 +150,7 @@ public class CharaBookTests
 	}
 
 	[Fact]
-	public void J30AChapterCellSpendsItsTicketsAndOpensTheStory()
+	public void AChapterCellSpendsItsTicketsAndOpensTheStory()
 	{
 		using (GameRun run = AtMypage(Chapters))
 		{
@@ -174,7 +174,7 @@ public class CharaBookTests
 
 	// A chapter of fewer than ten episodes, all read, is cleared.
 	[Fact]
-	public void J30AChapterWhoseEpisodesAreAllReadShowsClear()
+	public void AChapterWhoseEpisodesAreAllReadShowsClear()
 	{
 		using (GameRun run = AtMypage(Ep("11", "1", "1") + "," + Ep("12", "2", "1")))
 		{
@@ -185,7 +185,7 @@ public class CharaBookTests
 	}
 
 	[Fact]
-	public void J30TooFewTicketsALockedChapterAndASpecialRouteUnderItsLevelStopBeforeTheStory()
+	public void TooFewTicketsALockedChapterAndASpecialRouteUnderItsLevelStopBeforeTheStory()
 	{
 		using (GameRun run = AtMypage(Chapters, free: "1"))
 		{
@@ -208,7 +208,7 @@ public class CharaBookTests
 	}
 
 	[Fact]
-	public void J30AReadSpecialChapterReplaysWithoutTicketsOrResumeData()
+	public void AReadSpecialChapterReplaysWithoutTicketsOrResumeData()
 	{
 		using (GameRun run = AtMypage(Chapters))
 		{
@@ -228,7 +228,7 @@ public class CharaBookTests
 	}
 
 	[Fact]
-	public void J31ASavedStoryResumesWithoutTicketsOrGoesToTheList()
+	public void ASavedStoryResumesWithoutTicketsOrGoesToTheList()
 	{
 		using (GameRun run = AtMypage(Chapters))
 		{
@@ -272,7 +272,7 @@ public class CharaBookTests
 	}
 
 	[Fact]
-	public void J32TheReaderShowsEachLineTakesTheChoiceAndMarksTheEpisodeRead()
+	public void TheReaderShowsEachLineTakesTheChoiceAndMarksTheEpisodeRead()
 	{
 		using (GameRun run = AtStory("4"))
 		{
@@ -313,7 +313,7 @@ public class CharaBookTests
 		}
 	}
 	[Fact]
-	public void J32TheEndOfThePrologueAndItsSkipLeadToTheDownload()
+	public void TheEndOfThePrologueAndItsSkipLeadToTheDownload()
 	{
 		using (GameRun run = AtStory("0"))
 		{
@@ -333,7 +333,7 @@ public class CharaBookTests
 	}
 
 	[Fact]
-	public void J33TheAlbumShowsStillsFourARowAndTheDetailPlaysTheVoicesInTurn()
+	public void TheAlbumShowsStillsFourARowAndTheDetailPlaysTheVoicesInTurn()
 	{
 		string stills = string.Join(",", Still("s1", "1"), Still("s2", "1"), Still("s3", "0"), Still("s4", "1"), Still("s5", "1"));
 		using (GameRun run = AtMypage(Chapters, stills, tips: false))
@@ -382,7 +382,7 @@ public class CharaBookTests
 	}
 
 	[Fact]
-	public void J34Character6MergesPastEventStoriesInColumnsAndReplaysAReadOne()
+	public void Character6MergesPastEventStoriesInColumnsAndReplaysAReadOne()
 	{
 		string episodes = "[" + string.Join(",", EventEp("401", "4", "1", "0", "1"), EventEp("501", "5", "1", "0", "1"), EventEp("502", "5", "1", "1", "1"), EventEp("503", "5", "2", "0", "0")) + "]";
 		using (GameRun run = AtPastEvents("[" + Event("4", "1", "0") + "," + Event("5", "2", "0") + "]", episodes))
@@ -400,7 +400,7 @@ public class CharaBookTests
 	}
 
 	[Fact]
-	public void J34AnUnreadEpisodeOfTheRunningTalkEventOffersTheEvent()
+	public void AnUnreadEpisodeOfTheRunningTalkEventOffersTheEvent()
 	{
 		string episodes = "[" + string.Join(",", EventEp("401", "4", "1", "0", "1"), EventEp("402", "4", "1", "0", "0")) + "]";
 		using (GameRun run = AtPastEvents("[" + Event("4", "1", "1") + "]", episodes))

@@ -1,4 +1,4 @@
-// J35-J39, the closet and the gacha panels of Mypage: outfits and home voices, the normal, limited and
+// The closet and the gacha panels of Mypage: outfits and home voices, the normal, limited and
 // event gacha with their result popups, and the gacha extras (item list, detail, samples, info page).
 using System.Collections.Generic;
 using System.Linq;
@@ -105,7 +105,7 @@ public class ClosetGachaTests
 	const string Cells = "tap MypageController/MypageChangeObj/";
 
 	[Fact]
-	public void J35_TheClosetDressesThePartnerAndSetsTwoHomeVoices()
+	public void TheClosetDressesThePartnerAndSetsTwoHomeVoices()
 	{
 		using (GameRun run = Closet())
 		{
@@ -148,7 +148,7 @@ public class ClosetGachaTests
 	}
 
 	[Fact]
-	public void J36_TheNormalGachaDrawsOneThenFive()
+	public void TheNormalGachaDrawsOneThenFive()
 	{
 		using (GameRun run = Gacha(limited: "{}"))
 		{
@@ -174,7 +174,7 @@ public class ClosetGachaTests
 	}
 
 	[Fact]
-	public void J37_TheLimitedGachaDrawsOneThenFiveIntoItsOwnPopups()
+	public void TheLimitedGachaDrawsOneThenFiveIntoItsOwnPopups()
 	{
 		using (GameRun run = Gacha())
 		{
@@ -193,7 +193,7 @@ public class ClosetGachaTests
 	}
 
 	[Fact]
-	public void J38_TheEventGachaOfAMapEventDrawsWithItsGemBonus()
+	public void TheEventGachaOfAMapEventDrawsWithItsGemBonus()
 	{
 		using (GameRun run = Gacha(evnt: "2"))
 		{
@@ -212,7 +212,7 @@ public class ClosetGachaTests
 	}
 
 	[Fact]
-	public void J39_ItemListDetailNextSampleAndTheInfoPage()
+	public void ItemListDetailNextSampleAndTheInfoPage()
 	{
 		using (GameRun run = Gacha())
 		{

@@ -1,4 +1,4 @@
-// J07, game data download: the Download scene fetches each listed bundle in order with its "i/N" progress, keeps
+// Game data download: the Download scene fetches each listed bundle in order with its "i/N" progress, keeps
 // them in the bundle cache, then goes on to LoginBonus, Mypage or Talk by the tutorial stage and the bonus due.
 using System;
 using System.IO;

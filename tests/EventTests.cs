@@ -1,4 +1,4 @@
-// J51-J54, events: the event map (stops, gems, talk and gacha stops), the limited present story, the event
+// Events: the event map (stops, gems, talk and gacha stops), the limited present story, the event
 // story reader and the event page, on a map event "3" (or a talk event) that the test serves.
 using System.Linq;
 using UnityEngine;
@@ -97,7 +97,7 @@ public class EventTests
 	}
 
 	[Fact]
-	public void J51TheFirstVisitPostsProgress3AndShowsThePageAndAnUnreadStopSpendsGemsOnItsStory()
+	public void TheFirstVisitPostsProgress3AndShowsThePageAndAnUnreadStopSpendsGemsOnItsStory()
 	{
 		using (GameRun run = Run("2"))
 		{
@@ -200,7 +200,7 @@ public class EventTests
 	}
 
 	[Fact]
-	public void J52AnOpenPresentMarksItsStoryReadAndOpensIt()
+	public void AnOpenPresentMarksItsStoryReadAndOpensIt()
 	{
 		using (GameRun run = Run())
 		{
@@ -252,7 +252,7 @@ public class EventTests
 	}
 
 	[Fact]
-	public void J53AStoryShowsItsLinesTheChoicePostsItsPointsAndTheEndGoesBackToTheMap()
+	public void AStoryShowsItsLinesTheChoicePostsItsPointsAndTheEndGoesBackToTheMap()
 	{
 		using (GameRun run = Run())
 		{
@@ -290,7 +290,7 @@ public class EventTests
 	}
 
 	[Fact]
-	public void J54TheMapsEventPageOpensWithTheUuidItsLinksLeadOnAndItCloses()
+	public void TheMapsEventPageOpensWithTheUuidItsLinksLeadOnAndItCloses()
 	{
 		using (GameRun run = Run())
 		{

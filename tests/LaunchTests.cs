@@ -1,4 +1,4 @@
-// J01, launch: Splash asks t_user.php for the user, then plays the movie on first access or goes
+// Launch: Splash asks t_user.php for the user, then plays the movie on first access or goes
 // to the title screen, which shows the version; without a server the network-error dialog shows.
 using UnityEngine;
 using Xunit;

@@ -1,4 +1,4 @@
-// J09, daily login bonus: the calendar of day 3 of 7, the "get" popup, its OK claiming the bonus and clearing
+// Daily login bonus: the calendar of day 3 of 7, the "get" popup, its OK claiming the bonus and clearing
 // beginner mission 1, the 22:00 ticket reminder, then the beginner, comeback and anniversary boxes in turn, then Mypage.
 using System;
 using System.Text.RegularExpressions;

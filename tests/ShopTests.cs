@@ -1,4 +1,4 @@
-// J21-J27: the coin shop with the billing stand-in, pending receipts, coin exchanges, the special shop, candy,
+// The coin shop with the billing stand-in, pending receipts, coin exchanges, the special shop, candy,
 // event candy and level-ups, from the buttons of Mypage and Talk.
 using System;
 using UnityEngine;
@@ -87,7 +87,7 @@ public class ShopTests
 	}
 
 	[Fact]
-	public void J21TheCoinShopListsTheVisibleProductsAndAnUnpaidPurchaseSendsNothing()
+	public void TheCoinShopListsTheVisibleProductsAndAnUnpaidPurchaseSendsNothing()
 	{
 		using (GameRun run = Start("Mypage", r => Serve(r, "api/16/t_product.php.json", "[" + Product("1", "480", "1", "", "") + ","
 			+ Product("2", "1200", "1", "7200", "3") + "," + Product("3", "9800", "0", "", "") + "]")))
@@ -138,7 +138,7 @@ public class ShopTests
 	}
 
 	[Fact]
-	public void J22AtLaunchAnOwnedPurchaseIsSentAgainWithItsSavedReceiptAndOneWithoutIsOnlyConsumed()
+	public void AtLaunchAnOwnedPurchaseIsSentAgainWithItsSavedReceiptAndOneWithoutIsOnlyConsumed()
 	{
 		using (GameRun run = Start("Top", r => {
 			Serve(r, "api/16/t_product.php.json", "[" + Product("1", "480", "1", "", "") + "," + Product("2", "1200", "1", "", "") + "]");
@@ -161,7 +161,7 @@ public class ShopTests
 	}
 
 	[Fact]
-	public void J23ACoinExchangePostsTheRowAndShowsTheCountsOfTheAnswerButNotBeyondTheCoins()
+	public void ACoinExchangePostsTheRowAndShowsTheCountsOfTheAnswerButNotBeyondTheCoins()
 	{
 		using (GameRun run = Start("Mypage", r => {
 			Serve(r, "api/16/t_shop.php/item_kind=5.json", "[{'shop_id':'1','item_kind':'5','title':'チケット','amount':'1',"
@@ -218,7 +218,7 @@ public class ShopTests
 	}
 
 	[Fact]
-	public void J24TheSpecialShopShowsItsItemsAndABoughtLuckyBagOpensTheGiftBoxWhenClosed()
+	public void TheSpecialShopShowsItsItemsAndABoughtLuckyBagOpensTheGiftBoxWhenClosed()
 	{
 		using (GameRun run = Start("Mypage", r => {
 			Serve(r, "api/16/t_shop_special.php.json", "[" + SpecialItem("9", "1", "500", "0") + "," + SpecialItem("10", "1", "300", "0") + "]");
@@ -298,7 +298,7 @@ public class ShopTests
 	}
 
 	[Fact]
-	public void J25CandyChosenInThePickerIsSpentAndItsAffectionPosted()
+	public void CandyChosenInThePickerIsSpentAndItsAffectionPosted()
 	{
 		using (GameRun run = Start("Mypage", r => {
 			Serve(r, "api/16/t_user.php/candy.json", User("900", "3"));
@@ -339,7 +339,7 @@ public class ShopTests
 	}
 
 	[Fact]
-	public void J26EventCandyInATalkEventIsSpentAndItsEventPointsPosted()
+	public void EventCandyInATalkEventIsSpentAndItsEventPointsPosted()
 	{
 		using (GameRun run = Start("Talk", r => {
 			Serve(r, "api/16/t_event.php.json", Event("1", "5", "0", "1"));
@@ -363,7 +363,7 @@ public class ShopTests
 	}
 
 	[Fact]
-	public void J27AffectionCrossingALevelShowsTheLevelUpClearsMissionSevenAndOpensTheGiftBox()
+	public void AffectionCrossingALevelShowsTheLevelUpClearsMissionSevenAndOpensTheGiftBox()
 	{
 		using (GameRun run = Start("Mypage", r => {
 			Serve(r, "api/16/t_user_chara.php.json", Chara("150", "2", "100"));

@@ -1,4 +1,4 @@
-// J40-J50, the Talk scene: the talk list, free talk over the chat server stand-in, stamps, calls, pictures,
+// The Talk scene: the talk list, free talk over the chat server stand-in, stamps, calls, pictures,
 // wallpaper, screenshot share, hints, group talk, event talk and past events; then the rules of the chat replies.
 using System;
 using System.Collections.Generic;
@@ -136,7 +136,7 @@ public class TalkTests
 	}
 
 	[Fact]
-	public void J40TalkListShowsUnreadCountsGroupsUnreadFirstTheEventAndPastEvents()
+	public void TalkListShowsUnreadCountsGroupsUnreadFirstTheEventAndPastEvents()
 	{
 		using (GameRun run = Start(events: Events()))
 		{
@@ -158,7 +158,7 @@ public class TalkTests
 	}
 
 	[Fact]
-	public void J41FreeTalkSendsEachMessageShowsTheEchoAndTheReplySplitIntoBubbles()
+	public void FreeTalkSendsEachMessageShowsTheEchoAndTheReplySplitIntoBubbles()
 	{
 		using (Chat chat = new Chat())
 		using (GameRun run = Start())
@@ -183,7 +183,7 @@ public class TalkTests
 	}
 
 	[Fact]
-	public void J42StampTrayListsOwnedStampsWithUpMarksAndATapSendsTheStamp()
+	public void StampTrayListsOwnedStampsWithUpMarksAndATapSendsTheStamp()
 	{
 		using (Chat chat = new Chat())
 		using (GameRun run = Start())
@@ -215,7 +215,7 @@ public class TalkTests
 	}
 
 	[Fact]
-	public void J43ACallingReplyRingsAndAnsweringPlaysTheVoiceThenCloses()
+	public void ACallingReplyRingsAndAnsweringPlaysTheVoiceThenCloses()
 	{
 		using (Chat chat = new Chat())
 		using (GameRun run = Start())
@@ -240,7 +240,7 @@ public class TalkTests
 	}
 
 	[Fact]
-	public void J44APictureReplyOpensFullSizeAndAnUnreachableOneShowsThePopupsError()
+	public void APictureReplyOpensFullSizeAndAnUnreachableOneShowsThePopupsError()
 	{
 		using (Chat chat = new Chat())
 		using (GameRun run = Start())
@@ -265,7 +265,7 @@ public class TalkTests
 	}
 
 	[Fact]
-	public void J45AnOwnedWallpaperIsSetAndANotOwnedOneLeadsToTheGacha()
+	public void AnOwnedWallpaperIsSetAndANotOwnedOneLeadsToTheGacha()
 	{
 		using (GameRun run = Start())
 		{
@@ -298,7 +298,7 @@ public class TalkTests
 	}
 
 	[Fact]
-	public void J46AScreenshotIsSavedAndSharingItRegistersThePresentOnlyWhenAccepted()
+	public void AScreenshotIsSavedAndSharingItRegistersThePresentOnlyWhenAccepted()
 	{
 		using (GameRun run = Start())
 		{
@@ -319,7 +319,7 @@ public class TalkTests
 	}
 
 	[Fact]
-	public void J47TheHintShowsOnFreeTalkUntilItIsSetOff()
+	public void TheHintShowsOnFreeTalkUntilItIsSetOff()
 	{
 		using (GameRun run = Start())
 		{
@@ -339,7 +339,7 @@ public class TalkTests
 	}
 
 	[Fact]
-	public void J48AGroupTalkPlaysItsLinesRingsTheCallAndComesBackRead()
+	public void AGroupTalkPlaysItsLinesRingsTheCallAndComesBackRead()
 	{
 		using (GameRun run = Start())
 		{
@@ -403,7 +403,7 @@ public class TalkTests
 	const string NowRow = "TalkController/EventStoryTalkList/NowScrollContents/NowEventTalkRow(Clone)#";
 
 	[Fact]
-	public void J49AnEventTalkListsLevelLocksPlaysTheTalkAndEndsOnTheFinishPopup()
+	public void AnEventTalkListsLevelLocksPlaysTheTalkAndEndsOnTheFinishPopup()
 	{
 		using (GameRun run = StartEvent())
 		{
@@ -427,7 +427,7 @@ public class TalkTests
 	}
 
 	[Fact]
-	public void J49ATalkThatUnlocksAStoryOffersItAndOneAboveTheEventLevelShowsTheNotEnoughPopup()
+	public void ATalkThatUnlocksAStoryOffersItAndOneAboveTheEventLevelShowsTheNotEnoughPopup()
 	{
 		using (GameRun run = StartEvent())
 		{
@@ -454,7 +454,7 @@ public class TalkTests
 	}
 
 	[Fact]
-	public void J50PastEventsListsTheClosedEventsJoinedAndOpensOneInPastMode()
+	public void PastEventsListsTheClosedEventsJoinedAndOpensOneInPastMode()
 	{
 		using (GameRun run = StartEvent())
 		{

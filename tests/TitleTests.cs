@@ -1,4 +1,4 @@
-// J02-J06, title and account: the opening movie, start from the title, name entry, takeover of another
+// Title and account: the opening movie, start from the title, name entry, takeover of another
 // account, and the takeover password set from the global menu.
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-// J08, the tutorial: a new user's first partner choice on Mypage, the first group talk's call, the first
+// The tutorial: a new user's first partner choice on Mypage, the first group talk's call, the first
 // mission, the first free-talk message and its level-up, then the login bonus; and the stage gates it rests on.
 using System.Linq;
 using UnityEngine;
@@ -72,7 +72,7 @@ public class TutorialTests
 	static void Until(GameRun run, System.Func<bool> done) { Assert.True(run.RunUntil(done), run.Screen); }
 
 	[Fact]
-	public void J08FromThePrologueAndThePartnerChoiceToTheLoginBonus()
+	public void FromThePrologueAndThePartnerChoiceToTheLoginBonus()
 	{
 		using (GameRun run = NewUser())
 		{
