@@ -165,7 +165,7 @@ public class ChangeController : MonoBehaviour
     }
 
     /// <summary>
-    /// Downloads bundles one at a time: each load must report success before the next begins. Only
+    /// Downloads bundles one at a time: each load must end before the next begins. Only
     /// owned outfits (has_get "1") are queued, and nothing downloads when there are no outfit
     /// items, not even the naked file.
     /// </summary>
@@ -192,14 +192,13 @@ public class ChangeController : MonoBehaviour
 
                 if (StringUtil.isNotNullOrNotEmpty(DLFileList[index]))
                 {
-                    // IsDownloading is only reset on success, so a failed load leaves the loop
-                    // waiting forever.
+                    // A failed load ends the wait too, so the next file still downloads.
                     IsDownloading = true;
                     cachingLoadAssetBundle.LoadAssetBundle("http://game.example/assets/item/avatar/assetbundle/" + DLFileList[index], DLFileList[index], 4, delegate (bool isSuccess, AssetBundle bundle)
                     {
+                        IsDownloading = false;
                         if (isSuccess)
                         {
-                            IsDownloading = false;
                             // Clears only the local parameter; the bundle itself is not unloaded
                             // here.
                             bundle = null;

@@ -88,7 +88,7 @@ public class ClosetGachaTests
 	static bool Shown(string path) { return Host.At(path).activeSelf; }
 
 	// The closet of a partner with avatars 201 (worn), 202, 203 (not owned) and voices 301-303, 304 (not owned).
-	static GameRun Closet()
+	static GameRun Closet(bool reachable = true)
 	{
 		GameRun run = new GameRun();
 		run.ServeLaunch();
@@ -96,6 +96,7 @@ public class ClosetGachaTests
 			Item("301", "3"), Item("302", "3"), Item("303", "3"), Item("304", "3", "0")));
 		PlayerPrefs.SetInt("is_first_view_kisekae", 1);
 		run.StartAt("Mypage");
+		if (!reachable) System.Environment.SetEnvironmentVariable("GAME_SERVER", "http://127.0.0.1:9");
 		run.Press("MypageController.OnClickClosetBtn");
 		run.Press("FooterController.activeMypageChange"); // what the "ActiveKisekae" animation shows
 		run.Frames(60);
@@ -130,6 +131,15 @@ public class ClosetGachaTests
 			Assert.Contains(run.Posts("api/16/user_status.php"), p => p.GetValueOrDefault("beginner_mission_id") == "4");
 			// the home voice list is made from the voices the answer sets
 			Assert.Equal(new[] { "301", "302" }, Chara.instance.Status[0].t_item.Where(i => i.item_kind == "3" && i.is_set == "1").Select(i => i.item_id));
+		}
+	}
+
+	[Fact]
+	public void AnOutfitThatFailsToDownloadDoesNotStopTheNextOnes()
+	{
+		using (GameRun run = Closet(reachable: false))
+		{
+			Assert.True(run.RunUntil(() => run.Screen.Contains("assetbundle/item_202")), run.Screen);
 		}
 	}
 
