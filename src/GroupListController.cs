@@ -130,10 +130,8 @@ public class GroupListController : MonoBehaviour
 						resRequest);
 				}
 				SetScrollView ();
-				// The loading overlay is hidden only on success; a failed request leaves it
-				// showing.
-				LoadingManager.Instance.HiddenLoadingProcess ();
 			}
+			LoadingManager.Instance.HiddenLoadingProcess ();
 		});
 	}
 

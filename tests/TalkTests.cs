@@ -158,6 +158,20 @@ public class TalkTests
 	}
 
 	[Fact]
+	public void AGroupListThatFailsToLoadStillTakesAwayTheLoadingScreen()
+	{
+		using (GameRun run = Start())
+		{
+			run.StartAt("Top");
+			Environment.SetEnvironmentVariable("GAME_SERVER", "http://127.0.0.1:9");
+			run.Load("Talk");
+			Assert.True(run.RunUntil(() => run.Screen.Contains("URL: https://game.example/api/16/story_talk.php")), run.Screen);
+			run.Frames(5);
+			Assert.False(Shown("LoadingManager/LoadingProcess"));
+		}
+	}
+
+	[Fact]
 	public void FreeTalkSendsEachMessageShowsTheEchoAndTheReplySplitIntoBubbles()
 	{
 		using (Chat chat = new Chat())
