@@ -36,6 +36,9 @@ public class CharaStoryController : MonoBehaviour {
     private Api.TEpisodeAPI tEpisode;
 	private Api.CharaAPI Charas;
     private ExtraEpisode[] ExtraEpisodes;
+    // The grid_column that each page of the merged list shows, from the top. A column whose rows
+    // are all hidden gets no page, so a page's number can be lower than its column.
+    private System.Collections.Generic.List<string> pageColumns = new System.Collections.Generic.List<string>();
     private TEventEpisode[] EventEpisodes;
     private Api.TEventEpisodeAPI tEventEpisodeAPI;
     private Api.ResRequest resRequest;
@@ -484,7 +487,7 @@ public class CharaStoryController : MonoBehaviour {
                 {
                     if(ExtraEpisodes[i].grid_column != null)
                     {
-                        if (ExtraEpisodes[i].grid_column.Equals(chapter.ToString()))
+                        if (chapter > 0 && chapter <= pageColumns.Count && ExtraEpisodes[i].grid_column.Equals(pageColumns[chapter - 1]))
                         {
                             tmpEpisode[tmpEpisodeIndex] = ExtraEpisodes[i];
                             tmpEpisodeIndex++;
@@ -637,6 +640,7 @@ public class CharaStoryController : MonoBehaviour {
         if (Me.instance.getPreCharaId().Equals("6") && Me.instance.isFinishTutorial())//shiroノマの場合
         {
             cellIndex = 0;
+            pageColumns.Clear();
             for (int i = 0; i < ExtraEpisodes.Length; i++)
             {
                 if (ExtraEpisodes[i].grid_column == null)
@@ -646,7 +650,7 @@ public class CharaStoryController : MonoBehaviour {
                 // A new page starts whenever grid_column changes. Rows that are hidden (is_play
                 // "0", or the map event currently running) are skipped before a page is created,
                 // so they cannot open an empty page.
-                if (!ExtraEpisodes[i].grid_column.Equals(gridIndex.ToString()))
+                if (pageColumns.Count == 0 || !ExtraEpisodes[i].grid_column.Equals(pageColumns[pageColumns.Count - 1]))
                 {
                     if (EventManager.Instance.IsOpen())
                     {
@@ -698,6 +702,7 @@ public class CharaStoryController : MonoBehaviour {
                     grid.transform.SetParent(ScrollContents.transform);
                     grid.GetComponent<RectTransform>().localScale = new Vector3(1f, 1f, 1f);
                     gridIndex++;
+                    pageColumns.Add(ExtraEpisodes[i].grid_column);
                     cellIndex = 0;
                     b_is_grid = true;
                 }
@@ -860,14 +865,14 @@ public class CharaStoryController : MonoBehaviour {
             ScrollSnap.SetVerticalPages(gridIndex);
 
 
-            // When returning from an event story, the view scrolls to that episode's column,
-            // counted as column minus one pages and clamped at 0. The id is cleared so this
+            // When returning from an event story, the view scrolls to the page of that episode's
+            // column, or stays at the top when the column has no page. The id is cleared so this
             // happens only once.
             for (int i = 0; i < ExtraEpisodes.Length; i++)
             {
                 if (EventEpisodeIdFromStory != null && !ExtraEpisodes[i].event_master_id.Equals("0") && ExtraEpisodes[i].event_episode_id.Equals(EventEpisodeIdFromStory))
                 {
-                    int _x = int.Parse(ExtraEpisodes[i].grid_column) -1;
+                    int _x = pageColumns.IndexOf(ExtraEpisodes[i].grid_column);
                     if(_x < 0)
                     {
                         _x = 0;

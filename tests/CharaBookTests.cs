@@ -400,6 +400,21 @@ public class CharaBookTests
 	}
 
 	[Fact]
+	public void TheRunningMapEventsColumnGetsNoPageAndTheNextColumnTakesItsPlaceAndItsHeader()
+	{
+		string episodes = "[" + string.Join(",", EventEp("401", "4", "1", "0", "1"), EventEp("601", "6", "1", "0", "1"), EventEp("501", "5", "1", "0", "1"), EventEp("502", "5", "1", "1", "1")) + "]";
+		using (GameRun run = AtPastEvents("[" + Event("4", "1", "0") + "," + Event("6", "2", "1") + "," + Event("5", "2", "0") + "]", episodes))
+		{
+			Assert.True(run.RunUntil(() => Host.At("MypageController/CharaStoryObj/ScrollContents/Grid(Clone)#3/EpisodeListEvent(Clone)") != null), run.Screen);
+			Assert.Null(Host.At("MypageController/CharaStoryObj/ScrollContents/Grid(Clone)#4"));
+			run.Press("MypageController/CharaStoryObj/ScrollSnap/ScrollSnapSelector2.NextPage");
+			run.Press("MypageController/CharaStoryObj/ScrollSnap/ScrollSnapSelector2.NextPage");
+			Until(run, "[text] MypageController/CharaStoryObj/EpisodeName: e5");
+			Assert.DoesNotContain("EpisodeName: e6", run.Screen);
+		}
+	}
+
+	[Fact]
 	public void AnUnreadEpisodeOfTheRunningTalkEventOffersTheEvent()
 	{
 		string episodes = "[" + string.Join(",", EventEp("401", "4", "1", "0", "1"), EventEp("402", "4", "1", "0", "0")) + "]";
