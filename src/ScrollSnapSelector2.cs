@@ -240,15 +240,22 @@ public class ScrollSnapSelector2 : ScrollRect
     
     /// <summary>
     /// Moves one page toward the bottom. At the bottom (vIndex 0), it steps back up verticalPages-1
-    /// times so the banner wraps to the top.
+    /// times so the banner wraps to the top. With vertical off, it moves right the same way and
+    /// wraps to the left.
     /// </summary>
     private void autoScroll()
     {
-		if (vIndex < verticalPages && vIndex > 0){
+		if (vertical && vIndex < verticalPages && vIndex > 0){
 			NextPage();
-		}else if (vIndex < (verticalPages-1) && vIndex >= 0){
+		}else if (vertical && vIndex < (verticalPages-1) && vIndex >= 0){
 			for (int i=0; i < verticalPages-1; ++i){
 				PrevPage();	
+			}
+		}else if (horizontal && hIndex < (horizontalPages-1)){
+			NextPage();
+		}else if (horizontal){
+			for (int i=0; i < horizontalPages-1; ++i){
+				PrevPage();
 			}
 		}
 		dragging = false;

@@ -184,6 +184,18 @@ public class ClosetGachaTests
 	}
 
 	[Fact]
+	public void TheSidewaysCarouselTurnsByItselfAndComesBackToTheFirstPage()
+	{
+		using (GameRun run = Gacha())
+		{
+			ScrollSnapSelector2 carousel = Object.FindObjectOfType<GachaBgColorChanger>().ScrollSnap;
+			carousel.vertical = false; // as the panel's scene has it: the normal and limited gacha side by side
+			Assert.True(run.RunUntil(() => carousel.GetHorizontalIndex() == 1, 10000), run.Screen);
+			Assert.True(run.RunUntil(() => carousel.GetHorizontalIndex() == 0, 10000), run.Screen);
+		}
+	}
+
+	[Fact]
 	public void TheLimitedGachaDrawsOneThenFiveIntoItsOwnPopups()
 	{
 		using (GameRun run = Gacha())
