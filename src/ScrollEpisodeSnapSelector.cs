@@ -55,6 +55,26 @@ public class ScrollEpisodeSnapSelector : ScrollRect
 
     bool dragging;
 
+		// GameObject.Find finds only active objects, so each button is kept once found; a hidden
+		// button can then be shown again.
+		GameObject upButton, downButton;
+		GameObject UpButton{
+			get{
+				if(upButton == null){
+					upButton = GameObject.Find("Story/ScrollArea/Up");
+				}
+				return upButton;
+			}
+		}
+		GameObject DownButton{
+			get{
+				if(downButton == null){
+					downButton = GameObject.Find("Story/ScrollArea/Down");
+				}
+				return downButton;
+			}
+		}
+
 
 		void Awake(){
 				//static で管理
@@ -122,23 +142,23 @@ public class ScrollEpisodeSnapSelector : ScrollRect
 			//ボタン制御
 			if(vIndex == (verticalPages - 1) && verticalPages <= 2  && verticalPages != 0 && verticalPages != 1){
 				//up hide
-				if(GameObject.Find("Story/ScrollArea/Up") != null){
-					GameObject.Find("Story/ScrollArea/Up").SetActive(false);
+				if(UpButton != null){
+					UpButton.SetActive(false);
 				}
 				//setActive
-				if(GameObject.Find("Story/ScrollArea/Down") != null){
-					GameObject.Find("Story/ScrollArea/Down").SetActive(true);
+				if(DownButton != null){
+					DownButton.SetActive(true);
 				}
 			}
 			//１番下
 			if(vIndex == 0 && hiddening == false && verticalPages <= 2  && verticalPages != 1){
 				//up show
-				if(GameObject.Find("Story/ScrollArea/Up") != null){
-					GameObject.Find("Story/ScrollArea/Up").SetActive(true);
+				if(UpButton != null){
+					UpButton.SetActive(true);
 				}
 				//down hide
-				if(GameObject.Find("Story/ScrollArea/Down") != null){
-					GameObject.Find("Story/ScrollArea/Down").SetActive(false);
+				if(DownButton != null){
+					DownButton.SetActive(false);
 				}
 			}
 			
@@ -147,44 +167,44 @@ public class ScrollEpisodeSnapSelector : ScrollRect
 			// middle page clears it again.
 			if(vIndex == verticalPages - 1 && hiddening == false && verticalPages > 2 && verticalPages != 1){
 				hiddening = true;
-				if(GameObject.Find("Story/ScrollArea/Up") != null){
-					GameObject.Find("Story/ScrollArea/Up").SetActive(false);
+				if(UpButton != null){
+					UpButton.SetActive(false);
 				}
-				if(GameObject.Find("Story/ScrollArea/Down") != null){
-					GameObject.Find("Story/ScrollArea/Down").SetActive(true);
+				if(DownButton != null){
+					DownButton.SetActive(true);
 				}
 			}
 			
 			if(vIndex == 0 && hiddening == false && verticalPages > 2){
 				//up show
 				hiddening = true;
-				if(GameObject.Find("Story/ScrollArea/Up") != null){
-					GameObject.Find("Story/ScrollArea/Up").SetActive(true);
+				if(UpButton != null){
+					UpButton.SetActive(true);
 				}
-				if(GameObject.Find("Story/ScrollArea/Down") != null){
-					GameObject.Find("Story/ScrollArea/Down").SetActive(false);
+				if(DownButton != null){
+					DownButton.SetActive(false);
 				}
 			}
 			
 			if(vIndex < verticalPages - 1 && vIndex > 0 && hiddening == true && verticalPages > 2){
 				//up/down show
 				hiddening = false;
-				if(GameObject.Find("Story/ScrollArea/Up") != null){
-					GameObject.Find("Story/ScrollArea/Up").SetActive(true);
+				if(UpButton != null){
+					UpButton.SetActive(true);
 				}
-				if(GameObject.Find("Story/ScrollArea/Down") != null){
-					GameObject.Find("Story/ScrollArea/Down").SetActive(true);
+				if(DownButton != null){
+					DownButton.SetActive(true);
 				}
 			}
 			
 			// A single page needs neither button.
 			if(verticalPages == 1 && hiddening == false ){
 				hiddening = false;
-				if(GameObject.Find("Story/ScrollArea/Up") != null){
-					GameObject.Find("Story/ScrollArea/Up").SetActive(false);
+				if(UpButton != null){
+					UpButton.SetActive(false);
 				}
-				if(GameObject.Find("Story/ScrollArea/Down") != null){
-					GameObject.Find("Story/ScrollArea/Down").SetActive(false);
+				if(DownButton != null){
+					DownButton.SetActive(false);
 				}
 			}	
 			
