@@ -259,6 +259,11 @@ public class ScrollEpisodeSnapSelector : ScrollRect
         {
             newVIndex = Mathf.RoundToInt(normalizedPosition.y / vPerPage);
             newVIndex = Mathf.Clamp(newVIndex, 0, verticalPages-1);
+            // A drag that lands on the other edge lets that edge's buttons be set again.
+            if (newVIndex != vIndex && (newVIndex == 0 || newVIndex == verticalPages - 1))
+            {
+                hiddening = false;
+            }
             vIndex = newVIndex;
 
             Debug.Log("vIndex : " + vIndex);
