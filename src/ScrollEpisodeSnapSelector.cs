@@ -82,7 +82,7 @@ public class ScrollEpisodeSnapSelector : ScrollRect
         // Page steps in normalized position. With 3 vertical pages vPerPage is 0.5, so vIndex 2,
         // 1, 0 map to y 1.0, 0.5, 0.0. Starting at the last index puts the list at the top, since
         // a ScrollRect y of 1 is its top.
-        hPerPage = 1f / (horizontalPages - 1);
+        hPerPage = horizontalPages > 1 ? 1f / (horizontalPages - 1) : 0f;
         vPerPage = verticalPages > 1 ? 1f / (verticalPages - 1) : 0f;
         hIndex = horizontalPages - 1;
         vIndex = verticalPages - 1;
@@ -101,7 +101,7 @@ public class ScrollEpisodeSnapSelector : ScrollRect
 
     public void Reload()
     {
-        hPerPage = 1f / (horizontalPages - 1);
+        hPerPage = horizontalPages > 1 ? 1f / (horizontalPages - 1) : 0f;
         vPerPage = verticalPages > 1 ? 1f / (verticalPages - 1) : 0f;
         hIndex = horizontalPages - 1;
         vIndex = verticalPages - 1;

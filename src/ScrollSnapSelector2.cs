@@ -73,7 +73,7 @@ public class ScrollSnapSelector2 : ScrollRect
 		horizontalPagesSave = horizontalPages;
 		// Pages are spaced evenly from 0 to 1. With 3 pages this is 0.5, so the pages sit at 0,
 		// 0.5 and 1.
-		hPerPage = 1f / (horizontalPages - 1);
+		hPerPage = horizontalPages > 1 ? 1f / (horizontalPages - 1) : 0f;
 		hIndex=horizontalPages - horizontalPages;
 		hIndexMax = horizontalPages;
 
@@ -95,7 +95,7 @@ public class ScrollSnapSelector2 : ScrollRect
 
 	public void Reload()
 	{
-		hPerPage = 1f / (horizontalPages - 1);
+		hPerPage = horizontalPages > 1 ? 1f / (horizontalPages - 1) : 0f;
 		hIndex=horizontalPages - horizontalPages;
 		hIndexMax = horizontalPages;
 		

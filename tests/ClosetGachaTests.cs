@@ -180,6 +180,7 @@ public class ClosetGachaTests
 			// no limited offer: its panel goes and the carousel has one page
 			Assert.False(Shown("MypageController/GachaObj/Limited"));
 			Assert.Equal(1, Object.FindObjectOfType<GachaBgColorChanger>().ScrollSnap.horizontalPages);
+			Assert.False(float.IsNaN(Object.FindObjectOfType<GachaBgColorChanger>().ScrollSnap.normalizedPosition.x));
 		}
 	}
 
